@@ -1,0 +1,11 @@
+using V4Communications;
+
+namespace LorneZo.Utilities
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class Compiler
+    {
+    }
+}
