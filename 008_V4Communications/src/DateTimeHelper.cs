@@ -18,7 +18,7 @@ namespace V4Communications
         /// Uses the invariant culture, so the text from ToString above reads back the same on any
         /// machine locale. A value with no zone marker is taken as local time.
         /// </summary>
-        public static DateTime ToDateTime(String s)
+        public static DateTime ToDateTime(this String s)
         {
             // this function will throw exception if s is not a valid DateTime string
             return DateTime.Parse(s, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);

@@ -1064,7 +1064,7 @@ namespace V4Communications
                         ReadObject(data, warningMsg);
                         Logger.AddLog(LogType.Warning, m_name, "Received IMAGER_WARNING : {0}", warningMsg.ToString());
                         // An ImagerBufferEmpty warning is logged but not published as an event.
-                        if (warningMsg.warningCode == (UInt32)ImagerWarning.ImagerBufferEmpty)
+                        if (warningMsg.warningCode == (UInt32)ImagerWarnings.ImagerBufferEmpty)
                         {
                             // Ignore this, because it seems to always happen when a pag eis finished.
                             break;
@@ -1464,8 +1464,7 @@ namespace V4Communications
         {
             V4Messages.Utc d = new V4Messages.Utc();
             d.utcTime = utcTime;
-            // The SET_RTC payload is sent under the COMM_GET_RTC message ID.
-            AddMessage((byte)V4Messages.MessageIDs.COMM_GET_RTC, d);
+            AddMessage((byte)V4Messages.MessageIDs.COMM_SET_RTC, d);
         }
 
         /// <summary>

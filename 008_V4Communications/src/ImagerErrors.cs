@@ -20,11 +20,7 @@ namespace V4Communications
         DOUBLE_TOF = 0x0D, // 13
         PARTIAL_PEN_UNDERRUN = 0x15,   // 21
         PEN_SYNC_TEST_FAILURE = 0x16,   // 22
-        /// <summary>
-        /// Shares value 0x16 with PEN_SYNC_TEST_FAILURE, so a received 22 cannot be told apart, and
-        /// ToString may return either name.
-        /// </summary>
-        OUT_OF_BUFFERS_EROR = 0x16,   // 22
+        OUT_OF_BUFFERS_EROR = 0x17,   // 23
         DEBUG_DATA = 0x18,
         DATABASE_LOAD_ERROR = 0x19,
         COMMUNICATION_ERROR = 0x1A,

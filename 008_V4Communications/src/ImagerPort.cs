@@ -3,7 +3,7 @@ using System.IO;
 using Brarimex.Utilities;
 using Brarimex.IO;
 using Brarimex.Ports;
-using V4Messages;
+using static V4Communications.V4Messages;
 
 namespace V4Communications
 {
@@ -209,7 +209,7 @@ namespace V4Communications
 
 							try
 							{
-								if( V4Messages.V4Messages.IsLongMessage( m_currentHeader.messageID ) )
+								if( V4Messages.IsLongMessage( m_currentHeader.messageID ) )
 								{
 									m_readingPartialMessage = true;
 									m_partialMessageSequenceNumber = 0;

@@ -1,7 +1,7 @@
 namespace V4Communications
 {
     /// <summary>
-    /// Warning codes from the imaging engine; 0x08 through 0x0E are not defined here, and the
+    /// Warning codes from the imaging engine; 0x09 through 0x0E are not defined here, and the
     /// comments give each value in decimal.
     /// </summary>
     public enum ImagerWarnings
@@ -13,6 +13,7 @@ namespace V4Communications
         PEN_EARLY_PAGE_TERMINATION = 0x05,
         INVALID_COMMAND = 0x06,
         DATA_BUFFER_OVERWRITE = 0x07,
+        ImagerBufferEmpty = 0x08,
         ILLEGAL_CARTRIDGE = 0x0F,   // 15
         NON_MANAGED_INK_CARTRIDGE = 0x10, // 16
         FAILED_TO_LOAD_MANAGED_INK_PARAMS = 0x11, // 17

@@ -1,0 +1,131 @@
+// Example host for the management plug-in. The real host, a job-designer program, is not part of
+// this source: this form does the host's part and no more. It implements IGarvarenGUI, creates the
+// real GarvarenManager, embeds its setup view, and offers a menu item for each IGarvarenManager job;
+// every item calls the manager and shows what comes back.
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Brarimex.Utilities;
+using Garvaren.Controls;
+using Garvaren.Interface;
+using Garvaren.Management;
+
+namespace GarvarenHost
+{
+    public class HostForm : Form, IGarvarenGUI
+    {
+        public readonly GarvarenManager Manager = new GarvarenManager();
+        public readonly Panel SetupPanel = new Panel { Dock = DockStyle.Fill };
+        private readonly TextBox m_field = new TextBox { Dock = DockStyle.Top, Text = "Lot _v:Lot" };
+        private readonly TextBox m_output = new TextBox { Dock = DockStyle.Bottom, Height = 90, Multiline = true, ScrollBars = ScrollBars.Vertical, ReadOnly = true };
+        private readonly VariableControl m_variableControl = new VariableControl { Dock = DockStyle.Top };
+        private string m_jobFolder = "";
+
+        [STAThread]
+        public static void Main()
+        {
+            HostForm form = new HostForm();
+            form.Start();
+            Application.Run(form);
+        }
+
+        public HostForm()
+        {
+            Text = "Garvaren example host";
+            ClientSize = new Size(1000, 720);
+            Controls.Add(SetupPanel);
+            Controls.Add(m_field);
+            Controls.Add(m_variableControl);
+            Controls.Add(m_output);
+            MenuStrip menu = new MenuStrip();
+            Menu(menu, "Job", Item("Open job", () => Show(m_jobFolder = JobFolder(Manager.OpenJob()))),
+                Item("Save job as", () => Show(m_jobFolder = JobFolder(Manager.SaveJobAs(true)))),
+                Item("Save template", () => Show(Manager.SaveJobAs(false))),
+                Item("Object templates", () => Show(Manager.ObjectTemplateSearch())),
+                Item("Custom shapes", () => Manager.ManageCustomShapes()),
+                Item("Icon", () => Show(Manager.GetIconSelection())),
+                Item("Jobs path", () => Show(Manager.GetJobsPath())),
+                Item("Selected line", () => Show(Manager.GetSelectedLineConfig())),
+                Item("Selected controller", () => Show(Manager.GetSelectedGarvarenCEUI())));
+            Menu(menu, "Variables", Item("Variable management", () => Show(Manager.VariableManagement(m_jobFolder, false))),
+                Item("Load job variables", () => { bool resolved = false; Manager.LoadJobVariables(m_jobFolder, ref resolved); Show(resolved); }),
+                Item("Save variables", () => Manager.SaveVariables(m_jobFolder)),
+                Item("Select variable", () => Show(Manager.SelectVariable(m_jobFolder, false))),
+                Item("Select substring", () => Show(Manager.SelectSubString(m_jobFolder))),
+                Item("Select field name", () => Show(Manager.SelectFieldName(Cursor.Position, "", ""))),
+                Item("Field names", () => Show(Manager.ExternalVariableManagement(m_jobFolder))),
+                Item("Voice code", () => Show(Manager.SelectVoiceCode("", "", "", "", m_jobFolder))),
+                Item("Compile field", CompileField),
+                Item("Variable control", () => m_variableControl.Initialize(Manager, (VariableType)0xff, m_field.Text, m_jobFolder)));
+            Menu(menu, "Databases", Item("Select embedded database", () => Show(Manager.SelectEmbeddedDatabase())),
+                Item("Manage embedded databases", () => Manager.ManageEmbeddedDatabases()),
+                Item("Verify embedded database", () => Show(Manager.VerifyEmbeddedDatabase(m_field.Text))),
+                Item("Database description", () => { string d = ""; Show(Manager.DisplayDatabaseDescriptionDialog(ref d) + " " + d); }),
+                Item("Preview database (SQL Server)", () => Show(Manager.SetDatabaseConnection(DB_Type.Sql))),
+                Item("Preview database (Access)", () => Show(Manager.SetDatabaseConnection(DB_Type.Access))),
+                Item("Preview database (Excel)", () => Show(Manager.SetDatabaseConnection(DB_Type.Excel))),
+                Item("Preview records", () => Show(Manager.PreviewDBExists(true) + " " + Manager.GetPreviewDBRecordCount())),
+                Item("Find record", () => Show(Manager.ShowFindRecordForm())),
+                Item("Delete connection", () => Manager.DeleteDatabaseConnection()));
+            MainMenuStrip = menu;
+            Controls.Add(menu);
+        }
+
+        /// <summary>The host's start: Initialize first (it binds the event bus to this thread), then the setup view.</summary>
+        public void Start()
+        {
+            Manager.Initialize(this, 0);
+            Manager.CreateView((int)SetupPanel.Handle);
+            Manager.PreviewDBConnectEvent += (success, text) => Show(success + " " + text);
+        }
+
+        private void CompileField()
+        {
+            string compiled = "";
+            Manager.PrepareForCompile();
+            bool ok = Manager.CompileVariables(Manager.ReplaceNameWithGuid(m_field.Text), 0, ref compiled, false, 0);
+            Show(ok + ": " + compiled);
+        }
+
+        private static string JobFolder(string jobFile)
+        {
+            return string.IsNullOrEmpty(jobFile) ? "" : System.IO.Path.GetDirectoryName(jobFile) + "\\";
+        }
+
+        private void Show(object result)
+        {
+            IVariable variable = result as IVariable;
+            m_output.AppendText((variable != null ? variable.Name + " = " + variable.DefaultValue : Convert.ToString(result)) + Environment.NewLine);
+        }
+
+        private static void Menu(MenuStrip menu, string text, params ToolStripItem[] items)
+        {
+            ToolStripMenuItem top = new ToolStripMenuItem(text);
+            top.DropDownItems.AddRange(items);
+            menu.Items.Add(top);
+        }
+
+        private ToolStripItem Item(string text, Action action)
+        {
+            return new ToolStripMenuItem(text, null, (s, e) => action());
+        }
+
+        // IGarvarenGUI: what the job designer would answer.
+        public string GetCurrentJobName() { return ""; }
+        public void GetJobInfo(string jobPath, ref int verticalResolution, ref int horizontalResolution, ref double jobWidth, ref int printDensity) { }
+        public string GetJobDatabaseInfo(string jobPath, ref bool UsesDatabase) { UsesDatabase = false; return ""; }
+        public void SaveAlphaCodesBinFile(string alphaCodesFile) { }
+        public string GetResourceName() { return "en-US"; }
+        public ISerializer GetJobPropertiesToExport() { return new LorneZo.Jobs.JobProperties(); }
+        public bool CreateDatabaseForExport(string databaseFile, string schemaFile, string destDatabasePath, int startRecordNumber, int endRecordNumber) { return false; }
+        public bool IsEmbeddedMode() { return false; }
+
+        // IOemSettings: read only for the custom OEM (2); this host starts as OEM 0.
+        public string ProductName { get { return ""; } }
+        public string CeProductName { get { return ""; } }
+        public string CeInstallFolder { get { return ""; } }
+        public string CeRootFolder { get { return ""; } }
+        public string CeStorageFolder { get { return ""; } }
+        public Bitmap SplashScreen2 { get { return null; } }
+    }
+}

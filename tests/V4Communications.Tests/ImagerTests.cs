@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Brarimex.Messaging;
+using Stubs;
+using V4Communications;
+using Xunit;
+
+namespace V4Communications.Tests
+{
+    /// <summary>
+    /// Imager against the imager board stand-in on 127.0.0.1; each test uses its own board number
+    /// (emulator ports 20000+2(n-1), 20001+2(n-1)).
+    /// </summary>
+    public class ImagerTests : IDisposable
+    {
+        private readonly List<object> m_events = new List<object>();
+        private readonly object m_sink = new object();
+        private ImagerBoard m_board;
+        private Imager m_imager;
+
+        private Imager Connect(int number)
+        {
+            m_board = new ImagerBoard(number);
+            m_board.ReadyDelay = 300;
+            m_board.PagePeriod = 100;
+            m_board.Start();
+            m_imager = new Imager("Imager" + number, number);
+            m_imager.KeepAlivePeriod = 200;
+            foreach (Type type in new[] { typeof(Imager.ConnectedEvent), typeof(Imager.PowerUpEvent), typeof(Imager.ImagerStatusEvent),
+                typeof(Imager.ReadyToPrintEvent), typeof(Imager.ReceivedAckEvent), typeof(Imager.DisconnectedEvent) })
+            {
+                EventManager.Subscribe(m_imager.Id, type, m_sink, e => { lock (m_events) m_events.Add(e); });
+            }
+            Assert.True(m_imager.Connect("127.0.0.1", true));
+            return m_imager;
+        }
+
+        private List<T> Events<T>()
+        {
+            lock (m_events)
+            {
+                return m_events.OfType<T>().ToList();
+            }
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            EventManager.UnSubscribeAll(m_sink);
+            EventManager.Unregister(m_sink);
+            if (m_imager != null)
+            {
+                m_imager.Disconnect();
+            }
+            if (m_board != null)
+            {
+                m_board.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectReceivesPowerUpAndStatus()
+        {
+            Imager imager = Connect(41);
+
+            Assert.True(WaitFor(() => Events<Imager.ImagerStatusEvent>().Count > 0));
+            Assert.Single(Events<Imager.ConnectedEvent>());
+            Assert.Equal(ImagerBoard.FIRMWARE_REVISION, Events<Imager.PowerUpEvent>().Single().PowerUpMsg.FirmwareRevision);
+            Assert.Equal(JetEngineHardwareType.V4Hardware, Imager.GetHardwareType(imager.VersionNumber));
+            Assert.Equal(ImagerState.Idle, imager.Status.State);
+            Assert.False(imager.Status.IsBulkInkEmpty());
+            Assert.EndsWith("(Error 00)", imager.Status.ErrorText);
+        }
+
+        [Fact]
+        public void PrintJobGoesReadyPrintingAndIdle()
+        {
+            Imager imager = Connect(42);
+            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Idle));
+
+            imager.SendStartPrintWithFilename("JOB1");
+            Assert.True(WaitFor(() => Events<Imager.ReadyToPrintEvent>().Count == 1));
+            Assert.True(WaitFor(() => imager.Status.State == ImagerState.ReadyToPrint));
+            Assert.Equal("JOB1", imager.Status.JobName);
+
+            imager.SendEnablePrinting();
+            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Printing && imager.Status.PagesPrinted >= 3));
+
+            imager.SendStopPrinting(0);
+            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Idle));
+        }
+
+        [Fact]
+        public void SetRtcSetsTheBoardClock()
+        {
+            Imager imager = Connect(43);
+
+            imager.SendSetRtc(1000000000);   // 2001-09-09 01:46:40 UTC
+
+            Assert.True(WaitFor(() => imager.Status.CurrentTime.Year == 2001));
+        }
+
+        [Fact]
+        public void OnlyTheDatabaseLoadAckReachesTheCallerWithItsResponseCode()
+        {
+            Imager imager = Connect(44);
+            string empty = Path.GetTempFileName();
+            string database = Path.GetTempFileName();
+            File.WriteAllBytes(database, new byte[] { 1, 2, 3, 4, 5 });
+            try
+            {
+                imager.SendLoadEmbeddedDatabase(empty);
+                imager.SendLoadEmbeddedDatabase(database);
+                Assert.True(WaitFor(() => Events<Imager.ReceivedAckEvent>().Count == 2));
+            }
+            finally
+            {
+                File.Delete(empty);
+                File.Delete(database);
+            }
+
+            List<Imager.ReceivedAckEvent> acks = Events<Imager.ReceivedAckEvent>();
+            Assert.All(acks, a => Assert.Equal(V4Messages.LOAD_EMBEDDED_DATABASE, a.messageID));
+            Assert.Equal((uint)ImagerErrors.DATABASE_LOAD_ERROR, acks[0].responseCode);
+            Assert.Equal(0u, acks[1].responseCode);
+        }
+
+        [Fact]
+        public void LostBoardFiresDisconnected()
+        {
+            Imager imager = Connect(45);
+            Assert.True(WaitFor(() => Events<Imager.PowerUpEvent>().Count == 1));
+
+            m_board.Stop();
+            m_board = null;
+
+            Assert.True(WaitFor(() => Events<Imager.DisconnectedEvent>().Count > 0));
+        }
+    }
+}
