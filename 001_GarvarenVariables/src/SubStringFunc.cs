@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Brarimex;
 using Brarimex.Constants;
-using Brarimex.Core;
-using Brarimex.Odr;
 using Garvaren.Interface;
 
 namespace Garvaren.Variables

@@ -29,7 +29,7 @@ namespace Garvaren.Interface
         ISerializer GetSelectedGarvarenCEUI();
         string SaveJobAs(bool jobSave);
         string ObjectTemplateSearch();
-        bool VariableManagement(string jobPath);
+        bool VariableManagement(string jobPath, bool disableGlobalVar);
         void ManageCustomShapes();
         /// <summary>
         /// variableConflictsResolved is passed by ref so the loader can report whether conflicts
@@ -55,7 +55,7 @@ namespace Garvaren.Interface
         /// </summary>
         string ReplaceGuidWithName(string data);
         string ReplaceNameWithGuid(string data);
-        IVariable SelectVariable(string jobFolder);
+        IVariable SelectVariable(string jobFolder, bool disableGlobalVar);
         IVariable SelectSubString(string jobFolder);
         string SelectFieldName(Point pt, string display, string tag);
         int GetVariableStaticLineNumber(string variableGuid);

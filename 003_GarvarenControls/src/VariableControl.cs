@@ -9,7 +9,6 @@ using Garvaren.Interface;
 using Garvaren.Interface.Enums;
 using Garvaren.Controls.Properties;
 using Brarimex.Validation;
-using Brarimex.Toolbox;
 
 namespace Garvaren.Controls
 {
@@ -73,7 +72,7 @@ namespace Garvaren.Controls
             InitializeComponent();
 
             m_iGarvarenManager = null;
-            m_variableType = VariableType.None;
+            m_variableType = VariableType.Undefined;
             m_selectedVariable = null;
             m_jobFolder = "";
 
@@ -202,7 +201,7 @@ namespace Garvaren.Controls
                     MessageBox.Show(string.Format(Resources.VariableDoesNotExists, u_variableText.Text), Resources.VariableError);
                     validValue = false;
                 }
-                else if ((m_selectedVariable.Type & m_variableType) == VariableType.None)
+                else if ((m_selectedVariable.Type & m_variableType) == VariableType.Undefined)
                 {
                     string variableType = this.GetVariableTypeName(m_variableType);
                     MessageBox.Show(string.Format(Resources.InvalidVariableType, variableType), Resources.VariableError);
@@ -384,7 +383,7 @@ namespace Garvaren.Controls
             // StaticField resource, then "7", then, if a name exists, five spaces and that name.
             for (int i = 1; i <= 32; i++)
             {
-                if (Brarimex.VariableNames.VariableNameManager.Current.GetVariableName(i, false, out fieldName) )
+                if (VariableNames.VariableNameManager.Current.GetVariableName(i, false, out fieldName) )
                 {
                     fieldName = string.Format("{0}{1}     {2}", Resources.StaticField, i, fieldName);        
                 }
@@ -563,7 +562,7 @@ namespace Garvaren.Controls
                     typeName = Resources.SubString;
                     break;
                 default:
-                    // Types without a resource string, such as None, are shown by their enum name.
+                    // Types without a resource string, such as Undefined, are shown by their enum name.
                     typeName = type.ToString();
                     break;
             }

@@ -1,6 +1,5 @@
 namespace VariableNames {
     using System;
-    using Brarimex.Ion;
     using Brarimex.Utilities;
 
     /// <summary>

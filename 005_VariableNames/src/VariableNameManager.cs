@@ -1,7 +1,6 @@
 namespace VariableNames {
     using System;
     using System.Collections.Generic;
-    using Brarimex.Ion;
     using Brarimex.Utilities;
 
     /// <summary>
@@ -117,7 +116,7 @@ namespace VariableNames {
                 serializer = new Serializer(filePath, "VariableNames", false);
 
                 // Load Static Variables
-                object[] objects1 = serializer.ReadCollection("StaticVariables", "variable", typeof(VariableName));
+                object[] objects1 = serializer.ReadCollection("StaticVariables", "variable", typeof(VariableName)).ToArray();
                 foreach (VariableName variableName in objects1) {
                     // Only indices 1 to 32 are kept; others are dropped without error. For
                     // example, Index 0 from an unparsable value is skipped.
@@ -130,7 +129,7 @@ namespace VariableNames {
                 }
 
                 // Load Dynamic Variables
-                object[] objects2 = serializer.ReadCollection("DynamicVariables", "variable", typeof(VariableName));
+                object[] objects2 = serializer.ReadCollection("DynamicVariables", "variable", typeof(VariableName)).ToArray();
                 foreach (VariableName variableName in objects2) {
                     // This uses the same 1 to 32 range as the static section.
                     if (variableName.Index > 0 && variableName.Index <= 32) {

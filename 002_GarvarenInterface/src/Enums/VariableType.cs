@@ -13,6 +13,11 @@ namespace Garvaren.Interface.Enums
 		Alphanumeric = 4,
 		Bitmap = 8,
 		Hex = 16,
-		SubString = 32
+		SubString = 32,
+		JobVariable = 64,
+		InlineSubStringJobRuntime = 128,
+		// Other names the controller uses for the same types.
+		Numeric = Integer,
+		BitmapData = Bitmap
 	}
 }
