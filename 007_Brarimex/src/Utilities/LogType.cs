@@ -14,6 +14,21 @@ namespace Brarimex.Utilities
 		Warning = 4,
 		Exception = 5,
 		Error = 6,
-		None = 1000			// do not use this
+		None = 1000,			// do not use this
+
+		// Other names the callers use, keeping the numbers above
+		Verbose = Debug,
+		ExtensiveInfo = Debug,
+		Info = Diag,
+		Information = Diag,
+		Informational = Diag,
+		INFO = Diag,
+		Simple = Normal,
+		Release = Normal,
+		Event = Message,
+		Important = Message,
+		EXCEPTION = Exception,
+		Critical = Error,
+		FatalError = Error
 	};
 }

@@ -1,0 +1,64 @@
+using System;
+using System.Net;
+using Brarimex.Discovery;
+using Brarimex.IO;
+using Brarimex.Messaging;
+using Xunit;
+
+namespace Brarimex.Tests
+{
+    public class DiscoveryTests
+    {
+        private class Reply : IBinaryReadWrite
+        {
+            public void Read(BrarimexBinaryReader reader) { }
+            public void Write(BrarimexBinaryWriter writer) { }
+        }
+
+        // A handler that answers every message the way a device's reply comes back: as a
+        // DiscoveryMessageEvent on the bus, with the next message id.
+        private class EchoHandler : IDiscoveryHandler
+        {
+            public bool Started;
+            public IPAddress LastAddress;
+            public int LastMessageId;
+            public IBinaryReadWrite LastMessage;
+
+            public void Startup() { Started = true; }
+            public void Discover() { }
+            public void Shutdown() { }
+            public Type HandlerType { get { return typeof(EchoHandler); } }
+            public event DiscoveredNewDeviceDelegate DiscoveredNewDevice;
+
+            public void SendMessage(IPAddress ipAddress, int messageId, IBinaryReadWrite message)
+            {
+                LastAddress = ipAddress;
+                LastMessageId = messageId;
+                LastMessage = message;
+                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(messageId + 1, new Reply(), new IPEndPoint(ipAddress, 9)));
+            }
+        }
+
+        [Fact]
+        public void ManagerPassesMessagesToItsHandlerAndGetsTheReply()
+        {
+            UiThread.Ensure();
+            DiscoveryManager.CreateInstance();
+            EchoHandler handler = (EchoHandler)DiscoveryManager.Current.FindHandler(typeof(EchoHandler));
+            if (handler == null)
+            {
+                handler = new EchoHandler();
+                DiscoveryManager.Current.AddHandler(handler);
+            }
+            Assert.True(handler.Started);
+
+            Reply request = new Reply();
+            IBinaryReadWrite response;
+            Assert.True(DiscoveryManager.Current.SendMessageAndGetResponse(IPAddress.Loopback, 1003, request, 5000, 1004, out response));
+            Assert.Equal(IPAddress.Loopback, handler.LastAddress);
+            Assert.Equal(1003, handler.LastMessageId);
+            Assert.Same(request, handler.LastMessage);
+            Assert.IsType<Reply>(response);
+        }
+    }
+}
