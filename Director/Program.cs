@@ -59,8 +59,8 @@ namespace Director
             TipsController.Current.UpdateConfigForXP();
 
             DiscoveryManager.CreateInstance();
-            DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandler(BelongTo.Director));
-            DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(BelongTo.Director));
+            DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandler(TipsDiscoveryHandlerBasic.BelongTo.Director));
+            DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.Director));
 
             ddSocketManager.CreateInstance(new ddConfig(configuration));
             SimpleGarvarenSocketManager.CreateInstance(new SimpleGarvarenConfig(configuration));

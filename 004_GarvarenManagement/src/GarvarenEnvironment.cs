@@ -488,18 +488,34 @@ namespace Garvaren.Management
                 {
                     config.ConnectionStrings.SectionInformation.ProtectSection("DataProtectionConfigurationProvider");
                 }
-                config.Save();
+                SaveProtected(config);
             }
             catch (ConfigurationErrorsException)
             {
                 File.Delete(config.FilePath);
                 config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 config.AppSettings.Settings.Add("LastUsedTable", tableName);
+                config.AppSettings.Settings.Add("LastUsedDBType", dbType.ToString());
                 config.ConnectionStrings.ConnectionStrings.Add(new ConnectionStringSettings("LastUsed", connectionString));
                 if (!config.ConnectionStrings.SectionInformation.IsProtected)
                 {
                     config.ConnectionStrings.SectionInformation.ProtectSection("DataProtectionConfigurationProvider");
                 }
+                SaveProtected(config);
+            }
+        }
+
+        // Mono has no DPAPI provider (saving a protected section throws NotSupportedException
+        // there): the section is then saved unprotected, so the last connection is still restored.
+        private static void SaveProtected(Configuration config)
+        {
+            try
+            {
+                config.Save();
+            }
+            catch (NotSupportedException)
+            {
+                config.ConnectionStrings.SectionInformation.UnprotectSection();
                 config.Save();
             }
         }

@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Brarimex.FileTransfer;
-using Brarimex.FileTransfer.FtpSocketMessages;
+using static Brarimex.FileTransfer.FtpSocketMessages;
+
+// The tests drive the transfers and record sources as the setup view does.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Garvaren.Management.Tests")]
 
 namespace Garvaren.Management
 {
@@ -54,7 +57,7 @@ namespace Garvaren.Management
         {
             string msg = String.Format(Properties.Resources.DownloadingConfiguration, garvarenCEIPAddress);
             // The progress message is logged with the Error log type.
-            Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", msg));
+            Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", msg));
 
             string sourceDir = GarvarenEnvironment.GetDirectorConfigPath(directorAppPath);
             string destDir = GarvarenEnvironment.Current.ConfigurationsPath + garvarenCEName;
@@ -94,7 +97,7 @@ namespace Garvaren.Management
                     String.Format("Exception occurred in DownloadDirectory. IP:{0}, sourceDir:{1}, destDir:{2}\nException:{3}",
                         garvarenCEIPAddress, sourceDir, destDir, e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent( 
-                            Garvaren.Interface.Enums.GUILogType.Error,
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR,
                             "FileTransfer",
                             errorMessage));
                 operationSuccess = false;
@@ -161,15 +164,11 @@ namespace Garvaren.Management
                 for (int i = 0; i < allSourceDirs.Length && operationSuccess; i++)
                 {
                     string dirName = Path.GetFileName(allSourceDirs[i]);
-                    // Child paths are joined with "/", while other code here uses "\\". Windows
-                    // accepts both as separators locally.
+                    // Child paths are joined with "/", while other code here uses "\\". The
+                    // controller path dDir is created remotely by the upload itself.
                     string sDir = sourceDir + @"/" + dirName;
                     string dDir = destDir + @"/" + dirName;
 
-                    if (!Directory.Exists(dDir))
-                    {
-                        Directory.CreateDirectory(dDir);
-                    }
                     operationSuccess = UploadDirectoryFiles(ftp, sDir, dDir);
                 }
             }
@@ -207,7 +206,7 @@ namespace Garvaren.Management
             {
                 UI.GARVARENMessageBox.ShowGARVARENMessageBox(ex.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", ex.Message));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", ex.Message));
             }
         }
 
@@ -253,7 +252,7 @@ namespace Garvaren.Management
             {
                 UI.GARVARENMessageBox.ShowGARVARENMessageBox(ex.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", ex.Message));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", ex.Message));
             }
         }
         
@@ -287,7 +286,7 @@ namespace Garvaren.Management
             {
                 UI.GARVARENMessageBox.ShowGARVARENMessageBox(ex.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", ex.Message));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", ex.Message));
             }
             finally
             {
@@ -517,7 +516,7 @@ namespace Garvaren.Management
                     {
                         UI.GARVARENMessageBox.ShowGARVARENMessageBox(Properties.Resources.TargetIsNotSupported);
                         Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", Properties.Resources.TargetIsNotSupported));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", Properties.Resources.TargetIsNotSupported));
                     }
                 }
 
@@ -532,7 +531,7 @@ namespace Garvaren.Management
                 String msg = string.Format(Properties.Resources.ExceptionWhileUpdating, garvarenCEIPAddress, zipFileName, e.Message);
                 UI.GARVARENMessageBox.ShowGARVARENMessageBox(msg);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", msg));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", msg));
             }
 
             return operationSuccess;
@@ -947,7 +946,7 @@ namespace Garvaren.Management
                     fileStream.Close();
 
                     // use the CRC32 to check the integrity of the data on extraction
-                    ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+                    ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
                     crc.Reset();
                     crc.Update(buffer);
                     entry.Crc = crc.Value;
@@ -1049,7 +1048,7 @@ namespace Garvaren.Management
                 {
                     string errorMsg = String.Format("Unable to connect to {0}. Please make sure that Socket Server is running on UI", ipAddress);
                     Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                            Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMsg));
+                            Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMsg));
                 }
             }
             return ftp;
@@ -1104,7 +1103,7 @@ namespace Garvaren.Management
                     String.Format("Exception occurred in DownloadFile. IP:{0}, sourceFile:{1}, destDir:{2}\nException:{3}",
                         garvarenCEIPAddress, sourceFile, destDir, e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent( 
-                        Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMessage));
+                        Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMessage));
 
                 operationSuccess = false;
             }
@@ -1166,7 +1165,7 @@ namespace Garvaren.Management
                     String.Format("Exception occurred in CheckIfIPSCEUIRunning. IP:{0}\nException:{1}",
                         ipAddress,  e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent( 
-                        Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMessage));
+                        Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMessage));
 
                 result = false;
             }
@@ -1213,7 +1212,7 @@ namespace Garvaren.Management
                     String.Format("Exception occurred in DownloadFile. IP:{0}, sourceFile:{1}, destDir:{2}\nException:{3}",
                         garvarenCEIPAddress, sourceFile, destDir, e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent( 
-                        Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMessage));
+                        Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMessage));
 
                 operationSuccess = false;
             }
@@ -1288,7 +1287,7 @@ namespace Garvaren.Management
             {
                 string errorMessage = String.Format(Properties.Resources.ImportConfigurationException, e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                        Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMessage));
+                        Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMessage));
 
                 operationSuccess = false;
                 UI.GARVARENMessageBox.ShowGARVARENMessageBox(errorMessage);
@@ -1347,7 +1346,7 @@ namespace Garvaren.Management
             {
                 string errorMessage = String.Format(Properties.Resources.ImportLogsException, e.Message);
                 Brarimex.Messaging.EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(
-                        Garvaren.Interface.Enums.GUILogType.Error, "FileTransfer", errorMessage));
+                        Garvaren.Interface.Enums.GUILogType.LOG_LEVEL_ERROR, "FileTransfer", errorMessage));
 
                 operationSuccess = false;
                 // Any exception, not just a missing folder, is shown to the user as missing USB

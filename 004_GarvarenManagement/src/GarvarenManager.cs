@@ -252,7 +252,13 @@ namespace Garvaren.Management
             {
                 m_form.FormBorderStyle = FormBorderStyle.None;
                 m_form.TopLevel = false;
-                SetParent(m_form.Handle, (IntPtr)parent);
+                // Mono has no user32 SetParent: a parent that is a managed control takes the form
+                // as a child control instead.
+                Control parentControl = Control.FromHandle((IntPtr)parent);
+                if (parentControl != null)
+                    parentControl.Controls.Add(m_form);
+                else
+                    SetParent(m_form.Handle, (IntPtr)parent);
                 m_form.Dock = DockStyle.Fill;
                 m_form.Visible = true;
                 return true;
@@ -379,7 +385,7 @@ namespace Garvaren.Management
         public IVariable SelectSubString(string jobFolder)
         {
             IVariable selectedVariable = null;
-            UserDefinedVariableManagement varMgr = new UserDefinedVariableManagement(jobFolder,VariableType.SUB_STRING);
+            UserDefinedVariableManagement varMgr = new UserDefinedVariableManagement(jobFolder,VariableType.SubString);
 
             if (varMgr.ShowDialog() == DialogResult.OK)
             {
@@ -682,7 +688,7 @@ namespace Garvaren.Management
             string displayExportJobName = exportJobName.Replace("&", "&&");
             string statusMsg = string.Format(Resources.IDS_EXPORTING_JOBS_TO, displayExportJobName, destinationLocation.ToString());
             SplashScreen.SplashScreen.SetStatus(statusMsg);
-            EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Job, "Manager", statusMsg));
+            EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Manager", statusMsg));
 
             //Create the export job
             bool success = CreateJobForExport(jobName, exportJobName, startRecord, endRecord, databaseName, dbDef.OriginalDatabaseName, dbDef.SchemaName);
@@ -711,7 +717,7 @@ namespace Garvaren.Management
 
                     string msg = string.Format(Resources.IDS_EXPORT_JOB_ERROR, displayExportJobName, destinationLocation.ToString());
                     GARVARENMessageBox.ShowGARVARENMessageBox(msg);
-                    EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Job, "Manager", msg));
+                    EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Manager", msg));
                 }
 
             }
@@ -821,19 +827,19 @@ namespace Garvaren.Management
             IDBConnectionFrm connForm = null;
             switch (dbType)
             {
-                case DB_Type.SqlCE:
+                case DB_Type.Sql:
                     {
                         connForm = new DBConnectionDialog();
                         break;
                     }
-                case DB_Type.ODBC:
+                case DB_Type.Excel:
                     {
-                        connForm = new AccessConnectionDialog(DB_Type.ODBC);
+                        connForm = new AccessConnectionDialog(DB_Type.Excel);
                         break;
                     }
                 default: // OLEDB
                     {
-                        connForm = new AccessConnectionDialog(DB_Type.OLEDB);
+                        connForm = new AccessConnectionDialog(DB_Type.Access);
                         break;
                     }
 
@@ -847,6 +853,7 @@ namespace Garvaren.Management
                 GarvarenEnvironment.Current.PreviewDBConnection.TableName = connForm.TableName;
                 GarvarenEnvironment.Current.PreviewDBConnection.DBType = dbType;
                 PreviewDBHelper.Current.SetConnection(GarvarenEnvironment.Current.PreviewDBConnection);
+                GarvarenEnvironment.SavePreviewDBConnection(connForm.ConnectionString, connForm.TableName, dbType);
 
                 return true;
             }
@@ -867,7 +874,7 @@ namespace Garvaren.Management
             // Delete  
             GarvarenEnvironment.SavePreviewDBConnection("", "", DB_Type.None);
 
-            EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Job, "DB", Resources.IDS_DB_CONNECTION_DELETED));
+            EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "DB", Resources.IDS_DB_CONNECTION_DELETED));
         }
 
         // Forces the check to run synchronously under the caller's thread if true.

@@ -228,7 +228,7 @@ namespace Garvaren.Management
             }
             catch (DbException e)
             {
-                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Fatal, "Database", e.Message));
+                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_ERROR, "Database", e.Message));
 
                 if (GARVARENMessageBox.ShowGARVARENMessageBox(Resources.IDS_DB_REMOVE_CONNECTION, Resources.IDS_DB_ERROR, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
@@ -257,7 +257,7 @@ namespace Garvaren.Management
             // type never matches.
             switch (var.Type)
             {
-                case VariableType.INT:
+                case VariableType.Integer:
                     if ((t != typeof(int)) &&
                         (t != typeof(short)) &&
                         (t != typeof(long)) &&
@@ -266,14 +266,14 @@ namespace Garvaren.Management
                         return false;
                     }
                     break;
-                case VariableType.FLOAT:
+                case VariableType.Real:
                     if ((t != typeof(double)) &&
                         (t != typeof(float)))
                     {
                         return false;
                     }
                     break;
-                case VariableType.STRING:
+                case VariableType.Alphanumeric:
                     if ((t != typeof(string)) &&
                         (t != typeof(decimal)))
                     {

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Brarimex.Utilities;
 using Garvaren.Controls;
 using Garvaren.Interface;
+using Garvaren.Interface.Enums;
 using Garvaren.Management;
 
 namespace GarvarenHost

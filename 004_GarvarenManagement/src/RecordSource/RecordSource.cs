@@ -1,7 +1,5 @@
 using Garvaren.Interface;
 using Garvaren.Variables;
-using A=Garvaren.Audit;
-using Garvaren.Interface.RecordSource;
 
 namespace Garvaren.Management.RecordSource
 {

@@ -7,10 +7,8 @@ using System.Net;
 using Brarimex;
 using Brarimex.IO;
 using Brarimex.Discovery;
-using Brarimex.Discovery.DiscoveryMessages;
-using Garvaren.FileTransfer;
+using static Brarimex.Discovery.DiscoveryMessages;
 using Garvaren.Management.Properties;
-using Garvaren.Controls.GARVAREN_Messaging_Dialog;
 using Garvaren.Management.UI.Controls;
 
 

@@ -252,6 +252,12 @@ namespace Garvaren.Management.UI
                 DialogResult = DialogResult.OK;
                 Close();
             }
+            else
+            {
+                // The designer gives u_ok DialogResult OK, which would close the dialog after a
+                // failed check and send the export on without its records; None keeps it open.
+                DialogResult = DialogResult.None;
+            }
         }
 
         public ArrayList GetSelectedItems()

@@ -264,12 +264,11 @@ namespace Garvaren.Management.UI
             // Every static entry point closes the splash form before showing a box.
             SplashScreen.SplashScreen.CloseForm();
 
-            // Only YesNoCancel goes to YesNoAllMessageBox. Every other style uses the standard
-            // MessageBox, not this form.
+            // Only YesNoCancel goes to this form (Yes, No, Yes to all, No to all). Every other
+            // style uses the standard MessageBox.
             if (buttonStyle == MessageBoxButtons.YesNoCancel)
             {
-                YesNoAllMessageBox yesNoMsg = new YesNoAllMessageBox();
-                return yesNoMsg.Show(message, title);
+                return new GARVARENMessageBox(title, message, buttonStyle).ShowDialog();
             }
             else
             {

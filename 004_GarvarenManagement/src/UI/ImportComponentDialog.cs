@@ -92,9 +92,12 @@ namespace Garvaren.Management.UI
         {
             bool canImportExportJobsFlag = true;
 
-            // The user is warned and false is returned when no removable drive is attached, which
-            // makes Load abort the dialog.
-            if (!GarvarenFileTransfer.Current.IsRemovableDriveExists())
+            // The controller is offered when its address is known and connected.
+            deviceFound = m_ceIpAddress != null && GarvarenFileTransfer.Current.IsConnected(m_ceIpAddress);
+
+            // The user is warned and false is returned when neither the controller nor a
+            // removable drive is there, which makes Load abort the dialog.
+            if (!deviceFound && !GarvarenFileTransfer.Current.IsRemovableDriveExists())
             {
                 GARVARENMessageBox.ShowGARVARENMessageBox(Properties.Resources.IDS_USB_NOT_CONNECTED, Properties.Resources.IDS_GARVAREN_USB_NOT_CONNECTED, MessageBoxButtons.OK);
                 canImportExportJobsFlag = false;

@@ -200,7 +200,13 @@ namespace Garvaren.Management.UI
             }
             catch (IOException)
             {
-                // File already exists, we don't have to do anything in this case.
+                // The target already exists or the store is locked: nothing was moved, so the
+                // source must not be deleted below.
+                if (!Silently)
+                {
+                    GARVARENMessageBox.ShowGARVARENMessageBox(string.Format(Resources.IDS_ERROR_DB_ARCHIVE, databaseName));
+                }
+                return false;
             }
             catch
             {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using Garvaren.Management.UI.Controls;
-using Garvaren.Management.IO;
 
 namespace Garvaren.Management.UI
 {
@@ -75,19 +74,28 @@ namespace Garvaren.Management.UI
                     string targetFileName;
                     targetFileName = System.IO.Path.GetFileName(fileNames[index]);
 
-                    if (this.GetInformationFromFile(targetFileName, out garvarenCEName, out backupDT, out garvarenCEGuid))
+                    // A name with a non-number field, an impossible date or a bad Guid throws
+                    // from the parse or from BackupInformation; that file is skipped so the
+                    // others still list.
+                    try
                     {
-                        ListViewItem target;
+                        if (this.GetInformationFromFile(targetFileName, out garvarenCEName, out backupDT, out garvarenCEGuid))
+                        {
+                            ListViewItem target;
 
-                        target = new ListViewItem(
-                            new string[] {
-                                garvarenCEName,
-                                backupDT.ToString(targetFormat),
-                                backupDT.ToString(timeFormat) });
-                        target.Tag = new BackupInformation(fileNames[index], garvarenCEName, garvarenCEGuid, backupDT);
-                        // The list sorts ascending on the first column, so rows are ordered by
-                        // machine name, not by backup time.
-                        this.u_restoreList.Items.Add(target);
+                            target = new ListViewItem(
+                                new string[] {
+                                    garvarenCEName,
+                                    backupDT.ToString(targetFormat),
+                                    backupDT.ToString(timeFormat) });
+                            target.Tag = new BackupInformation(fileNames[index], garvarenCEName, garvarenCEGuid, backupDT);
+                            // The list sorts ascending on the first column, so rows are ordered by
+                            // machine name, not by backup time.
+                            this.u_restoreList.Items.Add(target);
+                        }
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+                    {
                     }
                 }
             }
@@ -139,7 +147,7 @@ namespace Garvaren.Management.UI
 
                     // Each numeric field must be plain digits, and the six together must form a
                     // valid DateTime. Otherwise Convert.ToInt32 or the DateTime constructor throws
-                    // out of this method.
+                    // out of this method, and FindBackupFiles skips the file.
                     seconds = System.Convert.ToInt32(temp);
 
                     workingString = workingString.Substring(0, index);

@@ -9,26 +9,20 @@ using System.Windows.Forms;
 using System.Threading;
 
 using LorneZo;
-using LorneZo.Communications;
 using LorneZo.Configuration;
-using LorneZo.Events;
-using LorneZo.Helpers;
 using LorneZo.Jobs;
 using LorneZo.Utilities;
 using Garvaren.Management.Properties;
 
 using Brarimex.Communications;
 using Brarimex.Discovery;
-using Brarimex.Discovery.DiscoveryMessages;
+using static Brarimex.Discovery.DiscoveryMessages;
 using Brarimex.IO;
 using Brarimex.Messaging;
 using Brarimex.Utilities;
 
 using Garvaren.Interface;
-using Garvaren.Interface.Constants;
-using Garvaren.Interface.Data;
 using Garvaren.Interface.Enums;
-using Garvaren.Interface.Events;
 
 
 namespace Garvaren.Management.UI
@@ -134,7 +128,7 @@ namespace Garvaren.Management.UI
                 // Handlers are added before the discovery thread starts, so the first Discover
                 // already has them.
                 DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandler());
-                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.GARVAREN));
+                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.Producer));
 
                 m_foundDeviceEvent = new AutoResetEvent(false);
                 m_discoverEvent = new  AutoResetEvent(false);
@@ -285,7 +279,7 @@ namespace Garvaren.Management.UI
         /// </summary>
         private TipsConfig LoadIPSCEConfiguration(string configFolder)
         {
-            OemSettings oemSettings = OemSettings.CreateDefaultInstance();
+            OemSettings.CreateDefaultInstance();
 
             TipsConfig garvarenConfig = null;
             string garvarenSystemConfigFilePath = configFolder + @"\TIPSConfiguration.xml";
@@ -417,6 +411,7 @@ namespace Garvaren.Management.UI
             if (m_selectedLine != null)
             {
                 u_lineName.Text = m_selectedLine.Name;
+                u_lineNumber.Text = m_selectedLine.LineNumber.ToString();
             }
             else
             {
@@ -622,11 +617,12 @@ namespace Garvaren.Management.UI
                     // import each job and its associated database
                     foreach (string jobName in jobsToImport)
                     {
-                        // The last prompt answer is kept in overwriteResult across iterations. A
-                        // job whose folder does not already exist under JobsPath is handled by the
-                        // previous answer rather than by a new prompt.
+                        // Only "Yes to all" (Retry) is kept across iterations. Otherwise each job
+                        // starts from Yes, so a job whose folder does not exist yet is imported
+                        // even after No was answered for an earlier one.
                         if (overwriteResult != DialogResult.Retry)
                         {
+                            overwriteResult = DialogResult.Yes;
                             // check if job name is a duplicate of an existing one, ask to overwrite if so
                             if (Directory.Exists(GarvarenEnvironment.Current.JobsPath + jobName))
                             {
@@ -703,12 +699,12 @@ namespace Garvaren.Management.UI
             if (IsGarvarenCEUIOperationAllowed(true))
             {
                 FlashDevice flashDevice = new FlashDevice(m_selectedGarvarenCEUI.IPAddress, true);
-                DiscoveryManager.Current.SendMessage(m_selectedGarvarenCEUI.IPAddress, DiscoveryBroadcastMessageType.Flash, flashDevice);
+                DiscoveryManager.Current.SendMessage(m_selectedGarvarenCEUI.IPAddress, DiscoveryMessages.FLASH_DEVICE, flashDevice);
                 GARVARENMessageBox.ShowGARVARENMessageBox(string.Format(Resources.IDS_LOCATE_CE_MESSAGE, GarvarenEnvironment.Current.CeProductName),Resources.IDS_LOCATE_CE_DIALOG, MessageBoxButtons.OK);
             }
         }
 
-        protected override void WndProc(ref Message m)
+        protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             base.WndProc(ref m);
         }

@@ -123,7 +123,7 @@ namespace Garvaren.Management.UI
                             case VariableType.Real:
                                 str = Properties.Resources.Real;
                                 break;
-                            case VariableType.Alpha:
+                            case VariableType.Alphanumeric:
                                 str = Properties.Resources.Alphanumeric;
                                 break;
                             case VariableType.Hex:
@@ -149,7 +149,7 @@ namespace Garvaren.Management.UI
                     case VariableType.Real:
                         selectedIndexText = Properties.Resources.Real;
                         break;
-                    case VariableType.Alpha:
+                    case VariableType.Alphanumeric:
                         selectedIndexText = Properties.Resources.Alphanumeric;
                         break;
                     case VariableType.Bitmap:
@@ -273,7 +273,7 @@ namespace Garvaren.Management.UI
                         Type garvarenType = builder.ConvertFromDatabaseType(item.DATA_TYPE);
                         if ((garvarenType == typeof(int) && Variable.Type == VariableType.Integer) ||
                             (garvarenType == typeof(double) && Variable.Type == VariableType.Real) ||
-                            (garvarenType == typeof(string) && Variable.Type == VariableType.Alpha))
+                            (garvarenType == typeof(string) && Variable.Type == VariableType.Alphanumeric))
                         {
                             return true;
                         }
@@ -322,7 +322,7 @@ namespace Garvaren.Management.UI
         {
             switch (Variable.Type)
             {
-                case VariableType.Alpha:
+                case VariableType.Alphanumeric:
                     u_minimumLabel.Text = Garvaren.Management.Properties.Resources.IDS_MINIMUM_AS_CHARACTERS;
                     u_maximumLabel.Text = Garvaren.Management.Properties.Resources.IDS_MAXIMUM_AS_CHARACTER;
                     break;
@@ -441,7 +441,7 @@ namespace Garvaren.Management.UI
 
             if (okToClose)
             {
-                Variable.Global = u_global.Checked ? VariableScope.Global : VariableScope.Local;
+                Variable.Global = u_global.Checked ? VariableScope.Global : VariableScope.Job;
                 Variable.Name = u_name.Text;
                 Variable.Prompt = u_prompt.Text;
 
@@ -517,7 +517,7 @@ namespace Garvaren.Management.UI
                             Variable.DefaultValue = defaultValDouble;
                         }
                         break;
-                    case VariableType.Alpha:
+                    case VariableType.Alphanumeric:
                         int minNum = 0;
                         int maxNum = 0;
                         //valid input as well as a valid range
@@ -650,7 +650,7 @@ namespace Garvaren.Management.UI
                 }
                 else if (selectedDataType == Properties.Resources.Alphanumeric)
                 {
-                    Variable.Type = VariableType.Alpha;
+                    Variable.Type = VariableType.Alphanumeric;
                 }
                 else if (selectedDataType == Properties.Resources.Bitmap)
                 {
@@ -682,7 +682,7 @@ namespace Garvaren.Management.UI
                         Variable.DefaultValue = 0.0;
                         Variable.CompiledDefaultValue = 0.0;
                         break;
-                    case VariableType.Alpha:
+                    case VariableType.Alphanumeric:
                         Variable.MinValue = 1;
                         Variable.MaxValue = 256;
                         Variable.DefaultValue = "";
@@ -790,7 +790,7 @@ namespace Garvaren.Management.UI
                 }
                 else
                 {
-                    SelectDataType(VariableType.Alpha);
+                    SelectDataType(VariableType.Alphanumeric);
                 }
 
                 u_name.Text = e.ClickedItem.Text;
@@ -813,7 +813,7 @@ namespace Garvaren.Management.UI
             {
                 u_dataType.SelectedItem = Properties.Resources.Real;
             }
-            if (variableType == VariableType.Alpha)
+            if (variableType == VariableType.Alphanumeric)
             {
                 u_dataType.SelectedItem = Properties.Resources.Alphanumeric;
             }

@@ -57,7 +57,7 @@ namespace Garvaren.Management.UI
             // 
             resources.ApplyResources(this.u_variableListControl, "u_variableListControl");
             this.u_variableListControl.Name = "u_variableListControl";
-            this.u_variableListControl.ViewableVariableTypes = Garvaren.Interface.Enums.VariableType.VALUE | Garvaren.Interface.Enums.VariableType.RULE | Garvaren.Interface.Enums.VariableType.COUNTER | Garvaren.Interface.Enums.VariableType.DATE | Garvaren.Interface.Enums.VariableType.DATABASE | Garvaren.Interface.Enums.VariableType.SUBSTRING;
+            this.u_variableListControl.ViewableVariableTypes = Garvaren.Interface.Enums.VariableType.Integer | Garvaren.Interface.Enums.VariableType.Real | Garvaren.Interface.Enums.VariableType.Alphanumeric | Garvaren.Interface.Enums.VariableType.Bitmap | Garvaren.Interface.Enums.VariableType.Hex | Garvaren.Interface.Enums.VariableType.SubString;
             this.u_variableListControl.ViewAllInformation = true;
             this.u_variableListControl.SelectedIndexChanged += new System.EventHandler(this.u_variableListControl_SelectedIndexChanged);
             // 

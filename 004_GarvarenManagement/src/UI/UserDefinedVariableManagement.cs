@@ -87,8 +87,8 @@ namespace Garvaren.Management.UI
             m_jobPath = jobPath;
             m_selectedVariable = null;
             u_variableListControl.ViewableVariableTypes = variableTypes;
-            mnuNewSubstring.Enabled = (variableTypes & VariableType.SUBSTRING) != 0;            
-            mnuNewVariable.Enabled = (variableTypes & VariableType.SUBSTRING) == 0;
+            mnuNewSubstring.Enabled = (variableTypes & VariableType.SubString) != 0;            
+            mnuNewVariable.Enabled = (variableTypes & VariableType.SubString) == 0;
         }
 
 		#endregion
@@ -162,7 +162,7 @@ namespace Garvaren.Management.UI
 
             if(selectedVariable != null)
             {
-				if (selectedVariable.Type == Interface.Enums.VariableType.SUBSTRING)
+				if (selectedVariable.Type == Interface.Enums.VariableType.SubString)
 				{
 					SubstringEditDialog substringEditDialog = new SubstringEditDialog(selectedVariable,VariableManager.Current,m_jobPath);
 					if (substringEditDialog.ShowDialog() == DialogResult.OK)
@@ -185,7 +185,7 @@ namespace Garvaren.Management.UI
                     // These 3 blocks must be updated as a unit so that containers are never out of sync.
                     // If the user changes the variable to global while editing then copied global
                     // variable will be updated and be correct but job variable container would not be.
-                    if (selectedVariable.Global == Interface.Enums.VariableScope.GLOBAL)
+                    if (selectedVariable.Global == Interface.Enums.VariableScope.Global)
                     {
                         VariableManager.Current.GlobalVariables.Remove(selectedVariable);
                         if (VariableManager.Current.JobVariables.Contains(selectedVariable.Id))
@@ -202,7 +202,7 @@ namespace Garvaren.Management.UI
 					// edit decides which container gets the edited variable below.
 					selectedVariable.MakeSameAs(variable);
 
-                    if (selectedVariable.Global == Interface.Enums.VariableScope.GLOBAL)
+                    if (selectedVariable.Global == Interface.Enums.VariableScope.Global)
                     {
                         VariableManager.Current.GlobalVariables.Add(variable);
                     }
@@ -228,7 +228,7 @@ namespace Garvaren.Management.UI
             {
                 // Job variables are removed whatever the scope, so a global copy held in the job
                 // container also goes.
-                if (selectedVariable.Global==Interface.Enums.VariableScope.GLOBAL)
+                if (selectedVariable.Global==Interface.Enums.VariableScope.Global)
                 {
                     VariableManager.Current.GlobalVariables.Remove(selectedVariable);
                 }
@@ -251,7 +251,7 @@ namespace Garvaren.Management.UI
 			{
 				Variable variable = userVariableEditDialog.Variable;
 
-                if (variable.Global == Interface.Enums.VariableScope.GLOBAL)
+                if (variable.Global == Interface.Enums.VariableScope.Global)
                 {
                     VariableManager.Current.GlobalVariables.Add(variable);
                 }
@@ -275,7 +275,7 @@ namespace Garvaren.Management.UI
         	{
 				Variable variable = substringEditDialog.Variable;
 
-                if (variable.Global == Interface.Enums.VariableScope.GLOBAL)
+                if (variable.Global == Interface.Enums.VariableScope.Global)
                 {
                     VariableManager.Current.GlobalVariables.Add(variable);
                 }

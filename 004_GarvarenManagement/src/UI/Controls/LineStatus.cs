@@ -5,13 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Brarimex.Configuration;
 using Brarimex.Resources;
 using LorneZo.Configuration;
 using Garvaren.Interface;
 using Garvaren.Management.Properties;
-using Variables;
-using Garvaren.Controls.Dialogs;
 
 namespace Garvaren.Management.UI.Controls
 {
@@ -246,7 +243,7 @@ namespace Garvaren.Management.UI.Controls
                 // Choose an encoder image...
                 switch (encoderConfig.ModeSelect)
                 {
-                    case EncoderConfig.Mode.SingleChannel:
+                    case EncoderConfig.Mode.OneChannel:
                         bitmapName = "EncoderSingleChannel";
                         if (encoderConfig.EnableResample)
                         {
@@ -254,7 +251,7 @@ namespace Garvaren.Management.UI.Controls
                         }
                         break;
 
-                    case EncoderConfig.Mode.Quadrature:
+                    case EncoderConfig.Mode.TwoChannel:
                         if (encoderConfig.EnableIputsReversed)
                         {
                             bitmapName = "EncoderTwoChannelReverseInput";
@@ -270,13 +267,13 @@ namespace Garvaren.Management.UI.Controls
                         }
                         break;
 
-                    case EncoderConfig.Mode.PageTracking:
+                    case EncoderConfig.Mode.SensorSensor:
                         {
                             bitmapName = "EncoderSensorInput";
                             break;
                         }
 
-                    case EncoderConfig.Mode.Auto:
+                    case EncoderConfig.Mode.AutoEncoder:
                         {
                             bitmapName = "EncoderAuto";
                             break;
@@ -292,7 +289,7 @@ namespace Garvaren.Management.UI.Controls
 
         /// <summary>
         /// Leaves both outputs empty when the index is past the last controller. Only
-        /// variable-input-start and auto inputs produce a sensor icon. The page-tracking icon
+        /// the five sensor inputs and fixed repeat produce a sensor icon. The page-tracking icon
         /// depends on TrackPageSize alone, so it can appear without a sensor icon.
         /// </summary>
         private void GetSensorInfo(int printControllerIndex, out string bitmapResourceName, out string pageTrackingBitmap)
@@ -306,7 +303,11 @@ namespace Garvaren.Management.UI.Controls
                 string bitmapName = "";
                 switch (sensorConfig.InputSelect)
                 {
-                    case SensorConfig.SensorInput.VariableInputStart:
+                    case SensorConfig.SensorInput.Input0:
+                    case SensorConfig.SensorInput.Input1:
+                    case SensorConfig.SensorInput.Input2:
+                    case SensorConfig.SensorInput.Input3:
+                    case SensorConfig.SensorInput.Input4:
                         if (sensorConfig.DarkON)
                         {
                             bitmapName = "SensorRisingEdgeDarkOn";
@@ -327,7 +328,7 @@ namespace Garvaren.Management.UI.Controls
                         }
                         break;
 
-                    case SensorConfig.SensorInput.Auto:
+                    case SensorConfig.SensorInput.FixedRepeat:
                         bitmapName = "SensorAuto";
                         break;
                 }

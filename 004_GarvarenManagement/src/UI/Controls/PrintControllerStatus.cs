@@ -6,9 +6,7 @@ using System.Drawing.Drawing2D;
 using Garvaren.Interface;
 
 using Brarimex;
-using Brarimex.ErrorHandling;
 using Brarimex.Resources;
-using Brarimex.Storage;
 
 using LorneZo;
 using LorneZo.Configuration;
