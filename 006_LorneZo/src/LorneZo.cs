@@ -254,16 +254,16 @@ namespace LorneZo
         }
 
         /// <summary>
-        /// Only the Core1, Core2 and OEM engine types map to PrintController; every other engine
-        /// type gives Unknown.
+        /// Only the V4, V5 and V7 engine types map to PrintController; every other engine type
+        /// gives Unknown.
         /// </summary>
         internal static JetHW GetDefault(JetEngineHardwareType tmp)
         {
             switch (tmp)
             {
-                case JetEngineHardwareType.HP_Hardware_Core1:
-                case JetEngineHardwareType.HP_Hardware_Core2:
-                case JetEngineHardwareType.OEM_Solution:
+                case JetEngineHardwareType.V4Hardware:
+                case JetEngineHardwareType.V5Hardware:
+                case JetEngineHardwareType.V7Hardware:
                     return JetHW.PrintController;
                 default:
                     return JetHW.Unknown;

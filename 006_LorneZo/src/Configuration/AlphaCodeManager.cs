@@ -83,7 +83,7 @@ namespace LorneZo.Configuration
                                    m_alphaDates);
                     LoadList(loader,
 								   "alphaWeeks",
-								   "alphaWeek",
+								   "alphaDayOfYear", // the item name AlphaWeek.Save writes
 								   typeof(AlphaWeek),
                                    m_alphaWeeks);
                     LoadList(loader,
@@ -147,7 +147,7 @@ namespace LorneZo.Configuration
         /// <param name="alphaCodes">The alpha codes.</param>
         public void LoadList(Serializer serializer, string collectionName, string individualName, Type type, List<IAlphaCode> alphaCodes)
         {
-            List<ISerializer> list = serializer.ReadCollection(collectionName, individualName, type);
+            List<ISerializer> list = new List<ISerializer>((ISerializer[])serializer.ReadCollection(collectionName, individualName, type).ToArray(typeof(ISerializer)));
 
             foreach (IAlphaCode item in list)
             {

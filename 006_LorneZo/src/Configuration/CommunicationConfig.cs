@@ -1,4 +1,4 @@
-using V4Communications.V4Messages;
+using static V4Communications.V4Messages;
 using Brarimex.Utilities;
 
 namespace LorneZo.Configuration
@@ -209,13 +209,13 @@ namespace LorneZo.Configuration
 
                         serializer.BeginSection(protocolSectionName);
 
-                        // A missing or unrecognised type falls back to V4_INVALID. No object is
+                        // A missing or unrecognised type falls back to UNDEFINED. No object is
                         // created then, so this slot keeps its current entry.
-                        ProtocolCfg.V4ProtocolEnum selectedProtocol = (ProtocolCfg.V4ProtocolEnum)serializer.Read("type",   ProtocolCfg.V4ProtocolEnum.V4_INVALID, typeof(ProtocolCfg.V4ProtocolEnum));
+                        ProtocolCfg.V4ProtocolEnum selectedProtocol = (ProtocolCfg.V4ProtocolEnum)serializer.Read("type",   ProtocolCfg.V4ProtocolEnum.UNDEFINED, typeof(ProtocolCfg.V4ProtocolEnum));
                         ProtocolCfg protocol = null;
                         switch (selectedProtocol)
                         {
-                            case ProtocolCfg.V4ProtocolEnum.V4_RAW:
+                            case ProtocolCfg.V4ProtocolEnum.RAW:
                                 protocol = new RawProtocolCfg();
                                 break;
                             case ProtocolCfg.V4ProtocolEnum.V4_BINARY:

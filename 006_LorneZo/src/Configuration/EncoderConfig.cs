@@ -73,6 +73,17 @@ namespace LorneZo.Configuration
             
         }
 
+        /// <summary>
+        /// Encoder input numbers sent to the print controller: the daisy-chain link and the second
+        /// sensor (6, the gap in AInput).
+        /// </summary>
+        public enum EncoderInput
+        {
+            DaisyChain = 5,
+
+            Sensor2 = 6,
+        }
+
         #endregion Enums
 
         int m_dpi;

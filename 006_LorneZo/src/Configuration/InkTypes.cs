@@ -7,6 +7,7 @@ using System.Xml;
 using System.IO;
 
 using Brarimex.Utilities;
+using FenleZo.Database;
 
 namespace LorneZo.Configuration
 {

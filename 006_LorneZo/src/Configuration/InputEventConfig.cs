@@ -57,7 +57,8 @@ namespace LorneZo.Configuration
             ClearErrorAndWarningFlags = 9,
             TransitionToAutoSensorMode = 10,
             EnableTransitionToConfiguredSensorMode = 11,
-            TransitionToConfiguredSensorMode = 12
+            TransitionToConfiguredSensorMode = 12,
+            ShutDownSystem = 13
         };
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace LorneZo.Configuration {
             m_communicationConfig = new CommunicationConfig();
             m_ioEventsConfig = new IOEventsConfig();
             m_penIds = new PenIds();
-            m_hardwareType = JetEngineHardwareType.Gen_II;
+            m_hardwareType = JetEngineHardwareType.V4Hardware;
             m_jetEngineTypeEx = (JetHardware)JetHW.Unknown;
 
             Encoder = new EncoderConfig();
@@ -207,8 +207,8 @@ namespace LorneZo.Configuration {
             m_enableBulkInkEmptyAlarm = serializer.Read("enableBulkInkEmptyAlarm", false);
             m_enableCommandLogging = serializer.Read("enableCommandLogging", false);
             // Enum.Parse is case-sensitive here, so a stored name that does not match a
-            // JetEngineHardwareType member throws instead of falling back to Gen_II.
-            m_hardwareType = (JetEngineHardwareType)Enum.Parse(typeof(JetEngineHardwareType), serializer.Read("hardwareType", JetEngineHardwareType.Gen_II.ToString()), false);
+            // JetEngineHardwareType member throws instead of falling back to V4Hardware.
+            m_hardwareType = (JetEngineHardwareType)Enum.Parse(typeof(JetEngineHardwareType), serializer.Read("hardwareType", JetEngineHardwareType.V4Hardware.ToString()), false);
             m_ioConfig.Load(serializer);
             m_jetEngineTypeEx = (JetHardware)(JetHW)serializer.Read("jetEngineTypeEx", JetHW.Unknown, typeof(JetHW));
             m_communicationConfig.Load(serializer);
@@ -378,7 +378,7 @@ namespace LorneZo.Configuration {
                 } else {
                     ilc = false; // normal image order
                 }
-                if (m_lineConfig.DefaultPenMounting == PenMounting.Downward) {
+                if (m_lineConfig.DefaultPenMounting == PenDirection.Down) {
                     // toggle because printing through pen mount
                     ilc = !ilc;
                 }

@@ -254,13 +254,13 @@ namespace LorneZo.Configuration
         }
 
         /// <summary>
-        /// The AC engine type has no default stall. Every other engine type gets OEM Plastic.
+        /// The Unknown engine type has no default stall. Every other engine type gets OEM Plastic.
         /// </summary>
         internal PenStallIDs GetDefaultID(V4Communications.JetEngineHardwareType jetEngineHardwareType)
         {
             switch (jetEngineHardwareType)
             {
-                case V4Communications.JetEngineHardwareType.AC:
+                case V4Communications.JetEngineHardwareType.Unknown:
                     return PenStallIDs.Unknown;
                 default:
                     return PenStallIDs.HP_OEM_Plastic;

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms;
+using FenleZo.UI.CE;
+
+namespace LorneZo.Tests
+{
+    /// <summary>
+    /// Closes every modal CustomMessageBox that opens while it lives, on whatever thread shows it,
+    /// so a test never blocks on one. A background timer looks at the open forms every 50 ms and
+    /// closes each box through its own thread (BeginInvoke), recording its message text.
+    /// Use: <c>var texts = ModalBoxes.Run(() => ...);</c> or
+    /// <c>using (var boxes = new ModalBoxes()) { ...; boxes.Messages ... }</c>.
+    /// </summary>
+    public sealed class ModalBoxes : IDisposable
+    {
+        private readonly List<string> m_messages = new List<string>();
+        private readonly HashSet<Form> m_closing = new HashSet<Form>();
+        private readonly System.Threading.Timer m_timer;
+
+        public ModalBoxes()
+        {
+            m_timer = new System.Threading.Timer(Tick, null, 50, 50);
+        }
+
+        /// <summary>
+        /// Message texts of the boxes closed so far, in the order they were closed.
+        /// </summary>
+        public List<string> Messages
+        {
+            get { lock (m_messages) { return new List<string>(m_messages); } }
+        }
+
+        /// <summary>
+        /// Runs the action on the calling thread and returns the texts of the boxes it showed.
+        /// </summary>
+        public static List<string> Run(Action action)
+        {
+            using (ModalBoxes boxes = new ModalBoxes())
+            {
+                action();
+                return boxes.Messages;
+            }
+        }
+
+        public void Dispose()
+        {
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                m_timer.Dispose(done);
+                done.WaitOne(1000);
+            }
+        }
+
+        private void Tick(object state)
+        {
+            List<Form> forms = new List<Form>();
+            try
+            {
+                foreach (Form form in Application.OpenForms)
+                    forms.Add(form);
+            }
+            catch (InvalidOperationException)
+            {
+                return; // the list changed under us: look again at the next tick
+            }
+
+            foreach (Form form in forms)
+            {
+                if (!(form is CustomMessageBox) || !form.IsHandleCreated || !form.Visible)
+                    continue;
+                lock (m_closing)
+                {
+                    if (!m_closing.Add(form))
+                        continue;
+                }
+                Form box = form;
+                try
+                {
+                    box.BeginInvoke((MethodInvoker)delegate
+                    {
+                        foreach (Control control in box.Controls)
+                        {
+                            if (control is TextBox)
+                                lock (m_messages) { m_messages.Add(control.Text); }
+                        }
+                        box.Close();
+                    });
+                }
+                catch (InvalidOperationException)
+                {
+                    lock (m_closing) { m_closing.Remove(box); }
+                }
+            }
+        }
+    }
+}
