@@ -57,7 +57,7 @@ namespace GarvarenHost
                 Item("Field names", () => Show(Manager.ExternalVariableManagement(m_jobFolder))),
                 Item("Voice code", () => Show(Manager.SelectVoiceCode("", "", "", "", m_jobFolder))),
                 Item("Compile field", CompileField),
-                Item("Variable control", () => m_variableControl.Initialize(Manager, (VariableType)0xff, m_field.Text, m_jobFolder)));
+                Item("Variable control value", () => Show(m_variableControl.GetVariableStringWithGuid())));
             Menu(menu, "Databases", Item("Select embedded database", () => Show(Manager.SelectEmbeddedDatabase())),
                 Item("Manage embedded databases", () => Manager.ManageEmbeddedDatabases()),
                 Item("Verify embedded database", () => Show(Manager.VerifyEmbeddedDatabase(m_field.Text))),
@@ -77,6 +77,7 @@ namespace GarvarenHost
         {
             Manager.Initialize(this, 0);
             Manager.CreateView((int)SetupPanel.Handle);
+            m_variableControl.Initialize(Manager, VariableType.Alphanumeric | VariableType.Integer | VariableType.Real, "", "");
             Manager.PreviewDBConnectEvent += (success, text) => Show(success + " " + text);
         }
 

@@ -424,11 +424,16 @@ namespace LorneZo.DynamicData
                     byte[] receivedSoFar = new byte[m_readBufferPos];
                     Array.Copy(m_readBuffer, 0, receivedSoFar, 0, m_readBufferPos);
 
+                    // reset the state machine before parsing, so a frame that fails to parse
+                    // does not stay in front of the next one
+                    m_readingHeader = true;
+                    m_readBufferPos = 0;
+
                     // read the command
                     IddCommand cmd = null;
                     // The result is ignored; only a non-null command moves on, and an unparsable
                     // frame is dropped.
-                    Results readSuccess = ddCommandFactory.ReadBytes(receivedSoFar, out cmd);
+                    ddCommandFactory.ReadBytes(receivedSoFar, out cmd);
 
                     if (cmd != null)
                     {
@@ -438,10 +443,6 @@ namespace LorneZo.DynamicData
                         // log it & fire event
                         OnReceivedMessage(cmd);
                     }
-
-                    // reset the state machine
-                    m_readingHeader = true;
-                    m_readBufferPos = 0;
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Brarimex.Messaging;
-using Brarimex.Net;
 using System.Net.Sockets;
 using Brarimex.Utilities;
 using LorneZo.Configuration;

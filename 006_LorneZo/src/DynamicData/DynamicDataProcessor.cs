@@ -209,33 +209,33 @@ namespace LorneZo.DynamicData
                         {
                             try
                             {
-                                switch (ev.Message.MessageID)
+                                switch ((ddCommand)ev.Message.MessageID)
                                 {
-                                    case ddMessageID.GetSystemStatus:
+                                    case ddCommand.GetSystemStatus:
                                         ProcessDD_GetSystemStatus(lineIndex, ev);
                                         break;
 
-                                    case ddMessageID.ExecutePurge:
+                                    case ddCommand.ExecutePurge:
                                         ProcessDD_ExecutePurge(lineIndex, ev);
                                         break;
 
-                                    case ddMessageID.ClearPrintSystem:
+                                    case ddCommand.ClearPrintSystem:
                                         ProcessDD_ClearPrintSystem(lineIndex);
                                         break;
 
-                                    case ddMessageID.PrintDynamicData:
+                                    case ddCommand.PrintDynamicData:
                                         ProcessDD_PrintDynamicData(lineIndex, ev);
                                         break;
 
-                                    case ddMessageID.StopJob:
+                                    case ddCommand.StopJob:
                                         ProcessDD_StopJob(lineIndex, ev);
                                         break;
 
-                                    case ddMessageID.StartJob:
+                                    case ddCommand.StartJob:
                                         ProcessDD_StartJob(lineIndex, ev);
                                         break;
 
-                                    case ddMessageID.InitializeStaticRecordData:
+                                    case ddCommand.InitializeStaticRecordData:
                                         ProcessDD_InitializeStaticRecordData(lineIndex, ev);
                                         break;
                                 }
@@ -711,7 +711,7 @@ namespace LorneZo.DynamicData
 
         private static void SendCommand(IddCommand msg, int lineNumber)
         {
-            List<ddSocketClient> clients = ddSocketManager.Current.SocketServers[lineNumber - 1].GetConnections();
+            List<ddSocketClient> clients = ddSocketManager.Current.SocketServers[lineNumber - 1].GetConnections().OfType<ddSocketClient>().ToList();
             foreach (ddSocketClient client in clients)
             {
                 Logger.AddLog(LogType.Debug, LogName, "Sending {0} to {1}:{2} ethernet connection. LineNumber:{3}.", msg.Name, client.ServerIpAddress, client.ServerPortNumber, lineNumber);

@@ -18,31 +18,31 @@ namespace LorneZo.DynamicData
 
             switch((ddCommand)cmdType)
             {
-                case 		ddCommand.Command_Acknowledge:
+                case 		ddCommand.Acknowledge:
                     cmd = new CommandAcknowledge();
                     break;
                 case ddCommand.KeepAlive:
                     cmd = new ddKeepAliveCmd();
                     break;
-                case 		ddCommand.Get_System_Status:
+                case 		ddCommand.GetSystemStatus:
                     cmd = new GetSystemStatus();
                     break;
-                case 		ddCommand.Clear_Print_System:
+                case 		ddCommand.ClearPrintSystem:
                     cmd = new ClearPrintSystem();
                     break;
-                case 		ddCommand.Data_Acknowledge:
+                case 		ddCommand.DataAcknowledge:
                     cmd = new DataAcknowledge();
                     break;
-                case 		ddCommand.Execute_Purge:
+                case 		ddCommand.ExecutePurge:
                     cmd = new ExecutePurge();
                     break;
-                case 		ddCommand.Imager_Error:
+                case 		ddCommand.ImagerError:
                     cmd = new ImagerError();
                     break;
-                case 		ddCommand.Imager_Warning:
+                case 		ddCommand.ImagerWarning:
                     cmd = new ImagerWarning();
                     break;
-                case 		ddCommand.Page_Printed:
+                case 		ddCommand.PagePrinted:
                     cmd = new PagePrinted();
                     break;
                 case 		ddCommand.StartJob:
@@ -51,16 +51,16 @@ namespace LorneZo.DynamicData
                 case 		ddCommand.StopJob:
                     cmd = new StopJob();
                     break;
-                case 		ddCommand.System_Not_Ready:
+                case 		ddCommand.SystemNotReady:
                     cmd = new SystemNotReady();
                     break;
-                case 		ddCommand.System_Ready:
+                case 		ddCommand.SystemReady:
                     cmd = new SystemReady();
                     break;
-                case 		ddCommand.Purge_Cycle_Completed:
+                case 		ddCommand.PurgeCycleCompleted:
                     cmd = new PurgeCycleCompleted();
                     break;
-                case 		ddCommand.Initialize_Static_Record_Data:
+                case 		ddCommand.InitializeStaticRecordData:
                     cmd = new InitializeStaticRecordData();
                     break;
                 case ddCommand.PrintDynamicData:

@@ -276,7 +276,7 @@ namespace LorneZo.DynamicData
             IddCommand responseMsg = null;
             // Success means an Ack arrived within the timeout. The Ack message itself is
             // discarded.
-            if (_client.SendMessageAndGetResponse(msg, (byte)ddCommand.Ack, timeout, ref responseMsg))
+            if (_client.SendMessageAndGetResponse(msg, (byte)ddCommand.Acknowledge, timeout, ref responseMsg))
                 success = true;
             return success;
         }

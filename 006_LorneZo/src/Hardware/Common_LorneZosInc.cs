@@ -2,24 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using V4Communications;
-using LorneZo.Communications;
 using LorneZo.Hardware;
 using LorneZo.Jobs;
 using LorneZo.Utilities;
 using System.Drawing;
-using LorneZo.Hardware.TIPSEncoders;
-using LorneZo.Hardware.LinePrinter.Xaar;
-using LorneZo.Databases;
-using LorneZo.Maintenance;
 using System.Collections;
 using System.Windows.Forms;
 using Brarimex;
-using V4Communications.V4Messages;
+using static V4Communications.V4Messages;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Xml.Xsl;
-using System.ServiceProcess;
-using V4Communications.Printer;
 using Garvaren.Interface;
 
 

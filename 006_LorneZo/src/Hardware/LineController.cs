@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using FenleZo.Parsing;
 using FenleZo.UI.CE;
 using Brarimex.IO;
 using Brarimex.Messaging;
@@ -96,9 +95,17 @@ namespace LorneZo.Hardware
 			EventManager.Subscribe(m_configuration.Guid, typeof(PrintingStoppedEvent), m_configuration.Guid, OnPrintingStopped);
 			EventManager.Subscribe(Guid.Empty, typeof(LineConfigChangedEvent), m_configuration.Guid, OnLineConfigurationChangedEvent);
 			EventManager.Subscribe(Guid.Empty, typeof(DirConfigChangedEvent), m_configuration.Guid, OnDirConfigChanged);
+			// Start/stop requests from I/O, dynamic data, auto-load and remote XML jobs.
+			EventManager.Subscribe(m_configuration.Guid, typeof(IO_StartJobEvent), m_configuration.Guid, OnIOStartJob);
+			EventManager.Subscribe(m_configuration.Guid, typeof(IO_StopJobEvent), m_configuration.Guid, e => StopCurrentJob());
+			EventManager.Subscribe(m_configuration.Guid, typeof(AutoLoad_StopJobEvent), m_configuration.Guid, e => StopCurrentJob());
+			EventManager.Subscribe(m_configuration.Guid, typeof(IO_ClearSystemErrorsAndWarningsEvent), m_configuration.Guid, e => ErrorManager.Current.ClearSystemErrorsAndWarnings(m_configuration.Guid));
+			EventManager.Subscribe(m_configuration.Guid, typeof(AutoLoadJobEvent), m_configuration.Guid, OnAutoLoadJob);
+			EventManager.Subscribe(Guid.Empty, typeof(StartRemoteXMLJobEvent), m_configuration.Guid, e => { if (((StartRemoteXMLJobEvent)e).LineNumber == m_configuration.LineNumber) StartJob(new StartJobParams { QuietMode = true }); });
 			m_lineMonitor.Startup();
 			foreach (PrintController printController in m_printControllers)
 			{
+				EventManager.Subscribe(printController.Configuration.Guid, typeof(PrintController.FirmwareUpgradeEvent), m_configuration.Guid, e => ((PrintController.FirmwareUpgradeEvent)e).PrintController.UpdateFirmwareIfRequired());
 				printController.Startup();
 			}
 			// This is fired after every controller has started, so listeners see the full set of
@@ -159,6 +166,34 @@ namespace LorneZo.Hardware
 			}
 			AutoLoadJobOnStartup = false;
 			return false;
+		}
+
+		private void OnIOStartJob(object eventData)
+		{
+			IO_StartJobEvent startEvent = (IO_StartJobEvent)eventData;
+			if (!string.IsNullOrEmpty(startEvent.JobName) && startEvent.JobName != m_currentJob.JobName)
+			{
+				JobFileInfo jobFileInfo = JobFileInfo.GetAllJobs().Find(job => job.JobName == startEvent.JobName);
+				if (jobFileInfo != null)
+				{
+					LoadJob(jobFileInfo, true);
+				}
+			}
+			if (!StartJob(new StartJobParams { Sender = startEvent.Sender, DynamicDataMode = startEvent.Sender != null }) && startEvent.Sender != null)
+			{
+				startEvent.Sender.SendMessageBack(TipsController.Current.LineControllers.IndexOf(this), false, Utilities.ErrorType.Warning, ErrorAndWarningCodes.UNABLE_RUN_JOB, "");
+			}
+			startEvent.Handled = true;
+		}
+
+		private void OnAutoLoadJob(object eventData)
+		{
+			AutoLoadJobEvent autoLoadEvent = (AutoLoadJobEvent)eventData;
+			if (autoLoadEvent.JobFileInfo != null && LoadJob(autoLoadEvent.JobFileInfo, true) && autoLoadEvent.AutoStartPrint)
+			{
+				StartJob(new StartJobParams());
+			}
+			autoLoadEvent.Handled = true;
 		}
 
 		private void DisplayJobNotes(string jobFolder)
@@ -490,10 +525,10 @@ namespace LorneZo.Hardware
 					bool flag = false;
 					// One first try is made, followed by up to three retries with the timeout
 					// doubled each time: 10 s, then 20, 40 and 80 s. Only the last retry passes
-					// bClear true.
+					// throwException true.
 					int num = 3;
 					int num2 = 10000;
-					flag = printController.RetrieveEmbeddedDatabase(text, num2, bClear: false);
+					flag = printController.RetrieveEmbeddedDatabase(text, num2, throwException: false);
 					while (!flag && num-- > 0)
 					{
 						Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Retrieving embedded database timed out - retrying.");

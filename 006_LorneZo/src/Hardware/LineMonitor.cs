@@ -8,7 +8,6 @@ using Brarimex.Messaging;
 using LorneZo.Configuration;
 using LorneZo.Jobs;
 using LorneZo.Utilities;
-using LorneZo.IO;
 using LorneZo.DynamicData;
 
 namespace LorneZo.Hardware
@@ -94,6 +93,7 @@ namespace LorneZo.Hardware
             EventManager.Subscribe(m_line.Configuration.Guid, typeof(ErrorAcknowledgedEvent), this, OnErrorAcknowledged);
 
             m_productionLog.Load(ProductionLogFilePath);
+            if (File.Exists(OperationsLogFilePath)) m_operationsLog.Load(OperationsLogFilePath);
             m_needToCalculatePageSyncDelta = true;
 
             LoadLineCounter();
@@ -287,7 +287,7 @@ namespace LorneZo.Hardware
                                 m_currentStatus.PagesPrinted, m_currentStatus.MaxPagesPrinted));
                             if(!m_line.Configuration.DisableCounterMismatchWarning)
                             {
-                                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent((int)ErrorList.PrintCounterMisMatch, ErrorType.Error,
+                                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.COMPLETED_COUNT_MISMATCH_ERROR, ErrorType.Error,
                                     m_line.Configuration.ShortName, m_line.Configuration.Guid, false));
                             }
                         }
@@ -356,7 +356,7 @@ namespace LorneZo.Hardware
                         pc.Configuration.ShortName, min, m_currentStatus.EncoderRate, max, pc.CurrentStatus.EncoderRate,  pc.CurrentStatus.EncoderMismatchCounter));
                     if (pc.CurrentStatus.EncoderMismatchCounter > 5)
                     {
-                        EventManager.FireEvent(System.Guid.Empty, new ErrorEvent((int)ErrorList.EncoderMisMatch, ErrorType.Error,pc.Configuration.ShortNameWithLine, m_line.Configuration.Guid,false));
+                        EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.ENCODER_MISMATCH_ERROR, ErrorType.Error,pc.Configuration.ShortNameWithLine, m_line.Configuration.Guid,false));
                         // The count is reset after the error fires, so a mismatch that persists
                         // fires again after each further 6 checks rather than on every update.
                         pc.CurrentStatus.EncoderMismatchCounter = 0;
@@ -412,7 +412,7 @@ namespace LorneZo.Hardware
             string jobStoppedMessage = "";
 
             // Stop the Job if any of these Errors occur
-            if (errorEvent.ErrorRecord.Code == (int)ErrorList.PrintControllerError)
+            if (errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.FIRMWARE_ERROR_CODE)
             {
                 if (errorEvent.ErrorRecord.FirmwareErrorCode == (uint)FirmwareErrorCodes.PenBufferOutOfSync ||
                     errorEvent.ErrorRecord.FirmwareErrorCode == (uint)FirmwareErrorCodes.PrintheadBufferOutOfSync)
@@ -448,7 +448,7 @@ namespace LorneZo.Hardware
                     }   
                 }
             }
-            else if (errorEvent.ErrorRecord.Code == (int)ErrorList.PageSyncError)
+            else if (errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.PAGE_SYNCHRONIZATION_ERROR)
             {
                 if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint
                     || m_currentStatus.State == ControllerState.Configuring)
@@ -457,7 +457,7 @@ namespace LorneZo.Hardware
                     jobStoppedMessage = string.Format(Properties.Resources.JobAbortMessage, Properties.Resources.ErrorPageSynchronization);
                 }
             }
-            else if(errorEvent.ErrorRecord.Code == (int)ErrorList.PrintSpeedExceeded)
+            else if(errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR)
             {
                 if(m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                 {
@@ -465,9 +465,9 @@ namespace LorneZo.Hardware
                     jobStoppedMessage = string.Format(Properties.Resources.JobAbortMessage, Properties.Resources.ErrorOverSpeed);
                 }
             }
-            else if(errorEvent.ErrorRecord.Code == (int)ErrorList.ErrorEncoderCheckFailed ||
-                    errorEvent.ErrorRecord.Code == (int)ErrorList.PenCommsError ||
-                    (errorEvent.ErrorRecord.Code == (int)ErrorList.PenNearlyEmpty && m_line.Configuration.GlobalPenConfig.InkTracking.MonitorInkOnCartridgeEmpty))
+            else if(errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.ENCODER_CHECK_FAILED_ERROR ||
+                    errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.PEN_DRIVER_ERROR ||
+                    (errorEvent.ErrorRecord.Code == ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR && m_line.Configuration.GlobalPenConfig.InkTracking.MonitorInkOnCartridgeEmpty))
             {
                 if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                 {
@@ -600,7 +600,7 @@ namespace LorneZo.Hardware
                         EventManager.Subscribe(pc.Configuration.Guid, typeof(PrintController.PagePrintedEvent), this, OnPrintControllerPagePrinted);
                     }
                 }
-                    EventManager.FireEvent(System.Guid.Empty, new ErrorEvent((int)ErrorList.PrintSpeedExceeded, ErrorType.Error,
+                    EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR, ErrorType.Error,
                         m_line.Configuration.ShortName, m_line.Configuration.Guid, true));
                 
             }
@@ -731,7 +731,7 @@ namespace LorneZo.Hardware
                         {
                             pc.PrintMonitor.DumpQ();
                         });
-                    EventManager.FireEvent(System.Guid.Empty, new ErrorEvent((int)ErrorList.PageSyncError, ErrorType.Error,
+                    EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PAGE_SYNCHRONIZATION_ERROR, ErrorType.Error,
                         m_line.Configuration.ShortName, m_line.Configuration.Guid, false));
                     return;
                 }
@@ -748,7 +748,7 @@ namespace LorneZo.Hardware
             if (freq > OemSettings.Current.MaxEncoderSpeedAllowed)
             {
                 EventManager.FireEvent(System.Guid.Empty, new 
-                    ErrorEvent((int)ErrorList.PrintSpeedExceeded, ErrorType.Error, m_line.Configuration.ShortName, m_line.Configuration.Guid,false));
+                    ErrorEvent(ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR, ErrorType.Error, m_line.Configuration.ShortName, m_line.Configuration.Guid,false));
 
                 Logger.AddLog(LogType.Error, m_line.Configuration.ShortName,
                     String.Format("{0}. Current Speed: {1:0.000} KHz, Max Allowed: {2:0.000}", Properties.Resources.ErrorOverSpeed,

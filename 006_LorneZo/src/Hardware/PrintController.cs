@@ -11,16 +11,18 @@ using System.Net.NetworkInformation;
 using IPAddress = System.Net.IPAddress;
 using Dns = System.Net.Dns;
 
-using Brarimex.Events;
 using Brarimex.IO;
 using Brarimex.Messaging;
-using Brarimex.Test;
 using Brarimex.Threading;
-using Brarimex.UI.CE;
 using Brarimex.Utilities;
 using FenleZo.UI.CE;
 using V4Communications;
-using V4Communications.V4Messages;
+using static V4Communications.V4Messages;
+using ImagerStatus = V4Communications.ImagerStatus;
+using EncoderConfig = LorneZo.Configuration.EncoderConfig;
+using SensorConfig = LorneZo.Configuration.SensorConfig;
+using InputEventConfig = LorneZo.Configuration.InputEventConfig;
+using OutputEventConfig = LorneZo.Configuration.OutputEventConfig;
 
 using LorneZo;
 using LorneZo.Configuration;
@@ -454,7 +456,7 @@ namespace LorneZo.Hardware
 
 			// The first status after start seeds the previous status, so the first comparison sees
 			// no change and no transition errors are raised for it.
-			if (m_previousImagerStatus.State == ImagerState.unknown)
+			if (m_previousImagerStatus.State == ImagerState.Unknown)
 			{
 				m_previousImagerStatus.CopyStatus(currEvent.Status);
 			}
@@ -465,19 +467,19 @@ namespace LorneZo.Hardware
 
 			switch (currEvent.Status.State)
 			{
-				case ImagerState.idle:
+				case ImagerState.Idle:
 					newStatus.State = ControllerState.Idle;
 					break;
 
-				case ImagerState.readyToPrint:
+				case ImagerState.ReadyToPrint:
 					newStatus.State = ControllerState.ReadyToPrint;
 					break;
 
-				case ImagerState.printing:
+				case ImagerState.Printing:
 					newStatus.State = ControllerState.Printing;
 					break;
 
-				case ImagerState.error:
+				case ImagerState.Error:
 					newStatus.State = ControllerState.Error;
 					break;
 			}
@@ -690,7 +692,7 @@ namespace LorneZo.Hardware
 				// Local ink thresholds can only set the low or empty flags, never clear them. They
 				// are applied only while not printing, with a passing pen test and ink tracking
 				// on.
-				if ((newImagerStatus.State != ImagerState.printing) && (newPenStatus.TestStatusOK) && (inkTracking.Enable))
+				if ((newImagerStatus.State != ImagerState.Printing) && (newPenStatus.TestStatusOK) && (inkTracking.Enable))
 				{
 					ulong warningLimit = inkTracking.GetWarningThresholdInPixels(penConfig.InkSupplyType);
 					ulong errorLimit = inkTracking.GetErrorThresholdInPixels(penConfig.InkSupplyType);
@@ -1029,12 +1031,12 @@ namespace LorneZo.Hardware
 				{
 					for (int i = 0; i < imagerConfigTips.inputEvtCfgs[listIndex].low_high_action.Length; i++)
 					{
-						imagerConfigTips.inputEvtCfgs[listIndex].low_high_action[i] = (byte)InputEventConfig.InputAction.DoNothing;
+						imagerConfigTips.inputEvtCfgs[listIndex].low_high_action[i] = (byte)InputEventConfig.InputAction.NoAction;
 					}
 
 					for (int i = 0; i < imagerConfigTips.inputEvtCfgs[listIndex].high_low_action.Length; i++)
 					{
-						imagerConfigTips.inputEvtCfgs[listIndex].high_low_action[i] = (byte)InputEventConfig.InputAction.DoNothing;
+						imagerConfigTips.inputEvtCfgs[listIndex].high_low_action[i] = (byte)InputEventConfig.InputAction.NoAction;
 					}
 				}
 			}
@@ -1077,7 +1079,7 @@ namespace LorneZo.Hardware
 				}
 				else
 				{
-					imagerConfigTips.outputEvtCfgs[outputEventConfig.OutputIndex].output_event = (byte)OutputEventConfig.OutputAction.DoNothing;
+					imagerConfigTips.outputEvtCfgs[outputEventConfig.OutputIndex].output_event = (byte)OutputEventConfig.OutputAction.NoAction;
 				}
 			}
 		}
@@ -1366,7 +1368,7 @@ namespace LorneZo.Hardware
                             if (m_currentStatus.State != ControllerState.UpdatingFW && m_configuration.EnableCommandLogging)
                             {
                                 // Enable logging to the console and flash memory.
-                                m_imager.SendLoggingRequest(ImagerLogLevels.ConsoleAndFlashMemory, ImagerLogLevels.None);
+                                m_imager.SendLoggingRequest(ImagerLogLevels.All, ImagerLogLevels.None);
                             }
 
                             EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(2004, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
@@ -1399,12 +1401,12 @@ namespace LorneZo.Hardware
 				if (m_configuration.EnableCommandLogging)
 				{
 					// Enable logging to the console and flash memory.
-					m_imager.SendLoggingRequest(ImagerLogLevels.ConsoleAndFlashMemory, ImagerLogLevels.None);
+					m_imager.SendLoggingRequest(ImagerLogLevels.All, ImagerLogLevels.None);
 				}
 				else
 				{
 					// Disable logging
-					m_imager.SendLoggingRequest(ImagerLogLevels.Console, ImagerLogLevels.None);
+					m_imager.SendLoggingRequest(ImagerLogLevels.ErrorMessages, ImagerLogLevels.None);
 				}
 
 				SendHardwareConfiguration(false);
@@ -1630,7 +1632,7 @@ namespace LorneZo.Hardware
 							break;
 
 						case PenLetter.B:
-							if (m_configuration.LineConfig.DefaultPenMounting == DefaultPenMounting.RowAB_RowCD)
+							if (m_configuration.LineConfig.DefaultPenMounting == PenDirection.RowAB_RowCD)
 							{
 								firstImagePixels.Add(penLetter, (uint)(resolutionMultiplier * kFirstImagePixels[3]));
 							}
@@ -1641,7 +1643,7 @@ namespace LorneZo.Hardware
 							break;
 
 						case PenLetter.C:
-							if (m_configuration.LineConfig.DefaultPenMounting == DefaultPenMounting.RowAB_RowCD)
+							if (m_configuration.LineConfig.DefaultPenMounting == PenDirection.RowAB_RowCD)
 							{
 								firstImagePixels.Add(penLetter, (uint)(resolutionMultiplier * kFirstImagePixels[1]));
 							}
@@ -2079,12 +2081,12 @@ namespace LorneZo.Hardware
 				if (m_configuration.EnableCommandLogging)
 				{
 					// Enable logging to the console and flash memory.
-					m_imager.SendLoggingRequest(ImagerLogLevels.ConsoleAndFlashMemory, ImagerLogLevels.None);
+					m_imager.SendLoggingRequest(ImagerLogLevels.All, ImagerLogLevels.None);
 				}
 				else
 				{
 					// Disable logging
-					m_imager.SendLoggingRequest(ImagerLogLevels.Console, ImagerLogLevels.None);
+					m_imager.SendLoggingRequest(ImagerLogLevels.ErrorMessages, ImagerLogLevels.None);
 				}
 			}
 		}

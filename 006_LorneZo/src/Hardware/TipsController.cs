@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Brarimex.Discovery;
-using Brarimex.Discovery.DiscoveryMessages;
+using static Brarimex.Discovery.DiscoveryMessages;
 using Brarimex.IO;
 using Brarimex.Messaging;
 using Brarimex.Utilities;

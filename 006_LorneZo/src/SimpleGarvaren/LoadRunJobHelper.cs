@@ -1,11 +1,24 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using Brarimex.Messaging;
+using LorneZo.Hardware;
+using LorneZo.Jobs;
+using LorneZo.Utilities;
 
 namespace LorneZo.SimpleGarvaren
 {
 	public static class LoadRunJobHelper
 	{
+		/// <summary>
+		/// The file being received for each line number.
+		/// </summary>
+		private static Dictionary<int, SendLoadRunJobCmd> _receivedFiles = new Dictionary<int, SendLoadRunJobCmd>();
+		/// <summary>
+		/// Line numbers whose job lost a file; the job is not loaded when its last segment comes.
+		/// </summary>
+		private static List<int> _failedJobs = new List<int>();
+
 		#region Methods
 
 		public static List<SendLoadRunJobCmd> CreateCommands(int lineNumber, bool autoStartPrint, string jobPath, string staticData, int maxBufferSize)
@@ -87,6 +100,114 @@ namespace LorneZo.SimpleGarvaren
 		public static SendLoadRunJobCmd CreateSimple(int lineNumber, string jobName, string staticData)
 		{
 			return new SendLoadRunJobCmd() { LineNumber = lineNumber, JobName = jobName, JobComplete = true, FileComplete = true, StaticData = staticData };
+		}
+
+		/// <summary>
+		/// Receive side of CreateCommands, for a command whose line number is in range: puts each
+		/// file together from its segments and writes it into the job's OnBoard RIP folder; the
+		/// job's last segment (or a file-less CreateSimple command) loads the job with its static
+		/// data and, if asked, starts it. The Result goes back once the job is complete or a step
+		/// fails.
+		/// </summary>
+		public static void ReceiveCommand(SendLoadRunJobCmd cmd, IGarvarenProxy proxy)
+		{
+			int errorCode = 0;
+			string errorText = cmd.JobName;
+			SendLoadRunJobCmd file = null;
+
+			if (!string.IsNullOrEmpty(cmd.FileName))
+			{
+				errorText = cmd.FileName;
+				lock (_receivedFiles)
+				{
+					if (cmd.IsBOF())
+					{
+						file = cmd.Clone() as SendLoadRunJobCmd;
+						_receivedFiles[cmd.LineNumber] = file;
+					}
+					else if (_receivedFiles.TryGetValue(cmd.LineNumber, out file))
+					{
+						try
+						{
+							file.Merge(cmd);
+						}
+						catch (InvalidOperationException)
+						{
+							errorCode = ErrorAndWarningCodes.MISSING_JOBSEGMENT_ERROR;
+						}
+					}
+					else
+					{
+						errorCode = ErrorAndWarningCodes.MISSING_JOBSEGMENT_ERROR;
+					}
+					if (errorCode != 0 || cmd.FileComplete)
+					{
+						_receivedFiles.Remove(cmd.LineNumber);
+					}
+				}
+			}
+
+			string jobsPath, searchPattern, label;
+			JobFileInfo jobInfo = new JobFileInfo(JobFileInfo.JobLocation.TipsInternal, JobFileInfo.JobType.OnBoardRIP);
+			jobInfo.GetJobLocationInfo(out jobsPath, out searchPattern, out label);
+			jobInfo.JobName = cmd.JobName;
+			jobInfo.JobPath = jobsPath + cmd.JobName;
+
+			if (errorCode == 0 && file != null && cmd.FileComplete)
+			{
+				file.Expand();
+				if (!file.ValidateFileData())
+				{
+					errorCode = ErrorAndWarningCodes.E_DIR_CMD_CRC_ERROR;
+				}
+				else
+				{
+					Directory.CreateDirectory(jobInfo.JobPath);
+					File.WriteAllBytes(Path.Combine(jobInfo.JobPath, file.FileName), file.FileData);
+				}
+			}
+
+			bool jobFailed;
+			lock (_failedJobs)
+			{
+				jobFailed = _failedJobs.Contains(cmd.LineNumber);
+				if (errorCode != 0 && !jobFailed)
+					_failedJobs.Add(cmd.LineNumber);
+				if (cmd.JobComplete)
+					_failedJobs.Remove(cmd.LineNumber);
+			}
+
+			if (errorCode == 0 && !jobFailed && cmd.JobComplete)
+			{
+				Dictionary<string, string> staticData;
+				if (!StaticDataHelper.TryParse(cmd.StaticData, out staticData))
+				{
+					errorCode = ErrorAndWarningCodes.INVALID_STATICDATA_ERROR;
+				}
+				else
+				{
+					jobInfo.RemoteVariables = staticData;
+					jobInfo.SetRemoteVariablesXML(cmd.StaticData);
+					if (!TipsController.Current.LineControllers[cmd.LineNumber - 1].LoadJob(jobInfo, true))
+					{
+						errorCode = ErrorAndWarningCodes.E_LOAD_REMOTE_JOB_ERROR;
+					}
+					else
+					{
+						if (cmd.AutoStartPrint)
+						{
+							EventManager.FireEvent(Guid.Empty, new StartRemoteXMLJobEvent() { LineNumber = cmd.LineNumber, JobName = cmd.JobName });
+						}
+						proxy.SendMessage(cmd.Source, new ResultCmd(true, ErrorType.Unknown, 0, "SendLoadRunJob"));
+					}
+				}
+			}
+
+			// Only the first failure of a job is reported.
+			if (errorCode != 0 && !jobFailed)
+			{
+				proxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Error, errorCode, " " + errorText));
+			}
 		}
 		#endregion
 	}

@@ -898,7 +898,7 @@ namespace LorneZo.SimpleGarvaren
             // Code 0 uses the text alone.
             if (code != 0)
             {
-                Text = ErrorAndWarningCodes.GetDescription(code) + text;
+                Text = ErrorAndWarningCodes.GetDescription(code, 0) + text;
             }
             else
             {

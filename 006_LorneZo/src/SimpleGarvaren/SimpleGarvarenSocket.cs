@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading;
 using Brarimex.Communications;
-using Brarimex.Diagnostics;
 using Brarimex.Messaging;
 
 namespace LorneZo.SimpleGarvaren
@@ -222,7 +221,7 @@ namespace LorneZo.SimpleGarvaren
 			bool status = false;
 			// The response id is narrowed to a byte, so only the low eight bits of its value are
 			// matched. The wait is 10000 ms, which is 10 seconds.
-			if (_client.SendMessageAndGetResponse(msg, (byte)responseId, 10000, out responseMsg))
+			if (_client.SendMessageAndGetResponse(msg, (byte)responseId, 10000, ref responseMsg))
 			{
 				status = true;
 			}
@@ -243,7 +242,7 @@ namespace LorneZo.SimpleGarvaren
 			ISimpleGarvarenCommand responseMessage = null;
 			// Success only means an ACK arrived within the timeout; the ACK message itself is
 			// dropped.
-			if (_client.SendMessageAndGetResponse(msg, (byte)SimpleGarvarenCommand.ACK, timeout, out responseMessage))
+			if (_client.SendMessageAndGetResponse(msg, (byte)SimpleGarvarenCommand.Ack, timeout, ref responseMessage))
 				status = true;
 			return status;
 		}

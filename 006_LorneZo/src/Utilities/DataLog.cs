@@ -6,7 +6,6 @@ using LorneZo.Utilities;
 using Garvaren.Interface;
 using LorneZo.DynamicData;
 using LorneZo.SimpleGarvaren;
-using LorneZo.Datalogging;
 using Garvaren;
 using Brarimex.Messaging;
 
@@ -71,8 +70,8 @@ namespace LorneZo.Utilities
             ddEvent evt = (ddEvent)eventData;
 
             // Print data messages are skipped because of their volume.
-            if (evt.Message.MessageID != (int)ddMessageID.HOST_PRINT_DATA && 
-                evt.Message.MessageID != (int)ddMessageID.IMAGER_PRINT_DATA)
+            if (evt.Message.MessageID != (int)ddCommand.HostPrintData && 
+                evt.Message.MessageID != (int)ddCommand.ImagerPrintData)
             {
                 DataLogItem item = new DataLogItem()
                 {
@@ -83,27 +82,27 @@ namespace LorneZo.Utilities
                     Details = evt.Message.ToByteString()
                 };
 
-                if (evt.Message.MessageID == (int)ddMessageID.ERROR)
+                if (evt.Message.MessageID == (int)ddCommand.ImagerError)
                 {
                     item.LogType = Brarimex.Utilities.LogType.Exception;
                     ImagerError err = evt.Message as ImagerError;
                     item.Details = string.Format("{0} ({1})\r\n{2}", ErrorAndWarningCodes.GetDescription2(ErrorType.Error, err.ErrorCode), err.ErrorCode, item.Details);
                 }
-                else if (evt.Message.MessageID == (int)ddMessageID.WARNING)
+                else if (evt.Message.MessageID == (int)ddCommand.ImagerWarning)
                 {
                     item.LogType = Brarimex.Utilities.LogType.Warning;
                     ImagerWarning warning = evt.Message as ImagerWarning;
                     item.Details = string.Format("{0} ({1})\r\n{2}", ErrorAndWarningCodes.GetDescription2(ErrorType.Warning, warning.WarningCode), warning.WarningCode, item.Details);
                 }
 
-                if (evt.Message.MessageID == (int)ddMessageID.ERROR)
+                if (evt.Message.MessageID == (int)ddCommand.ImagerError)
                 {
                     if ((evt.Message as ImagerError).Exception != null)
                     {
                         item.Details += "\n" + (evt.Message as ImagerError).Exception.Message;
                     }
                 }
-                else if (evt.Message.MessageID == (int)ddMessageID.PRINT_DYNAMIC_DATA)
+                else if (evt.Message.MessageID == (int)ddCommand.PrintDynamicData)
                 {
                     item.Details = (evt.Message as PrintDynamicData).ToString();
                 }

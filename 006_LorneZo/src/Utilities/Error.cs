@@ -87,6 +87,14 @@ namespace LorneZo.Utilities
         public const int OUT_OF_MEMORY_ERROR = 1022;
         public const int LOCKED_CARTRIDGE_MISMATCH_ERROR = 1023;
         public const int XML_JOB_EXCEEDS_2MB = 1024;
+        public const int DynamicDataError = 1025;
+        public const int ENCODER_CHECK_FAILED_ERROR = 1026;
+
+        // Names the DynamicData and SimpleGarvaren code uses for the codes above.
+        public const int E_DIR_CMD_CRC_ERROR = CHECKSUM_ERROR;
+        public const int DD_Error = UNEXPECTED_ERROR;
+        public const int CommandNotAllowed = INCOMPATIBLE_IMAGER_STATE;
+        public const int E_OUT_OF_MEMORY = OUT_OF_MEMORY_ERROR;
 
         public const int FIRST_WARNING_CODE = 2000;
 
@@ -107,6 +115,14 @@ namespace LorneZo.Utilities
         public const int MISSING_JOBS_WARNING = 2014;
         public const int PRINTER_OFFLINE_WARNING = 2015;
         public const int PRINTER_BUSY_WARNING = 2016;
+        public const int HeadTemperatureRange = 2017;
+        public const int DvsRotationLimit = 2018;
+
+        public const int E_LOAD_REMOTE_JOB_ERROR = UNABLE_LOAD_JOB;
+        public const int E_AUTO_START_JOB_TIMED_OUT = UNABLE_RUN_JOB;
+        public const int E_LOADJOB_MISSING = MISSING_JOBS_WARNING;
+        public const int E_LOADJOB_LINE_OFFLINE = PRINTER_OFFLINE_WARNING;
+        public const int E_LOADJOB_LINE_BUSY = PRINTER_BUSY_WARNING;
 
 
         public static string GetDescription( int code, uint firmwareCode )

@@ -72,25 +72,25 @@ namespace LorneZo.Utilities
                     // the global event bus along with the sender's endpoint.
                     switch (id)
                     {
-                        case (int)DiscoveryMessageIdEnum.FlashDevice:
+                        case DiscoveryMessages.FLASH_DEVICE:
                             {
                                 DiscoveryMessages.FlashDevice message = new DiscoveryMessages.FlashDevice();
                                 message.Read(brarimexBinaryReader);
-                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent((int)DiscoveryMessageIdEnum.FlashDevice, message, remoteEndPoint));
+                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(DiscoveryMessages.FLASH_DEVICE, message, remoteEndPoint));
                             }
                             break;
-                        case (int)DiscoveryMessageIdEnum.GetLoadedJobsListRequest:
+                        case DiscoveryMessages.GET_LOADED_JOBS_LIST:
                             {
                                 DiscoveryMessages.GetLoadedJobsList message = new DiscoveryMessages.GetLoadedJobsList();
                                 message.Read(brarimexBinaryReader);
-                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent((int)DiscoveryMessageIdEnum.GetLoadedJobsListRequest, message, remoteEndPoint));
+                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(DiscoveryMessages.GET_LOADED_JOBS_LIST, message, remoteEndPoint));
                             }
                             break;
-                        case (int)DiscoveryMessageIdEnum.GetLoadedJobsListResponse:
+                        case DiscoveryMessages.GET_LOADED_JOBS_LIST_RESPONSE:
                             {
                                 DiscoveryMessages.GetLoadedJobsListResponse message = new DiscoveryMessages.GetLoadedJobsListResponse();
                                 message.Read(brarimexBinaryReader);
-                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent((int)DiscoveryMessageIdEnum.GetLoadedJobsListResponse, message, remoteEndPoint));
+                                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(DiscoveryMessages.GET_LOADED_JOBS_LIST_RESPONSE, message, remoteEndPoint));
                             }
                             break;
                     }

@@ -1,0 +1,7 @@
+namespace LorneZo.Hardware
+{
+    public enum StopMethod : byte
+    {
+        StopLegacy = 0
+    }
+}

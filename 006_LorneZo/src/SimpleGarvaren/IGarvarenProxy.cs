@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace LorneZo.SimpleGarvaren
+{
+    public interface IGarvarenProxy
+    {
+        void SendMessage(IPEndPoint endPoint, ISimpleGarvarenCommand msg);
+    }
+}

@@ -1,0 +1,7 @@
+namespace LorneZo.SimpleGarvaren
+{
+    public enum ProtocolFormat
+    {
+        Xml
+    }
+}
