@@ -179,7 +179,7 @@ namespace LorneZo.Hardware
 					LoadJob(jobFileInfo, true);
 				}
 			}
-			if (!StartJob(new StartJobParams { Sender = startEvent.Sender, DynamicDataMode = startEvent.Sender != null }) && startEvent.Sender != null)
+			if (!StartJob(new StartJobParams { Sender = startEvent.Sender, DynamicDataMode = startEvent.Sender != null, QuietMode = !startEvent.PromptUserVariables }) && startEvent.Sender != null)
 			{
 				startEvent.Sender.SendMessageBack(TipsController.Current.LineControllers.IndexOf(this), false, Utilities.ErrorType.Warning, ErrorAndWarningCodes.UNABLE_RUN_JOB, "");
 			}

@@ -828,6 +828,15 @@ namespace LorneZo.Hardware
                 {
                     garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(false, Utilities.ErrorType.Warning, 2012, lineNumber.ToString()));
                 }
+                else if (garvarenEvent.Message is StopJobCmd)
+                {
+                    m_lineControllers[lineNumber - 1].StopCurrentJob();
+                    garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(true, Utilities.ErrorType.Unknown, 0, "StopJob"));
+                }
+                else if (garvarenEvent.Message is SendLoadRunJobCmd)
+                {
+                    LoadRunJobHelper.ReceiveCommand((SendLoadRunJobCmd)garvarenEvent.Message, garvarenEvent.Proxy);
+                }
             }
 
             // Message IDs are checked in order: 25 goes to DirConfig and stops, and 32 goes to

@@ -179,15 +179,17 @@ namespace LorneZo.SimpleGarvaren
 
 			if (errorCode == 0 && !jobFailed && cmd.JobComplete)
 			{
+				// Only a file's first segment carries the static data; the joined file keeps it.
+				string staticText = (file != null) ? file.StaticData : cmd.StaticData;
 				Dictionary<string, string> staticData;
-				if (!StaticDataHelper.TryParse(cmd.StaticData, out staticData))
+				if (!StaticDataHelper.TryParse(staticText, out staticData))
 				{
 					errorCode = ErrorAndWarningCodes.INVALID_STATICDATA_ERROR;
 				}
 				else
 				{
 					jobInfo.RemoteVariables = staticData;
-					jobInfo.SetRemoteVariablesXML(cmd.StaticData);
+					jobInfo.SetRemoteVariablesXML(staticText);
 					if (!TipsController.Current.LineControllers[cmd.LineNumber - 1].LoadJob(jobInfo, true))
 					{
 						errorCode = ErrorAndWarningCodes.E_LOAD_REMOTE_JOB_ERROR;

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Brarimex.Discovery;
+using Brarimex.Messaging;
+using Brarimex.Utilities;
+using FenleZo.UI.CE;
+using LorneZo.Configuration;
+using LorneZo.Hardware;
+using LorneZo.Jobs;
+using LorneZo.Utilities;
+using Stubs;
+
+namespace LorneZo.Tests.Hardware
+{
+    /// <summary>
+    /// The Director built once per test run as its start program builds it, with line 1's print
+    /// controller at 127.0.0.1 (useEmulator) served by the imager stand-in.
+    /// TipsController takes as its root the parent of the folder LorneZo.dll sits in (the "Bin"
+    /// folder): here the test output folder, so the root is the folder above it (e.g.
+    /// bin\ for bin\Release\). Configurations\, Jobs\, Firmware\ and Storage Card\ are laid out
+    /// there afresh on each run.
+    /// </summary>
+    public static class Director
+    {
+        private static readonly object s_lock = new object();
+
+        public const string EarlierRecord = "Recorded by an earlier run";
+
+        private static System.Threading.Timer s_boxCloser;
+        private static readonly HashSet<Form> s_seenBoxes = new HashSet<Form>();
+
+        public static string Root { get; private set; }
+        public static ImagerBoard Board { get; private set; }
+        public static StringWriter BoardLog { get; private set; }
+        public static LineController Line { get; private set; }
+
+        public static void Start()
+        {
+            lock (s_lock)
+            {
+                if (Line != null)
+                    return;
+
+                bool eventBusReady = EventManager.IsInitialized;
+                // The Director's own threads show boxes too (e.g. InkTypes on every imager
+                // configuration); a box left open for a second is closed.
+                s_boxCloser = new System.Threading.Timer(CloseLingeringBoxes, null, 500, 500);
+
+                Root = Path.GetDirectoryName(Path.GetDirectoryName(typeof(TipsController).Assembly.Location)) + "\\";
+                foreach (string folder in new[] { "Configurations", "Jobs", "Firmware", "Storage Card" })
+                {
+                    if (Directory.Exists(Root + folder))
+                        Directory.Delete(Root + folder, true);
+                }
+
+                BoardLog = new StringWriter();
+                Board = new ImagerBoard(1) { Log = TextWriter.Synchronized(BoardLog) };
+                Board.Start();
+
+                // Their encrypted files are missing: each shows a box and keeps its defaults.
+                ModalBoxes.Run(() =>
+                {
+                    OemSettings.CreateInstance(Root + "Bin\\");
+                    InkTypes.CreateInstance(Root + "Bin\\");
+                });
+                ErrorManager.CreateInstance();
+                DataLog.CreateInstance();
+
+                Directory.CreateDirectory(Root + "Configurations\\");
+                // A minimal TIPSConfiguration.xml: every setting takes its default.
+                File.WriteAllText(Root + "Configurations\\TIPSConfiguration.xml", "<configuration />");
+                SystemConfiguration system = new SystemConfiguration();
+                LineConfig line = new LineConfig();
+                line.Name = "Line 1";
+                line.Enabled = true;
+                system.Devices.Add(line);
+                line.BuildDependencies(system);
+                line.AddPrintController(1, MACAddress.Empty, IPAddress.Loopback, IPAddress.Parse("255.255.255.0"), IPAddress.Any);
+                line.PrintControllerConfigs[0].UseEmulator = true;
+                line.PrintControllerConfigs[0].SetupDefaultPenGroups();
+                system.Save(Root + "Configurations\\Line1.xml");
+
+                TipsController.CreateInstance();
+                TipsController.Current.UpdateConfigForXP();
+                // The operations log an earlier run left.
+                OperationsLog earlier = new OperationsLog();
+                earlier.AddRecrod(DateTime.Now, "Line 1", EarlierRecord, ErrorAction.SysCleared, "");
+                earlier.Save(TipsController.Current.LineControllers[0].LineMonitor.OperationsLogFilePath);
+
+                DiscoveryManager.CreateInstance();
+                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandler(TipsDiscoveryHandlerBasic.BelongTo.Director));
+                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.Director));
+
+                EventManager.FireEvent(Guid.Empty, new StartControllerEvent());
+                WaitFor(() => TipsController.Current.DDProcessor != null, 10000);
+                Line = TipsController.Current.LineControllers[0];
+            }
+        }
+
+        /// <summary>
+        /// A job folder as the job designer leaves it: Jobs\OnBoard RIP\name\name_1.ijs (schema 3,
+        /// big-endian, in the first 4 bytes) and JobProperties.xml.
+        /// </summary>
+        public static void MakeJob(string name, int verticalResolution)
+        {
+            string folder = TipsController.Current.JobsPath + "OnBoard RIP\\" + name + "\\";
+            Directory.CreateDirectory(folder);
+            byte[] ijs = new byte[128];
+            ijs[3] = 3;
+            File.WriteAllBytes(folder + name + "_1.ijs", ijs);
+            new JobProperties { VerticalResolution = verticalResolution }.Save(folder + "JobProperties.xml");
+        }
+
+        private static void CloseLingeringBoxes(object state)
+        {
+            List<Form> boxes = new List<Form>();
+            try
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is CustomMessageBox && form.IsHandleCreated && form.Visible)
+                        boxes.Add(form);
+                }
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+            lock (s_seenBoxes)
+            {
+                foreach (Form box in boxes)
+                {
+                    Form open = box;
+                    if (!s_seenBoxes.Add(open))
+                        open.BeginInvoke((MethodInvoker)delegate { open.Close(); });
+                }
+                s_seenBoxes.IntersectWith(boxes);
+            }
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        public static bool WaitForLineState(ControllerState state, int milliseconds)
+        {
+            return WaitFor(() => Line.LineMonitor.CurrentStatus.State == state, milliseconds);
+        }
+    }
+}

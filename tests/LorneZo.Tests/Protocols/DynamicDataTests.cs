@@ -1,0 +1,184 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using LorneZo.DynamicData;
+using LorneZo.Hardware;
+using LorneZo.Tests.Hardware;
+using Xunit;
+
+namespace LorneZo.Tests.Protocols
+{
+    /// <summary>
+    /// One host connection to line 1's dynamic data port, shared by the tests of the class (the
+    /// server holds a dropped connection's port for seconds).
+    /// </summary>
+    public sealed class DDHost : IDisposable
+    {
+        public readonly TcpClient Client;
+        public readonly NetworkStream Stream;
+
+        public DDHost()
+        {
+            ProtocolServers.StartWithIdleLine();
+            Client = new TcpClient();
+            Client.Connect(IPAddress.Loopback, ProtocolServers.DDPort);
+            Stream = Client.GetStream();
+            // The server attaches the connection to its line shortly after accepting it.
+            Thread.Sleep(1000);
+        }
+
+        public byte[] Exchange(byte[] request, int replyLength)
+        {
+            Stream.Write(request, 0, request.Length);
+            return ProtocolServers.ReadBytes(Stream, replyLength, 10000);
+        }
+
+        /// <summary>
+        /// The Director's next frame (STX ... ETX).
+        /// </summary>
+        public byte[] ReadFrame()
+        {
+            System.Collections.Generic.List<byte> frame = new System.Collections.Generic.List<byte>();
+            do
+            {
+                frame.Add(ProtocolServers.ReadBytes(Stream, 1, 20000)[0]);
+            } while (frame[frame.Count - 1] != 3);
+            return frame.ToArray();
+        }
+
+        public void Dispose()
+        {
+            Client.Close();
+        }
+    }
+
+    public class DynamicDataTests : IClassFixture<DDHost>, IDisposable
+    {
+        private const byte STX = 2, ETX = 3;
+        private readonly DDHost _host;
+        // A job start shows boxes (the encrypted ink types file is missing): they are closed.
+        private readonly ModalBoxes _boxes = new ModalBoxes();
+
+        public DynamicDataTests(DDHost host)
+        {
+            _host = host;
+        }
+
+        public void Dispose()
+        {
+            _boxes.Dispose();
+        }
+
+        private static byte[] Frame(ddCommand id, string payload = "")
+        {
+            byte[] frame = new byte[payload.Length + 3];
+            frame[0] = STX;
+            frame[1] = (byte)id;
+            Encoding.ASCII.GetBytes(payload, 0, payload.Length, frame, 2);
+            frame[frame.Length - 1] = ETX;
+            return frame;
+        }
+
+        private static byte[] Join(params byte[][] parts)
+        {
+            int length = 0;
+            foreach (byte[] p in parts) length += p.Length;
+            byte[] all = new byte[length];
+            int at = 0;
+            foreach (byte[] p in parts) { p.CopyTo(all, at); at += p.Length; }
+            return all;
+        }
+
+        [Fact]
+        public void GetSystemStatus_IdleLine_IsAckedAndAnsweredNotReady()
+        {
+            byte[] reply = _host.Exchange(Frame(ddCommand.GetSystemStatus), 7);
+
+            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.GetSystemStatus, ETX };
+            Assert.Equal(Join(ack, Frame(ddCommand.SystemNotReady)), reply);
+        }
+
+        [Fact]
+        public void Page_IdleLine_IsDataAckedThenRefusedAsCommandNotAllowed()
+        {
+            byte[] reply = _host.Exchange(Encoding.ASCII.GetBytes("ACME 0001\r\n\f"), 10);
+
+            // 1019 = ErrorAndWarningCodes.CommandNotAllowed, sent as ASCII decimal.
+            Assert.Equal(Join(Frame(ddCommand.DataAcknowledge), Frame(ddCommand.ImagerError, "1019")), reply);
+        }
+
+        [Fact]
+        public void UnknownCommandId_IsAnsweredWithImagerError2()
+        {
+            byte[] reply = _host.Exchange(new byte[] { STX, 0x99, ETX }, 4);
+
+            Assert.Equal(Frame(ddCommand.ImagerError, "2"), reply);
+        }
+
+        [Fact]
+        public void StartJob_StartsTheNamedJobAndReportsReady_StopJobStopsItAndReportsNotReady()
+        {
+            Director.MakeJob("DDCartons", 300);
+            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.StartJob, ETX };
+            Assert.Equal(ack, _host.Exchange(Frame(ddCommand.StartJob, "DDCartons"), 4));
+
+            // A not-ready notice may come first, as the line configures the job.
+            byte[] notice;
+            while ((notice = _host.ReadFrame())[1] == (byte)ddCommand.SystemNotReady) { }
+            Assert.Equal(Frame(ddCommand.SystemReady), notice);
+            Assert.Equal("DDCartons", Director.Line.CurrentJob.JobName);
+
+            ack[2] = (byte)ddCommand.StopJob;
+            Assert.Equal(ack, _host.Exchange(Frame(ddCommand.StopJob), 4));
+            Assert.Equal(Frame(ddCommand.SystemNotReady), _host.ReadFrame());
+            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
+        }
+
+        [Fact]
+        public void ReadBytes_JoinedInput_CutsOneCommandOrPageAtATime()
+        {
+            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.StopJob, ETX };
+            byte[] data = Join(Frame(ddCommand.GetSystemStatus), ack, Encoding.ASCII.GetBytes("PAGE 1\r\n\f"),
+                               Frame(ddCommand.StartJob, "LABELS"));
+            IddCommand cmd;
+            int at = 0;
+
+            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
+            Assert.IsType<GetSystemStatus>(cmd);
+            Assert.Equal(3, at);
+
+            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
+            Assert.Equal((byte)ddCommand.StopJob, Assert.IsType<CommandAcknowledge>(cmd).AckCommand);
+            Assert.Equal(7, at);
+
+            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
+            Assert.Equal("PAGE 1\r\n\f", Encoding.ASCII.GetString(Assert.IsType<PrintDynamicData>(cmd).Data));
+            Assert.Equal(16, at);
+
+            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
+            Assert.Equal("LABELS", Assert.IsType<StartJob>(cmd).JobName);
+            Assert.Equal(data.Length, at);
+        }
+
+        [Fact]
+        public void ReadBytes_SplitOrBadInput_Throws()
+        {
+            IddCommand cmd;
+            // A frame cut before its ETX, an error code cut before its digits, an unknown id and a
+            // control byte in front of a page.
+            Assert.IsAssignableFrom<ddException>(Record.Exception(() => ddCommandFactory.ReadBytes(new byte[] { STX, (byte)ddCommand.GetSystemStatus }, out cmd)));
+            Assert.Equal((byte)ddCommand.ImagerError, Assert.Throws<ddIncompleteCommandException>(() => ddCommandFactory.ReadBytes(new byte[] { STX, (byte)ddCommand.ImagerError, ETX }, out cmd)).CommandID);
+            Assert.Equal(0x99, Assert.Throws<ddUnknownCommandException>(() => ddCommandFactory.ReadBytes(new byte[] { STX, 0x99, ETX }, out cmd)).CommandID);
+            Assert.Throws<ddInvalidFormatException>(() => ddCommandFactory.ReadBytes(new byte[] { 1, (byte)'A', 0x0c }, out cmd));
+        }
+
+        private static byte[] Tail(byte[] data, int from)
+        {
+            byte[] tail = new byte[data.Length - from];
+            Array.Copy(data, from, tail, 0, tail.Length);
+            return tail;
+        }
+    }
+}
