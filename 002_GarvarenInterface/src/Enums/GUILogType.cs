@@ -17,9 +17,6 @@ namespace Garvaren.Interface.Enums
         LOG_LEVEL_ERROR         = 32,
         LOG_LEVEL_TERMINAL_CMD  = 64,
         LOG_LEVEL_IMAGER        = 128,
-        LOG_LEVEL_TERMINAL      = 256,
-        // Other names the callers use for the same levels.
-        Error                   = LOG_LEVEL_ERROR,
-        Event                   = LOG_LEVEL_INFO
+        LOG_LEVEL_TERMINAL      = 256
     }
 }

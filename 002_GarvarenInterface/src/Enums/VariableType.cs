@@ -15,9 +15,6 @@ namespace Garvaren.Interface.Enums
 		Hex = 16,
 		SubString = 32,
 		JobVariable = 64,
-		InlineSubStringJobRuntime = 128,
-		// Other names the controller uses for the same types.
-		Numeric = Integer,
-		BitmapData = Bitmap
+		InlineSubStringJobRuntime = 128
 	}
 }

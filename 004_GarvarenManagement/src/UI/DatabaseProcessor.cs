@@ -34,7 +34,7 @@ namespace Garvaren.Management.UI
             }
             catch (Exception ex)
             {
-                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Error, "Database",
+                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_ERROR, "Database",
                     string.Format(Properties.Resources.IDS_DATABASE_EXPORT_ERROR, jobName) + " " + ex.Message));
             }
         }

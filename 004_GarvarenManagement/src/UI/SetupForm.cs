@@ -172,7 +172,7 @@ namespace Garvaren.Management.UI
             m_foundDeviceEvent.Set();
 
             string logMessage = string.Format("{0}\n{1}: {2}", Resources.IDS_FOUND_NEW_UI, Resources.IDS_IP_ADDRESS, device.IPAddress.ToString());
-            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", logMessage));
+            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", logMessage));
 
             SplashScreen.SplashScreen.SetStatus(string.Format("{0}\n{1}", logMessage, Resources.IDS_DOWNLOADING_CONFIGURATION));
             SplashScreen.SplashScreen.ShowSplashScreen();
@@ -199,7 +199,7 @@ namespace Garvaren.Management.UI
         public void RefreshLineConfigList()
         {
             string logMessage = Resources.IDS_DISCOVERING_UI;
-            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", logMessage));
+            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", logMessage));
 
             SplashScreen.SplashScreen.SetStatus(logMessage);
             SplashScreen.SplashScreen.ShowSplashScreen();
@@ -487,7 +487,7 @@ namespace Garvaren.Management.UI
                                 string escapedJobName = jobName.Replace(@"&", @"&&");
                                 string exportStatus = string.Format(Resources.IDS_EXPORTING_JOBS_TO, escapedJobName, location.ToString());
 								SplashScreen.SplashScreen.SetStatus(exportStatus);
-                                EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", exportStatus));
+                                EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", exportStatus));
                                 if (location.IsCE && m_selectedGarvarenCEUI != null)
                                 {
                                     if (!GarvarenFileTransfer.Current.ExportJob(m_selectedGarvarenCEUI.IPAddress.ToString(), jobName))
@@ -495,7 +495,7 @@ namespace Garvaren.Management.UI
                                         SplashScreen.SplashScreen.CloseForm();
                                         string messageBoxText = string.Format(Resources.IDS_EXPORT_JOB_ERROR, escapedJobName, location.ToString());
                                         GARVARENMessageBox.ShowGARVARENMessageBox(messageBoxText);
-                                        EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", messageBoxText));
+                                        EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", messageBoxText));
                                         result = false;
                                     }
                                 }
@@ -641,7 +641,7 @@ namespace Garvaren.Management.UI
                         {	
 							string escapedJobName = jobName.Replace(@"&", @"&&");
                             string importStatus = string.Format(Resources.IDS_IMPORTING_JOBS_FROM, escapedJobName, location.ToString());
-                            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", importStatus));
+                            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", importStatus));
 							SplashScreen.SplashScreen.ShowSplashScreen();
                             SplashScreen.SplashScreen.SetStatus(importStatus);
                             
@@ -657,7 +657,7 @@ namespace Garvaren.Management.UI
                                         SplashScreen.SplashScreen.CloseForm();
                                         string messageBoxText = string.Format(Resources.IDS_IMPORT_JOB_ERROR, escapedJobName, location.ToString());
                                         GARVARENMessageBox.ShowGARVARENMessageBox(messageBoxText);
-                                        EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", messageBoxText));
+                                        EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", messageBoxText));
                                         // A failed import from the controller stops the remaining
                                         // jobs.
                                         break;
@@ -946,7 +946,7 @@ namespace Garvaren.Management.UI
             SplashScreen.SplashScreen.CloseForm();
             string logMessage = string.Format("Timeout occurred while discovering {0}, timeout = {1} ms",
                                               GarvarenEnvironment.Current.ProductName, DISCOVER_TIMEOUT);
-            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", logMessage));
+            EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", logMessage));
         }
 
         private void u_importConfiguration_Click(object sender, EventArgs e)
@@ -1025,7 +1025,7 @@ namespace Garvaren.Management.UI
                                 SplashScreen.SplashScreen.CloseForm();
                                 string messageBoxText = string.Format(Resources.IDS_IMPORT_LOGS_ERROR, location.ToString());
                                 GARVARENMessageBox.ShowGARVARENMessageBox(messageBoxText);
-                                EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.Event, "Setup", messageBoxText));
+                                EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", messageBoxText));
                             }
                         }
                         if (location.IsUSB)

@@ -105,8 +105,8 @@ namespace Garvaren.Management.UI
             if (!DesignMode)
             {
                
-                // SubString and Undefined are never offered, so a SubString variable gets no
-                // matching item and the selection stays empty.
+                // SubString, Undefined and the controller's runtime types are never offered, so a
+                // SubString variable gets no matching item and the selection stays empty.
                 u_dataType.Items.Clear();
                 foreach (VariableType value in Enum.GetValues(typeof(VariableType)))
                 {
@@ -116,6 +116,8 @@ namespace Garvaren.Management.UI
                         switch (value)
                         {
                             case VariableType.SubString:
+                            case VariableType.JobVariable:
+                            case VariableType.InlineSubStringJobRuntime:
                                 continue;
                             case VariableType.Integer:
                                 str = Properties.Resources.Integer;
@@ -307,7 +309,7 @@ namespace Garvaren.Management.UI
             }
             catch (Exception ex)
             {
-                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.Error, "Database", ex.Message));
+                EventManager.FireEvent(Guid.Empty, new LogMessageToGUIEvent(GUILogType.LOG_LEVEL_ERROR, "Database", ex.Message));
                 if (GARVARENMessageBox.ShowGARVARENMessageBox(Garvaren.Management.Properties.Resources.IDS_DB_REMOVE_CONNECTION, Garvaren.Management.Properties.Resources.IDS_DB_ERROR, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     Garvaren.Management.GarvarenManager.Current.DeleteDatabaseConnection();

@@ -381,7 +381,7 @@ namespace LorneZo.Hardware
 			{
 				s = value.ValueOnJobStart.ToString();
 				Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Name = {0}, variableValue = {1}", value.Name, s);
-				if (value.Type == Garvaren.Interface.Enums.VariableType.BitmapData)
+				if (value.Type == Garvaren.Interface.Enums.VariableType.Bitmap)
 				{
 					// Bitmap variables add their image bytes directly, and clearing s prevents
 					// their ToString text from also being encoded.

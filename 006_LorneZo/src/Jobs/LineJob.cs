@@ -399,7 +399,7 @@ namespace LorneZo.Jobs
                 var.EditableOnJobStart = false;
                 var.Prompt = "";
                 var.UsedInJob = true;
-                var.Type = VariableType.Numeric;
+                var.Type = VariableType.Integer;
                 var.DefaultValue = DefaultVal;
                 var.CompiledDefaultValue = DefaultVal;
                 var.ValueOnJobStart = DefaultVal;
