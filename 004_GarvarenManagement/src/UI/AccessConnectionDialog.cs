@@ -61,27 +61,9 @@ namespace Garvaren.Management.UI
             u_table.Location = new Point(116, 42);
             u_table.Size = new Size(236, 20);
 
-            GARVARENButton ok = new GARVARENButton();
-            ok.Name = "u_ok";
-            ok.Text = "OK";
-            ok.DialogResult = DialogResult.OK;
-            ok.Location = new Point(232, 80);
-            GARVARENButton cancel = new GARVARENButton();
-            cancel.Name = "u_cancel";
-            cancel.Text = "Cancel";
-            cancel.DialogResult = DialogResult.Cancel;
-            cancel.Location = new Point(313, 80);
+            GARVARENButton ok = LayOutDialog(m_dbType == DB_Type.Excel ? "Excel Connection" : "Access Connection", new Size(400, 116), "OK", DialogResult.OK);
 
-            Text = m_dbType == DB_Type.Excel ? "Excel Connection" : "Access Connection";
-            ClientSize = new Size(400, 116);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.AddRange(new Control[] { fileLabel, u_file, browse, tableLabel, u_table, ok, cancel });
+            Controls.AddRange(new Control[] { fileLabel, u_file, browse, tableLabel, u_table });
         }
 
         private void u_browse_Click(object sender, EventArgs e)

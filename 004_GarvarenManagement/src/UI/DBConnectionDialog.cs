@@ -56,28 +56,8 @@ namespace Garvaren.Management.UI
             u_password.UseSystemPasswordChar = true;
             u_table = AddField("u_table", "Table:", 5);
 
-            GARVARENButton ok = new GARVARENButton();
-            ok.Name = "u_ok";
-            ok.Text = "OK";
-            ok.DialogResult = DialogResult.OK;
-            ok.Location = new Point(196, 204);
-            GARVARENButton cancel = new GARVARENButton();
-            cancel.Name = "u_cancel";
-            cancel.Text = "Cancel";
-            cancel.DialogResult = DialogResult.Cancel;
-            cancel.Location = new Point(277, 204);
-            Controls.Add(ok);
-            Controls.Add(cancel);
+            GARVARENButton ok = LayOutDialog("SQL Server Connection", new Size(364, 240), "OK", DialogResult.OK);
 
-            Text = "SQL Server Connection";
-            ClientSize = new Size(364, 240);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = ok;
-            CancelButton = cancel;
 
             DBCon current = GarvarenEnvironment.Current.PreviewDBConnection;
             if (current != null && current.DBType == DB_Type.Sql && !String.IsNullOrEmpty(current.ConnectionString))

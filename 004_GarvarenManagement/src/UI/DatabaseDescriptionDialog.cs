@@ -12,7 +12,6 @@ namespace Garvaren.Management.UI
     {
         private TextBox u_description;
         private GARVARENButton u_ok;
-        private GARVARENButton u_cancel;
 
         public string DatabaseDescription
         {
@@ -30,27 +29,9 @@ namespace Garvaren.Management.UI
             u_description.Multiline = true;
             u_description.Location = new Point(12, 32);
             u_description.Size = new Size(320, 80);
-            u_ok = new GARVARENButton();
-            u_ok.Name = "u_ok";
-            u_ok.Text = "OK";
-            u_ok.DialogResult = DialogResult.OK;
-            u_ok.Location = new Point(176, 124);
-            u_cancel = new GARVARENButton();
-            u_cancel.Name = "u_cancel";
-            u_cancel.Text = "Cancel";
-            u_cancel.DialogResult = DialogResult.Cancel;
-            u_cancel.Location = new Point(257, 124);
+            u_ok = LayOutDialog("Database Description", new Size(344, 160), "OK", DialogResult.OK);
 
-            Text = "Database Description";
-            ClientSize = new Size(344, 160);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = u_ok;
-            CancelButton = u_cancel;
-            Controls.AddRange(new Control[] { label, u_description, u_ok, u_cancel });
+            Controls.AddRange(new Control[] { label, u_description });
         }
     }
 }

@@ -37,27 +37,10 @@ namespace Garvaren.Management.UI
             u_value.Location = new Point(86, 42);
             u_value.Size = new Size(226, 20);
 
-            GARVARENButton ok = new GARVARENButton();
-            ok.Name = "u_ok";
-            ok.Text = "Find";
-            ok.Location = new Point(156, 76);
+            GARVARENButton ok = LayOutDialog("Find Record", new Size(324, 112), "Find", DialogResult.None);
             ok.Click += new EventHandler(u_ok_Click);
-            GARVARENButton cancel = new GARVARENButton();
-            cancel.Name = "u_cancel";
-            cancel.Text = "Cancel";
-            cancel.DialogResult = DialogResult.Cancel;
-            cancel.Location = new Point(237, 76);
 
-            Text = "Find Record";
-            ClientSize = new Size(324, 112);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.AddRange(new Control[] { columnLabel, u_column, valueLabel, u_value, ok, cancel });
+            Controls.AddRange(new Control[] { columnLabel, u_column, valueLabel, u_value });
             Load += new EventHandler(FindRecordForm_Load);
         }
 

@@ -13,7 +13,6 @@ namespace Garvaren.Management.UI
     {
         private ListBox u_jobList;
         private GARVARENButton u_ok;
-        private GARVARENButton u_cancel;
 
         public OpenJob()
         {
@@ -22,27 +21,9 @@ namespace Garvaren.Management.UI
             u_jobList.Location = new Point(12, 12);
             u_jobList.Size = new Size(300, 225);
             u_jobList.DoubleClick += new EventHandler(u_jobList_DoubleClick);
-            u_ok = new GARVARENButton();
-            u_ok.Name = "u_ok";
-            u_ok.Text = "Open";
-            u_ok.DialogResult = DialogResult.OK;
-            u_ok.Location = new Point(156, 248);
-            u_cancel = new GARVARENButton();
-            u_cancel.Name = "u_cancel";
-            u_cancel.Text = "Cancel";
-            u_cancel.DialogResult = DialogResult.Cancel;
-            u_cancel.Location = new Point(237, 248);
+            u_ok = LayOutDialog("Open Job", new Size(324, 284), "Open", DialogResult.OK);
 
-            Text = "Open Job";
-            ClientSize = new Size(324, 284);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = u_ok;
-            CancelButton = u_cancel;
-            Controls.AddRange(new Control[] { u_jobList, u_ok, u_cancel });
+            Controls.AddRange(new Control[] { u_jobList });
             Load += new EventHandler(OpenJob_Load);
         }
 

@@ -61,28 +61,9 @@ namespace Garvaren.Management.UI
             AddRow("Position / count:", u_value1, 3);
             AddRow("Count (MID2):", u_value2, 4);
 
-            GARVARENButton ok = new GARVARENButton();
-            ok.Name = "u_ok";
-            ok.Text = "OK";
-            ok.Location = new Point(156, 172);
+            GARVARENButton ok = LayOutDialog("SubString Variable", new Size(324, 208), "OK", DialogResult.None);
             ok.Click += new EventHandler(u_ok_Click);
-            GARVARENButton cancel = new GARVARENButton();
-            cancel.Name = "u_cancel";
-            cancel.Text = "Cancel";
-            cancel.DialogResult = DialogResult.Cancel;
-            cancel.Location = new Point(237, 172);
-            Controls.Add(ok);
-            Controls.Add(cancel);
 
-            Text = "SubString Variable";
-            ClientSize = new Size(324, 208);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = ok;
-            CancelButton = cancel;
             Load += new EventHandler(SubstringEditDialog_Load);
         }
 

@@ -31,28 +31,8 @@ namespace Garvaren.Management.UI
             u_lotCode = AddRow("u_lotCode", "Lot code:", lotcode, 2);
             u_date = AddRow("u_date", "Date:", date, 3);
 
-            GARVARENButton ok = new GARVARENButton();
-            ok.Name = "u_ok";
-            ok.Text = "OK";
-            ok.DialogResult = DialogResult.OK;
-            ok.Location = new Point(156, 136);
-            GARVARENButton cancel = new GARVARENButton();
-            cancel.Name = "u_cancel";
-            cancel.Text = "Cancel";
-            cancel.DialogResult = DialogResult.Cancel;
-            cancel.Location = new Point(237, 136);
-            Controls.Add(ok);
-            Controls.Add(cancel);
+            GARVARENButton ok = LayOutDialog("Voice Code", new Size(324, 172), "OK", DialogResult.OK);
 
-            Text = "Voice Code";
-            ClientSize = new Size(324, 172);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = ok;
-            CancelButton = cancel;
         }
 
         private ComboBox AddRow(string name, string caption, string value, int row)
