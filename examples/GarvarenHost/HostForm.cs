@@ -39,8 +39,8 @@ namespace GarvarenHost
             Controls.Add(m_variableControl);
             Controls.Add(m_output);
             MenuStrip menu = new MenuStrip();
-            Menu(menu, "Job", Item("Open job", () => Show(m_jobFolder = JobFolder(Manager.OpenJob()))),
-                Item("Save job as", () => Show(m_jobFolder = JobFolder(Manager.SaveJobAs(true)))),
+            Menu(menu, "Job", Item("Open job", () => m_jobFolder = JobFolder(Manager.OpenJob())),
+                Item("Save job as", () => m_jobFolder = JobFolder(Manager.SaveJobAs(true))),
                 Item("Save template", () => Show(Manager.SaveJobAs(false))),
                 Item("Object templates", () => Show(Manager.ObjectTemplateSearch())),
                 Item("Custom shapes", () => Manager.ManageCustomShapes()),
@@ -58,7 +58,8 @@ namespace GarvarenHost
                 Item("Voice code", () => Show(Manager.SelectVoiceCode("", "", "", "", m_jobFolder))),
                 Item("Compile field", CompileField),
                 Item("Variable control value", () => Show(m_variableControl.GetVariableStringWithGuid())));
-            Menu(menu, "Databases", Item("Select embedded database", () => Show(Manager.SelectEmbeddedDatabase())),
+            Menu(menu, "Databases", Item("Define embedded database from CSV", DefineEmbeddedDatabase),
+                Item("Select embedded database", () => Show(Manager.SelectEmbeddedDatabase())),
                 Item("Manage embedded databases", () => Manager.ManageEmbeddedDatabases()),
                 Item("Verify embedded database", () => Show(Manager.VerifyEmbeddedDatabase(m_field.Text))),
                 Item("Database description", () => { string d = ""; Show(Manager.DisplayDatabaseDescriptionDialog(ref d) + " " + d); }),
@@ -79,6 +80,10 @@ namespace GarvarenHost
             Manager.CreateView((int)SetupPanel.Handle);
             m_variableControl.Initialize(Manager, VariableType.Alphanumeric | VariableType.Integer | VariableType.Real, "", "");
             Manager.PreviewDBConnectEvent += (success, text) => Show(success + " " + text);
+            // The plug-in reports its progress and errors to the host's log.
+            Brarimex.Messaging.EventManager.Register(this);
+            Brarimex.Messaging.EventManager.Subscribe(Guid.Empty, typeof(LogMessageToGUIEvent), this,
+                e => Show(((LogMessageToGUIEvent)e).Entity + ": " + ((LogMessageToGUIEvent)e).LogMessage));
         }
 
         private void CompileField()
@@ -89,15 +94,31 @@ namespace GarvarenHost
             Show(ok + ": " + compiled);
         }
 
-        private static string JobFolder(string jobFile)
+        /// <summary>What the job designer does with a data file of codes: the manager describes and defines it.</summary>
+        private void DefineEmbeddedDatabase()
         {
+            OpenFileDialog dialog = new OpenFileDialog { Filter = "CSV|*.csv" };
+            string description = "";
+            if (dialog.ShowDialog() == DialogResult.OK && Manager.DisplayDatabaseDescriptionDialog(ref description))
+            {
+                string definition = GarvarenEnvironment.Current.DatabasesPath + System.IO.Path.GetFileNameWithoutExtension(dialog.FileName)
+                                    + GarvarenEnvironment.Current.DatabaseDefinitionFileExt;
+                Show(Manager.SaveEmbeddedDefinitionFile(definition, dialog.FileName, "", description, System.IO.File.ReadAllLines(dialog.FileName).Length));
+            }
+        }
+
+        private string JobFolder(string jobFile)
+        {
+            Show(jobFile);
             return string.IsNullOrEmpty(jobFile) ? "" : System.IO.Path.GetDirectoryName(jobFile) + "\\";
         }
 
         private void Show(object result)
         {
             IVariable variable = result as IVariable;
-            m_output.AppendText((variable != null ? variable.Name + " = " + variable.DefaultValue : Convert.ToString(result)) + Environment.NewLine);
+            LorneZo.Configuration.Device device = result as LorneZo.Configuration.Device;
+            m_output.AppendText((variable != null ? variable.Name + " = " + variable.DefaultValue
+                                 : device != null ? device.GetType().Name + " " + device.Name : Convert.ToString(result)) + Environment.NewLine);
         }
 
         private static void Menu(MenuStrip menu, string text, params ToolStripItem[] items)

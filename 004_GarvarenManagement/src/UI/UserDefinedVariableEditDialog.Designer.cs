@@ -70,7 +70,8 @@ namespace Garvaren.Management.UI
             // u_ok
             // 
             resources.ApplyResources(this.u_ok, "u_ok");
-            this.u_ok.DialogResult = System.Windows.Forms.DialogResult.OK;
+            // No DialogResult here: u_ok_Click closes the dialog itself once the input is valid.
+            // Mono closes a dialog whose OK button set DialogResult while the click showed a box.
             this.u_ok.Name = "u_ok";
             this.u_ok.UseVisualStyleBackColor = true;
             this.u_ok.Click += new System.EventHandler(this.u_ok_Click);

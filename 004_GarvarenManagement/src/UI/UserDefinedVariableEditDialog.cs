@@ -599,8 +599,7 @@ namespace Garvaren.Management.UI
                 }
                 else
                 {
-                    // Clearing DialogResult keeps the dialog open, because the OK button's
-                    // designer DialogResult would otherwise close it.
+                    // Clearing DialogResult keeps the dialog open.
                     DialogResult = DialogResult.None;
                     u_minimum.Focus();
                 }
