@@ -41,11 +41,19 @@ namespace FtpSocketServer
 
         /// <summary>
         /// Controller path to a path below the root: '\' becomes '/', leading separators are dropped.
+        /// The controller's file system ignores case, so each part takes the spelling of an entry
+        /// that already exists.
         /// </summary>
         private string MapPath(string cePath)
         {
-            string relative = cePath.Replace('\\', '/').TrimStart('/');
-            return Path.Combine(m_root, relative);
+            string path = m_root;
+            foreach (string part in cePath.Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] existing = Directory.Exists(path) ? Directory.GetFileSystemEntries(path) : new string[0];
+                string match = Array.Find(existing, entry => string.Equals(Path.GetFileName(entry), part, StringComparison.OrdinalIgnoreCase));
+                path = match ?? Path.Combine(path, part);
+            }
+            return path;
         }
 
         private void OnReceivedMessage(object sender, EventArgs e)
