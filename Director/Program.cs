@@ -32,12 +32,17 @@ namespace Director
                 {
                     File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
                 }
-                AppDomain director = AppDomain.CreateDomain("Director", null, new AppDomainSetup { ApplicationBase = bin });
+                AppDomain director = AppDomain.CreateDomain("Director", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "Director.exe.config") });
+                // Ctrl+C ends the message loop in the Director's domain.
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; director.DoCallBack(Application.Exit); };
                 return director.ExecuteAssembly(Path.Combine(bin, Path.GetFileName(typeof(Program).Assembly.Location)), new[] { root });
             }
 
             Start();
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; Application.Exit(); };
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; Application.Exit(); };
+            }
             Application.Run();
             Stop();
             return 0;

@@ -97,6 +97,11 @@ namespace LorneZo.DynamicData
                 // Attached only once the port is open, so bytes arrive on the SerialPort event
                 // thread and not on the writer thread.
                 Port.DataReceived += new SerialDataReceivedEventHandler(Port_DataReceived);   
+                // Mono's SerialPort never raises DataReceived, so there a reader thread polls it.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    new Thread(PollReceivedData) { Name = "ComPortClient.ReaderThread", IsBackground = true }.Start();
+                }
 			}
 			catch (Exception ex)
 			{
@@ -345,6 +350,23 @@ namespace LorneZo.DynamicData
 			Logger.AddLog(LogType.FatalError, "ComPortClient (OnDisconnected)", "Lost connection!");
 			EventManager.FireEvent(Guid.Empty, new ComPortClientConnectionEvent(this, false));
 		}
+
+        private void PollReceivedData()
+        {
+            try
+            {
+                while (!m_killThreadEvent.WaitOne(20))
+                {
+                    if (Port.IsOpen && Port.BytesToRead > 0)
+                        Port_DataReceived(Port, null);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Disconnect closed the port or the kill event.
+                Logger.AddLog(ex, "ComPortClient", "Serial reader stopped");
+            }
+        }
 
         void Port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {

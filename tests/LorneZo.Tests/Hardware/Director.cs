@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using Brarimex.Discovery;
-using Brarimex.Messaging;
-using Brarimex.Utilities;
 using FenleZo.UI.CE;
 using LorneZo.Configuration;
 using LorneZo.Hardware;
@@ -18,12 +14,13 @@ using Stubs;
 namespace LorneZo.Tests.Hardware
 {
     /// <summary>
-    /// The Director built once per test run as its start program builds it, with line 1's print
-    /// controller at 127.0.0.1 (useEmulator) served by the imager stand-in.
-    /// TipsController takes as its root the parent of the folder LorneZo.dll sits in (the "Bin"
-    /// folder): here the test output folder, so the root is the folder above it (e.g.
-    /// bin\ for bin\Release\). Configurations\, Jobs\, Firmware\ and Storage Card\ are laid out
-    /// there afresh on each run.
+    /// The Director started once per test run by its start program (Director.Program.Start), from
+    /// its shipped root folder (Director/root: line 1's print controller at 127.0.0.1, useEmulator),
+    /// with the imager stand-in as that controller. TipsController takes as its root the parent of
+    /// the folder LorneZo.dll sits in: here the test output folder, so the root is the folder above
+    /// it (e.g. bin\ for bin\Release\). Configurations\, Jobs\, Firmware\ and Storage Card\ are laid
+    /// out there afresh on each run. The servers listen on their real ports (DD 5136.., SimpleGarvaren
+    /// 5200, discovery 4625/4627).
     /// </summary>
     public static class Director
     {
@@ -46,7 +43,6 @@ namespace LorneZo.Tests.Hardware
                 if (Line != null)
                     return;
 
-                bool eventBusReady = EventManager.IsInitialized;
                 // The Director's own threads show boxes too (e.g. InkTypes on every imager
                 // configuration); a box left open for a second is closed.
                 s_boxCloser = new System.Threading.Timer(CloseLingeringBoxes, null, 500, 500);
@@ -57,46 +53,24 @@ namespace LorneZo.Tests.Hardware
                     if (Directory.Exists(Root + folder))
                         Directory.Delete(Root + folder, true);
                 }
+                // The shipped root folder, copied beside Director.exe by the Director project.
+                Directory.CreateDirectory(Root + "Configurations");
+                foreach (string file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(global::Director.Program).Assembly.Location), "Configurations")))
+                    File.Copy(file, Root + "Configurations\\" + Path.GetFileName(file));
 
                 BoardLog = new StringWriter();
                 Board = new ImagerBoard(1) { Log = TextWriter.Synchronized(BoardLog) };
                 Board.Start();
 
-                // Their encrypted files are missing: each shows a box and keeps its defaults.
-                ModalBoxes.Run(() =>
-                {
-                    OemSettings.CreateInstance(Root + "Bin\\");
-                    InkTypes.CreateInstance(Root + "Bin\\");
-                });
-                ErrorManager.CreateInstance();
-                DataLog.CreateInstance();
-
-                Directory.CreateDirectory(Root + "Configurations\\");
-                // A minimal TIPSConfiguration.xml: every setting takes its default.
-                File.WriteAllText(Root + "Configurations\\TIPSConfiguration.xml", "<configuration />");
-                SystemConfiguration system = new SystemConfiguration();
-                LineConfig line = new LineConfig();
-                line.Name = "Line 1";
-                line.Enabled = true;
-                system.Devices.Add(line);
-                line.BuildDependencies(system);
-                line.AddPrintController(1, MACAddress.Empty, IPAddress.Loopback, IPAddress.Parse("255.255.255.0"), IPAddress.Any);
-                line.PrintControllerConfigs[0].UseEmulator = true;
-                line.PrintControllerConfigs[0].SetupDefaultPenGroups();
-                system.Save(Root + "Configurations\\Line1.xml");
-
-                TipsController.CreateInstance();
-                TipsController.Current.UpdateConfigForXP();
-                // The operations log an earlier run left.
+                // The operations log an earlier run left where line 1 keeps it (the OEM settings,
+                // which name its folder, show a box: their encrypted file is missing).
+                ModalBoxes.Run(() => OemSettings.CreateInstance(Root + "Bin\\"));
                 OperationsLog earlier = new OperationsLog();
                 earlier.AddRecrod(DateTime.Now, "Line 1", EarlierRecord, ErrorAction.SysCleared, "");
-                earlier.Save(TipsController.Current.LineControllers[0].LineMonitor.OperationsLogFilePath);
+                earlier.Save(Root + "Storage Card\\" + OemSettings.Current.StorageRootFolder + "Logs\\Line1.OperationsLog.xml");
 
-                DiscoveryManager.CreateInstance();
-                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandler(TipsDiscoveryHandlerBasic.BelongTo.Director));
-                DiscoveryManager.Current.AddHandler(new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.Director));
-
-                EventManager.FireEvent(Guid.Empty, new StartControllerEvent());
+                ModalBoxes.Run(global::Director.Program.Start);
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => global::Director.Program.Stop();
                 WaitFor(() => TipsController.Current.DDProcessor != null, 10000);
                 Line = TipsController.Current.LineControllers[0];
             }

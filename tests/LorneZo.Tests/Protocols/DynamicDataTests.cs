@@ -5,11 +5,13 @@ using System.Text;
 using System.Threading;
 using LorneZo.DynamicData;
 using LorneZo.Hardware;
-using LorneZo.Tests.Hardware;
 using Xunit;
 
 namespace LorneZo.Tests.Protocols
 {
+    // Inside the namespace, so Director names the test fixture, not the Director program's namespace.
+    using LorneZo.Tests.Hardware;
+
     /// <summary>
     /// One host connection to line 1's dynamic data port, shared by the tests of the class (the
     /// server holds a dropped connection's port for seconds).
@@ -125,15 +127,25 @@ namespace LorneZo.Tests.Protocols
             Assert.Equal(ack, _host.Exchange(Frame(ddCommand.StartJob, "DDCartons"), 4));
 
             // A not-ready notice may come first, as the line configures the job.
-            byte[] notice;
-            while ((notice = _host.ReadFrame())[1] == (byte)ddCommand.SystemNotReady) { }
-            Assert.Equal(Frame(ddCommand.SystemReady), notice);
+            Assert.Equal(Frame(ddCommand.SystemReady), NextFrame(ddCommand.SystemNotReady));
             Assert.Equal("DDCartons", Director.Line.CurrentJob.JobName);
 
+            // The imager prints pages until it stops: their notices may come in between.
             ack[2] = (byte)ddCommand.StopJob;
-            Assert.Equal(ack, _host.Exchange(Frame(ddCommand.StopJob), 4));
-            Assert.Equal(Frame(ddCommand.SystemNotReady), _host.ReadFrame());
+            _host.Stream.Write(Frame(ddCommand.StopJob), 0, 3);
+            Assert.Equal(ack, NextFrame(ddCommand.PagePrinted));
+            Assert.Equal(Frame(ddCommand.SystemNotReady), NextFrame(ddCommand.PagePrinted));
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
+            Thread.Sleep(500);
+            while (_host.Stream.DataAvailable)
+                Assert.Equal(Frame(ddCommand.PagePrinted), _host.ReadFrame());
+        }
+
+        private byte[] NextFrame(ddCommand skipped)
+        {
+            byte[] frame;
+            while ((frame = _host.ReadFrame())[1] == (byte)skipped) { }
+            return frame;
         }
 
         [Fact]

@@ -10,16 +10,20 @@ using System.Xml;
 using System.Xml.Linq;
 using LorneZo.Hardware;
 using LorneZo.SimpleGarvaren;
-using LorneZo.Tests.Hardware;
 using Xunit;
 
 namespace LorneZo.Tests.Protocols
 {
+    // Inside the namespace, so Director names the test fixture, not the Director program's namespace.
+    using LorneZo.Tests.Hardware;
+
     /// <summary>
     /// A host on the SimpleGarvaren port: writes bare XML elements (code page 1252) and reads the
-    /// Director's elements, acknowledging each one that is not itself an Ack.
+    /// Director's elements, acknowledging each one that is not itself an Ack. One connection is
+    /// shared by the tests of the class: the server holds its connection list for the data push
+    /// timeout (30 s) after a connection drops.
     /// </summary>
-    internal sealed class SimpleGarvarenHost : IDisposable
+    public sealed class SimpleGarvarenHost : IDisposable
     {
         private static readonly Encoding Cp1252 = Encoding.GetEncoding(1252);
         private readonly TcpClient _client = new TcpClient();
@@ -93,11 +97,17 @@ namespace LorneZo.Tests.Protocols
         }
     }
 
-    public class SimpleGarvarenTests : IDisposable
+    public class SimpleGarvarenTests : IClassFixture<SimpleGarvarenHost>, IDisposable
     {
+        private readonly SimpleGarvarenHost _host;
         // A job start shows boxes (the encrypted ink types file is missing): they are closed.
         private readonly ModalBoxes _boxes = new ModalBoxes();
         private const string DirConfig600 = "<DirConfig><VerticalResolution>600_DPI</VerticalResolution></DirConfig>";
+
+        public SimpleGarvarenTests(SimpleGarvarenHost host)
+        {
+            _host = host;
+        }
 
         public void Dispose()
         {
@@ -112,7 +122,7 @@ namespace LorneZo.Tests.Protocols
         [Fact]
         public void LineStatus_IsAckedAndAnsweredWithTheLines()
         {
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 host.Send("<LineStatus/>");
                 List<XElement> reply = host.ReadUntil("LineStatusResponse");
@@ -126,7 +136,7 @@ namespace LorneZo.Tests.Protocols
         [Fact]
         public void DirConfig_IsAckedAndAnsweredWithASuccessResult()
         {
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 host.Send(DirConfig600);
                 List<XElement> reply = host.ReadUntil("Result");
@@ -144,7 +154,7 @@ namespace LorneZo.Tests.Protocols
         [InlineData("<PrintLabels><Count>3</Count></PrintLabels>", "PrintLabels", "1017")]
         public void BadXmlOrUnknownElement_IsAckedAndAnsweredWithAnErrorResult(string xml, string ackName, string code)
         {
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 host.Send(xml);
                 List<XElement> reply = host.ReadUntil("Result");
@@ -159,7 +169,7 @@ namespace LorneZo.Tests.Protocols
         [Fact]
         public void Server_ElementSplitOverTwoWritesAndTwoJoinedInOne_AreEachHandledOnce()
         {
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 host.Send("\r\n<LineSt");
                 Thread.Sleep(200);
@@ -202,7 +212,7 @@ namespace LorneZo.Tests.Protocols
         public void SendLoadRunJob_SegmentsAreJoinedLoadedAndStarted_StopJobStopsTheLine()
         {
             ProtocolServers.StartWithIdleLine();
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 XElement result = SendJob(host, "Remote1", segments => Assert.True(segments.Count > 3));
 
@@ -222,7 +232,7 @@ namespace LorneZo.Tests.Protocols
         public void SendLoadRunJob_CorruptSegment_IsAnsweredWithChecksumErrorAndTheJobIsNotLoaded()
         {
             ProtocolServers.StartWithIdleLine();
-            using (SimpleGarvarenHost host = new SimpleGarvarenHost())
+            SimpleGarvarenHost host = _host;
             {
                 XElement result = SendJob(host, "Remote2", segments => segments[1].FileData[0] ^= 0xFF);
 
