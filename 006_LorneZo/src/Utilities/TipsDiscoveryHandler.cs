@@ -18,7 +18,6 @@ namespace LorneZo.Utilities
     /// </summary>
     public class TipsDiscoveryHandler : IDiscoveryHandler
     {
-        private const uint TIPS_MESSAGE_HEADER = 0xABCDDCBA;
         private const int PRODUCER_PORT = 4626;
         private const int DIRECTOR_PORT = 4627;
         public const string DiscoveryAddressSetting = "TipsDiscoveryAddress";
@@ -68,13 +67,13 @@ namespace LorneZo.Utilities
             BrarimexBinaryReader reader = new BrarimexBinaryReader(memoryStream, false);
             try
             {
-                if (reader.ReadUInt32() != TIPS_MESSAGE_HEADER)
+                if (reader.ReadUInt32() != TipsDiscoveryHandlerBasic.TIPS_MESSAGE_HEADER)
                     return;
 
                 int id = reader.ReadInt32();
                 if (id == DiscoveryMessages.FIND_DEVICES && m_belongTo == BelongTo.Director)
                 {
-                    m_udpPort.Send(BuildMessage(DiscoveryMessages.FIND_DEVICES_RESPONSE, GetLocalDevice(remoteEndPoint.Address)), new IPEndPoint(remoteEndPoint.Address, m_remotePort));
+                    m_udpPort.Send(TipsDiscoveryHandlerBasic.BuildMessage(DiscoveryMessages.FIND_DEVICES_RESPONSE, GetLocalDevice(remoteEndPoint.Address)), new IPEndPoint(remoteEndPoint.Address, m_remotePort));
                 }
                 else if (id == DiscoveryMessages.FIND_DEVICES_RESPONSE && m_belongTo == BelongTo.Producer)
                 {
@@ -113,19 +112,6 @@ namespace LorneZo.Utilities
             return device;
         }
 
-        private byte[] BuildMessage(int messageId, IBinaryReadWrite data)
-        {
-            MemoryStream memoryStream = new MemoryStream();
-            BrarimexBinaryWriter writer = new BrarimexBinaryWriter(memoryStream, false);
-            writer.Write(TIPS_MESSAGE_HEADER);
-            writer.Write(messageId);
-            if (data != null)
-                data.Write(writer);
-            memoryStream.Close();
-            writer.Close();
-            return memoryStream.ToArray();
-        }
-
         #region IDiscoveryHandler Members
 
         public void Startup()
@@ -137,7 +123,7 @@ namespace LorneZo.Utilities
         public void Discover()
         {
             if (m_belongTo == BelongTo.Producer)
-                m_udpPort.Send(BuildMessage(DiscoveryMessages.FIND_DEVICES, null), new IPEndPoint(DiscoveryAddress, m_remotePort));
+                m_udpPort.Send(TipsDiscoveryHandlerBasic.BuildMessage(DiscoveryMessages.FIND_DEVICES, null), new IPEndPoint(DiscoveryAddress, m_remotePort));
         }
 
         /// <summary>

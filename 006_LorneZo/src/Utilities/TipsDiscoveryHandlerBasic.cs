@@ -20,7 +20,7 @@ namespace LorneZo.Utilities
         /// Every datagram starts with this marker, then a 32-bit message id, then the message body.
         /// Datagrams with any other marker are ignored.
         /// </summary>
-        private const uint TIPS_MESSAGE_HEADER = 0xABCDDCBA;
+        internal const uint TIPS_MESSAGE_HEADER = 0xABCDDCBA;
 
         public event DiscoveredNewDeviceDelegate DiscoveredNewDevice;
 
@@ -113,7 +113,7 @@ namespace LorneZo.Utilities
         /// <param name="messageId">app message id</param>
         /// <param name="data">app message data</param>
         /// <returns>full message to be sent to communication port</returns>
-        private byte[] BuildMessage(int messageId, object data)
+        internal static byte[] BuildMessage(int messageId, object data)
         {
             MemoryStream memoryStream = new MemoryStream();
             BrarimexBinaryWriter brarimexBinaryWriter = new BrarimexBinaryWriter(memoryStream, false);
