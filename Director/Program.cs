@@ -1,8 +1,8 @@
 // Start of the Director, the controller runtime (006 LorneZo). It creates the real classes in the
 // order the code needs, fires StartControllerEvent and runs the message loop.
-// Usage: Director.exe [root]. The root folder holds Configurations\, Jobs\, Firmware\ and Bin\; it
-// defaults to the program's folder. TipsController finds its root as the parent of the folder that
-// holds LorneZo.dll, so the program runs itself from <root>\Bin\, copying its files there first.
+// TipsController takes as its root the parent of the folder that holds LorneZo.dll, so the build
+// lays out a root: the program in Bin\, the shipped Configurations\ beside it (Jobs\, Firmware\ ...
+// live there too).
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -20,29 +20,10 @@ namespace Director
     public static class Program
     {
         [STAThread]
-        public static int Main(string[] args)
+        public static int Main()
         {
-            string programFolder = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/', '\\');
-            string root = Path.GetFullPath(args.Length > 0 ? args[0] : programFolder).TrimEnd('/', '\\');
-            string bin = Path.Combine(root, "Bin");
-            if (!string.Equals(programFolder, bin, StringComparison.OrdinalIgnoreCase))
-            {
-                Directory.CreateDirectory(bin);
-                foreach (string file in Directory.GetFiles(programFolder))
-                {
-                    File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
-                }
-                AppDomain director = AppDomain.CreateDomain("Director", null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "Director.exe.config") });
-                // Ctrl+C ends the message loop in the Director's domain.
-                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; director.DoCallBack(Application.Exit); };
-                return director.ExecuteAssembly(Path.Combine(bin, Path.GetFileName(typeof(Program).Assembly.Location)), new[] { root });
-            }
-
             Start();
-            if (AppDomain.CurrentDomain.IsDefaultAppDomain())
-            {
-                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; Application.Exit(); };
-            }
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; Application.Exit(); };
             Application.Run();
             Stop();
             return 0;

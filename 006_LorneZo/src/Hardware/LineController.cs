@@ -171,15 +171,13 @@ namespace LorneZo.Hardware
 		private void OnIOStartJob(object eventData)
 		{
 			IO_StartJobEvent startEvent = (IO_StartJobEvent)eventData;
+			bool jobFound = true;
 			if (!string.IsNullOrEmpty(startEvent.JobName) && startEvent.JobName != m_currentJob.JobName)
 			{
 				JobFileInfo jobFileInfo = JobFileInfo.GetAllJobs().Find(job => job.JobName == startEvent.JobName);
-				if (jobFileInfo != null)
-				{
-					LoadJob(jobFileInfo, true);
-				}
+				jobFound = jobFileInfo != null && LoadJob(jobFileInfo, true);
 			}
-			if (!StartJob(new StartJobParams { Sender = startEvent.Sender, DynamicDataMode = startEvent.Sender != null, QuietMode = !startEvent.PromptUserVariables }) && startEvent.Sender != null)
+			if ((!jobFound || !StartJob(new StartJobParams { Sender = startEvent.Sender, DynamicDataMode = startEvent.Sender != null, QuietMode = !startEvent.PromptUserVariables })) && startEvent.Sender != null)
 			{
 				startEvent.Sender.SendMessageBack(TipsController.Current.LineControllers.IndexOf(this), false, Utilities.ErrorType.Warning, ErrorAndWarningCodes.UNABLE_RUN_JOB, "");
 			}
@@ -657,7 +655,7 @@ namespace LorneZo.Hardware
 			bool result = true;
 			try
 			{
-				if (m_currentJob.CanRunJob())
+				if (result = m_currentJob.CanRunJob())
 				{
 					lock (this)
 					{

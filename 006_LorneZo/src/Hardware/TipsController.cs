@@ -833,6 +833,11 @@ namespace LorneZo.Hardware
                     m_lineControllers[lineNumber - 1].StopCurrentJob();
                     garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(true, Utilities.ErrorType.Unknown, 0, "StopJob"));
                 }
+                else if (garvarenEvent.Message is RunJobCmd)
+                {
+                    bool started = m_lineControllers[lineNumber - 1].StartJob(new StartJobParams { QuietMode = true });
+                    garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(started, Utilities.ErrorType.Unknown, 0, "RunJob"));
+                }
                 else if (garvarenEvent.Message is SendLoadRunJobCmd)
                 {
                     LoadRunJobHelper.ReceiveCommand((SendLoadRunJobCmd)garvarenEvent.Message, garvarenEvent.Proxy);

@@ -53,9 +53,9 @@ namespace LorneZo.Tests.Hardware
                     if (Directory.Exists(Root + folder))
                         Directory.Delete(Root + folder, true);
                 }
-                // The shipped root folder, copied beside Director.exe by the Director project.
+                // The shipped root folder, Director/root in the repository.
                 Directory.CreateDirectory(Root + "Configurations");
-                foreach (string file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(global::Director.Program).Assembly.Location), "Configurations")))
+                foreach (string file in Directory.GetFiles(Path.GetFullPath(Path.Combine(Root, "..", "..", "..", "Director", "root", "Configurations"))))
                     File.Copy(file, Root + "Configurations\\" + Path.GetFileName(file));
 
                 BoardLog = new StringWriter();

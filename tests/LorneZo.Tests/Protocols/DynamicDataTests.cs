@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using LorneZo.DynamicData;
 using LorneZo.Hardware;
@@ -139,6 +140,18 @@ namespace LorneZo.Tests.Protocols
             Thread.Sleep(500);
             while (_host.Stream.DataAvailable)
                 Assert.Equal(Frame(ddCommand.PagePrinted), _host.ReadFrame());
+        }
+
+        [Fact]
+        public void StartJob_UnknownName_IsAnsweredUnableToRunJobAndStartsNothing()
+        {
+            int starts = Regex.Matches(Director.BoardLog.ToString(), "Received START_PRINT").Count;
+            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.StartJob, ETX };
+            Assert.Equal(ack, _host.Exchange(Frame(ddCommand.StartJob, "NoSuchJob"), 4));
+
+            // 2011 = ErrorAndWarningCodes.UNABLE_RUN_JOB.
+            Assert.Equal(Frame(ddCommand.ImagerWarning, "2011"), NextFrame(ddCommand.PagePrinted));
+            Assert.Equal(starts, Regex.Matches(Director.BoardLog.ToString(), "Received START_PRINT").Count);
         }
 
         private byte[] NextFrame(ddCommand skipped)

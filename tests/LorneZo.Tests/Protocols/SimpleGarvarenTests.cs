@@ -229,6 +229,26 @@ namespace LorneZo.Tests.Protocols
         }
 
         [Fact]
+        public void RunJob_StartsTheLoadedJob_AndAnswersFalseWithNoJobLoaded()
+        {
+            ProtocolServers.StartWithIdleLine();
+            const string runJob = "<RunJob><LineNumber>1</LineNumber></RunJob>";
+            Director.MakeJob("Crates", 300);
+            Assert.True(Director.Line.LoadJob(LorneZo.Jobs.JobFileInfo.GetAllJobs().Single(j => j.JobName == "Crates"), false));
+            _host.Send(runJob);
+            Assert.Equal("True", (string)_host.ReadUntil("Result").Last().Element("Success"));
+            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
+            Director.Line.StopCurrentJob();
+            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
+
+            Director.Line.UnloadJob();
+            _host.Send(runJob);
+            XElement refused = _host.ReadUntil("Result").Last();
+            Assert.Equal("False", (string)refused.Element("Success"));
+            Assert.Equal("RunJob", (string)refused.Element("Text"));
+        }
+
+        [Fact]
         public void SendLoadRunJob_CorruptSegment_IsAnsweredWithChecksumErrorAndTheJobIsNotLoaded()
         {
             ProtocolServers.StartWithIdleLine();
