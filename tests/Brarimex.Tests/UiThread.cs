@@ -14,31 +14,31 @@ namespace Brarimex.Tests
     /// </summary>
     internal static class UiThread
     {
-        private static Thread s_thread;
+        private static Thread m_thread;
 
         public static int ManagedThreadId
         {
-            get { Ensure(); return s_thread.ManagedThreadId; }
+            get { Ensure(); return m_thread.ManagedThreadId; }
         }
 
         public static void Ensure()
         {
             lock (typeof(UiThread))
             {
-                if (s_thread != null)
+                if (m_thread != null)
                     return;
                 using (ManualResetEvent ready = new ManualResetEvent(false))
                 {
-                    s_thread = new Thread(() =>
+                    m_thread = new Thread(() =>
                     {
                         bool initialized = EventManager.IsInitialized;
                         ready.Set();
                         Application.Run();
                     });
-                    s_thread.IsBackground = true;
-                    s_thread.SetApartmentState(ApartmentState.STA);
-                    s_thread.Name = "Test UI thread";
-                    s_thread.Start();
+                    m_thread.IsBackground = true;
+                    m_thread.SetApartmentState(ApartmentState.STA);
+                    m_thread.Name = "Test UI thread";
+                    m_thread.Start();
                     ready.WaitOne(10000);
                 }
             }

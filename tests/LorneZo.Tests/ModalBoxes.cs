@@ -8,8 +8,9 @@ namespace LorneZo.Tests
 {
     /// <summary>
     /// Closes every modal CustomMessageBox that opens while it lives, on whatever thread shows it,
-    /// so a test never blocks on one. A background timer looks at the open forms every 50 ms and
-    /// closes each box through its own thread (BeginInvoke), recording its message text.
+    /// so a test never blocks on one. A background timer looks at the open forms every period (50 ms
+    /// by default) and closes each box it has seen twice through its own thread (BeginInvoke),
+    /// recording its message text; a slower closer so leaves a box to a faster one first.
     /// Use: <c>var texts = ModalBoxes.Run(() => ...);</c> or
     /// <c>using (var boxes = new ModalBoxes()) { ...; boxes.Messages ... }</c>.
     /// </summary>
@@ -17,11 +18,12 @@ namespace LorneZo.Tests
     {
         private readonly List<string> m_messages = new List<string>();
         private readonly HashSet<Form> m_closing = new HashSet<Form>();
+        private readonly HashSet<Form> m_seen = new HashSet<Form>();
         private readonly System.Threading.Timer m_timer;
 
-        public ModalBoxes()
+        public ModalBoxes(int period = 50)
         {
-            m_timer = new System.Threading.Timer(Tick, null, 50, 50);
+            m_timer = new System.Threading.Timer(Tick, null, period, period);
         }
 
         /// <summary>
@@ -72,7 +74,7 @@ namespace LorneZo.Tests
                     continue;
                 lock (m_closing)
                 {
-                    if (!m_closing.Add(form))
+                    if (m_seen.Add(form) || !m_closing.Add(form))
                         continue;
                 }
                 Form box = form;

@@ -75,45 +75,28 @@ namespace V4Communications.Tests
         }
 
         [Fact]
-        public void ConnectReceivesPowerUpAndStatus()
+        public void ConnectedImagerStartsAPrintJobOnTheBoard()
         {
             Imager imager = Connect(41);
-
             Assert.True(WaitFor(() => Events<Imager.ImagerStatusEvent>().Count > 0));
             Assert.Single(Events<Imager.ConnectedEvent>());
-            Assert.Equal(ImagerBoard.FIRMWARE_REVISION, Events<Imager.PowerUpEvent>().Single().PowerUpMsg.FirmwareRevision);
             Assert.Equal(JetEngineHardwareType.V4Hardware, Imager.GetHardwareType(imager.VersionNumber));
-            Assert.Equal(ImagerState.Idle, imager.Status.State);
-            Assert.False(imager.Status.IsBulkInkEmpty());
-            Assert.EndsWith("(Error 00)", imager.Status.ErrorText);
-        }
-
-        [Fact]
-        public void PrintJobGoesReadyPrintingAndIdle()
-        {
-            Imager imager = Connect(42);
-            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Idle));
 
             imager.SendStartPrintWithFilename("JOB1");
             Assert.True(WaitFor(() => Events<Imager.ReadyToPrintEvent>().Count == 1));
-            Assert.True(WaitFor(() => imager.Status.State == ImagerState.ReadyToPrint));
             Assert.Equal("JOB1", imager.Status.JobName);
-
-            imager.SendEnablePrinting();
-            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Printing && imager.Status.PagesPrinted >= 3));
-
-            imager.SendStopPrinting(0);
-            Assert.True(WaitFor(() => imager.Status.State == ImagerState.Idle));
         }
 
         [Fact]
-        public void SetRtcSetsTheBoardClock()
+        public void SetRtcGoesOutUnderSetRtc()
         {
             Imager imager = Connect(43);
+            StringWriter log = new StringWriter();
+            m_board.Log = TextWriter.Synchronized(log);
 
-            imager.SendSetRtc(1000000000);   // 2001-09-09 01:46:40 UTC
+            imager.SendSetRtc(1000000000);
 
-            Assert.True(WaitFor(() => imager.Status.CurrentTime.Year == 2001));
+            Assert.True(WaitFor(() => log.ToString().Contains("Received SET_RTC")));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Brarimex.Utilities
 {
     public static class ImportMethods
     {
-        private static readonly MethodInfo s_wndProc =
+        private static readonly MethodInfo m_wndProc =
             typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Message).MakeByRefType() }, null);
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Brarimex.Utilities
             Message message = Message.Create(hWnd, msg, (IntPtr)wParam, (IntPtr)lParam);
             control.BeginInvoke(new MethodInvoker(delegate
             {
-                s_wndProc.Invoke(control, new object[] { message });
+                m_wndProc.Invoke(control, new object[] { message });
             }));
             return true;
         }

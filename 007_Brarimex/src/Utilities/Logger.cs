@@ -14,8 +14,8 @@ namespace Brarimex.Utilities
     {
         private const int MaxLines = 1000;
 
-        private static Logger s_current;
-        private static readonly object s_lock = new object();
+        private static Logger m_current;
+        private static readonly object m_lock = new object();
 
         private LogType m_logLevel = LogType.Debug;
         private string m_filePathLastNLogs = "";
@@ -25,11 +25,11 @@ namespace Brarimex.Utilities
         {
             get
             {
-                lock (s_lock)
+                lock (m_lock)
                 {
-                    if (s_current == null)
-                        s_current = new Logger();
-                    return s_current;
+                    if (m_current == null)
+                        m_current = new Logger();
+                    return m_current;
                 }
             }
         }

@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using System.Windows.Forms;
-using FenleZo.UI.CE;
 using LorneZo.Configuration;
 using LorneZo.Hardware;
 using LorneZo.Jobs;
@@ -24,12 +21,11 @@ namespace LorneZo.Tests.Hardware
     /// </summary>
     public static class Director
     {
-        private static readonly object s_lock = new object();
+        private static readonly object m_lock = new object();
 
         public const string EarlierRecord = "Recorded by an earlier run";
 
-        private static System.Threading.Timer s_boxCloser;
-        private static readonly HashSet<Form> s_seenBoxes = new HashSet<Form>();
+        private static ModalBoxes m_lingeringBoxes;
 
         public static string Root { get; private set; }
         public static ImagerBoard Board { get; private set; }
@@ -38,14 +34,14 @@ namespace LorneZo.Tests.Hardware
 
         public static void Start()
         {
-            lock (s_lock)
+            lock (m_lock)
             {
                 if (Line != null)
                     return;
 
                 // The Director's own threads show boxes too (e.g. InkTypes on every imager
                 // configuration); a box left open for a second is closed.
-                s_boxCloser = new System.Threading.Timer(CloseLingeringBoxes, null, 500, 500);
+                m_lingeringBoxes = new ModalBoxes(500);
 
                 Root = Path.GetDirectoryName(Path.GetDirectoryName(typeof(TipsController).Assembly.Location)) + "\\";
                 foreach (string folder in new[] { "Configurations", "Jobs", "Firmware", "Storage Card" })
@@ -88,33 +84,6 @@ namespace LorneZo.Tests.Hardware
             ijs[3] = 3;
             File.WriteAllBytes(folder + name + "_1.ijs", ijs);
             new JobProperties { VerticalResolution = verticalResolution }.Save(folder + "JobProperties.xml");
-        }
-
-        private static void CloseLingeringBoxes(object state)
-        {
-            List<Form> boxes = new List<Form>();
-            try
-            {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form is CustomMessageBox && form.IsHandleCreated && form.Visible)
-                        boxes.Add(form);
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                return;
-            }
-            lock (s_seenBoxes)
-            {
-                foreach (Form box in boxes)
-                {
-                    Form open = box;
-                    if (!s_seenBoxes.Add(open))
-                        open.BeginInvoke((MethodInvoker)delegate { open.Close(); });
-                }
-                s_seenBoxes.IntersectWith(boxes);
-            }
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds)

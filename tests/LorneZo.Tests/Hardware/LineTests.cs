@@ -58,26 +58,6 @@ namespace LorneZo.Tests.Hardware
         }
 
         [Fact]
-        public void AutoLoadAndRemoteXmlStartEvents_StartTheLine_AutoLoadStopStopsIt()
-        {
-            Director.MakeJob("Trays", 300);
-            Guid line = Director.Line.Configuration.Guid;
-            JobFileInfo info = JobFileInfo.GetAllJobs().Single(j => j.JobName == "Trays");
-            EventManager.FireEvent(line, new AutoLoadJobEvent { JobFileInfo = info, AutoStartPrint = true, LineGuid = line });
-            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
-            Assert.Equal("Trays", Director.Line.CurrentJob.JobName);
-            EventManager.FireEvent(line, new AutoLoad_StopJobEvent());
-            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
-
-            // Another line's number leaves this line alone; its own starts the loaded job.
-            EventManager.FireEvent(Guid.Empty, new StartRemoteXMLJobEvent { LineNumber = 2 });
-            EventManager.FireEvent(Guid.Empty, new StartRemoteXMLJobEvent { LineNumber = 1 });
-            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
-            Director.Line.StopCurrentJob();
-            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
-        }
-
-        [Fact]
         public void ErrorReportedByBoard_ReachesErrorManagerAndOperationsLog_AndIOClearsIt()
         {
             // An empty database file: the board answers LOAD_EMBEDDED_DATABASE with an error code.

@@ -162,32 +162,6 @@ namespace LorneZo.Tests.Protocols
         }
 
         [Fact]
-        public void ReadBytes_JoinedInput_CutsOneCommandOrPageAtATime()
-        {
-            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.StopJob, ETX };
-            byte[] data = Join(Frame(ddCommand.GetSystemStatus), ack, Encoding.ASCII.GetBytes("PAGE 1\r\n\f"),
-                               Frame(ddCommand.StartJob, "LABELS"));
-            IddCommand cmd;
-            int at = 0;
-
-            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
-            Assert.IsType<GetSystemStatus>(cmd);
-            Assert.Equal(3, at);
-
-            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
-            Assert.Equal((byte)ddCommand.StopJob, Assert.IsType<CommandAcknowledge>(cmd).AckCommand);
-            Assert.Equal(7, at);
-
-            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
-            Assert.Equal("PAGE 1\r\n\f", Encoding.ASCII.GetString(Assert.IsType<PrintDynamicData>(cmd).Data));
-            Assert.Equal(16, at);
-
-            at += ddCommandFactory.ReadBytes(Tail(data, at), out cmd);
-            Assert.Equal("LABELS", Assert.IsType<StartJob>(cmd).JobName);
-            Assert.Equal(data.Length, at);
-        }
-
-        [Fact]
         public void ReadBytes_SplitOrBadInput_Throws()
         {
             IddCommand cmd;

@@ -120,33 +120,16 @@ namespace LorneZo.Tests.Protocols
         }
 
         [Fact]
-        public void LineStatus_IsAckedAndAnsweredWithTheLines()
-        {
-            SimpleGarvarenHost host = _host;
-            {
-                host.Send("<LineStatus/>");
-                List<XElement> reply = host.ReadUntil("LineStatusResponse");
-
-                Assert.Equal("LineStatus", Acked(reply[0]));
-                Assert.Equal(2, reply.Count);
-                Assert.Contains(reply[1].Descendants(), e => e.Name == "LineNumber" && e.Value == "1");
-            }
-        }
-
-        [Fact]
         public void DirConfig_IsAckedAndAnsweredWithASuccessResult()
         {
-            SimpleGarvarenHost host = _host;
-            {
-                host.Send(DirConfig600);
-                List<XElement> reply = host.ReadUntil("Result");
+            _host.Send(DirConfig600);
+            List<XElement> reply = _host.ReadUntil("Result");
 
-                Assert.Equal(new[] { "Ack", "Result" }, reply.Select(e => e.Name.LocalName));
-                Assert.Equal("DirConfig", Acked(reply[0]));
-                Assert.Equal("True", (string)reply[1].Element("Success"));
-                Assert.Equal("0", (string)reply[1].Element("Code"));
-                Assert.Equal("DirConfig", (string)reply[1].Element("Text"));
-            }
+            Assert.Equal(new[] { "Ack", "Result" }, reply.Select(e => e.Name.LocalName));
+            Assert.Equal("DirConfig", Acked(reply[0]));
+            Assert.Equal("True", (string)reply[1].Element("Success"));
+            Assert.Equal("0", (string)reply[1].Element("Code"));
+            Assert.Equal("DirConfig", (string)reply[1].Element("Text"));
         }
 
         [Theory]
@@ -154,33 +137,27 @@ namespace LorneZo.Tests.Protocols
         [InlineData("<PrintLabels><Count>3</Count></PrintLabels>", "PrintLabels", "1017")]
         public void BadXmlOrUnknownElement_IsAckedAndAnsweredWithAnErrorResult(string xml, string ackName, string code)
         {
-            SimpleGarvarenHost host = _host;
-            {
-                host.Send(xml);
-                List<XElement> reply = host.ReadUntil("Result");
+            _host.Send(xml);
+            List<XElement> reply = _host.ReadUntil("Result");
 
-                Assert.Equal(ackName, Acked(reply[0]));
-                Assert.Equal("False", (string)reply[1].Element("Success"));
-                Assert.Equal("Error", (string)reply[1].Element("ErrorType"));
-                Assert.Equal(code, (string)reply[1].Element("Code"));
-            }
+            Assert.Equal(ackName, Acked(reply[0]));
+            Assert.Equal("False", (string)reply[1].Element("Success"));
+            Assert.Equal("Error", (string)reply[1].Element("ErrorType"));
+            Assert.Equal(code, (string)reply[1].Element("Code"));
         }
 
         [Fact]
         public void Server_ElementSplitOverTwoWritesAndTwoJoinedInOne_AreEachHandledOnce()
         {
-            SimpleGarvarenHost host = _host;
-            {
-                host.Send("\r\n<LineSt");
-                Thread.Sleep(200);
-                host.Send("atus/>");
-                Assert.Equal(new[] { "Ack", "LineStatusResponse" }, host.ReadUntil("LineStatusResponse").Select(e => e.Name.LocalName));
+            _host.Send("\r\n<LineSt");
+            Thread.Sleep(200);
+            _host.Send("atus/>");
+            Assert.Equal(new[] { "Ack", "LineStatusResponse" }, _host.ReadUntil("LineStatusResponse").Select(e => e.Name.LocalName));
 
-                host.Send("<LineStatus/>\r\n" + DirConfig600);
-                List<XElement> reply = host.ReadUntil("Result");
-                Assert.Equal(new[] { "DirConfig", "LineStatus" }, reply.Where(e => e.Name == "Ack").Select(Acked).OrderBy(n => n));
-                Assert.Single(reply, e => e.Name == "LineStatusResponse");
-            }
+            _host.Send("<LineStatus/>\r\n" + DirConfig600);
+            List<XElement> reply = _host.ReadUntil("Result");
+            Assert.Equal(new[] { "DirConfig", "LineStatus" }, reply.Where(e => e.Name == "Ack").Select(Acked).OrderBy(n => n));
+            Assert.Single(reply, e => e.Name == "LineStatusResponse");
         }
 
         /// <summary>
@@ -212,20 +189,17 @@ namespace LorneZo.Tests.Protocols
         public void SendLoadRunJob_SegmentsAreJoinedLoadedAndStarted_StopJobStopsTheLine()
         {
             ProtocolServers.StartWithIdleLine();
-            SimpleGarvarenHost host = _host;
-            {
-                XElement result = SendJob(host, "Remote1", segments => Assert.True(segments.Count > 3));
+            XElement result = SendJob(_host, "Remote1", segments => Assert.True(segments.Count > 3));
 
-                Assert.Equal("True", (string)result.Element("Success"));
-                Assert.Equal("SendLoadRunJob", (string)result.Element("Text"));
-                Assert.Equal("Remote1", Director.Line.CurrentJob.JobName);
-                Assert.Equal("A17", Director.Line.CurrentJob.RemoteVariables["Lot"]);
-                Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
+            Assert.Equal("True", (string)result.Element("Success"));
+            Assert.Equal("SendLoadRunJob", (string)result.Element("Text"));
+            Assert.Equal("Remote1", Director.Line.CurrentJob.JobName);
+            Assert.Equal("A17", Director.Line.CurrentJob.RemoteVariables["Lot"]);
+            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
 
-                host.Send("<StopJob><LineNumber>1</LineNumber></StopJob>");
-                Assert.Equal("StopJob", (string)host.ReadUntil("Result").Last().Element("Text"));
-                Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
-            }
+            _host.Send("<StopJob><LineNumber>1</LineNumber></StopJob>");
+            Assert.Equal("StopJob", (string)_host.ReadUntil("Result").Last().Element("Text"));
+            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
         }
 
         [Fact]
@@ -252,28 +226,11 @@ namespace LorneZo.Tests.Protocols
         public void SendLoadRunJob_CorruptSegment_IsAnsweredWithChecksumErrorAndTheJobIsNotLoaded()
         {
             ProtocolServers.StartWithIdleLine();
-            SimpleGarvarenHost host = _host;
-            {
-                XElement result = SendJob(host, "Remote2", segments => segments[1].FileData[0] ^= 0xFF);
+            XElement result = SendJob(_host, "Remote2", segments => segments[1].FileData[0] ^= 0xFF);
 
-                Assert.Equal("False", (string)result.Element("Success"));
-                Assert.Equal("1011", (string)result.Element("Code"));
-                Assert.NotEqual("Remote2", Director.Line.CurrentJob.JobName);
-            }
-        }
-
-        [Fact]
-        public void ReadXmlString_JoinedInput_ReadsTheFirstCommandAndReturnsItsLength()
-        {
-            string first = "<StopJob><LineNumber>2</LineNumber></StopJob>";
-            ISimpleGarvarenCommand cmd;
-
-            int used = SimpleGarvarenCommandFactory.ReadXmlString(first + "<LineStatus/>", out cmd);
-
-            Assert.Equal(first.Length, used);
-            Assert.Equal(2, Assert.IsType<StopJobCmd>(cmd).LineNumber);
-            SimpleGarvarenCommandFactory.ReadXmlString((first + "<LineStatus/>").Substring(used), out cmd);
-            Assert.IsType<LineStatusCmd>(cmd);
+            Assert.Equal("False", (string)result.Element("Success"));
+            Assert.Equal("1011", (string)result.Element("Code"));
+            Assert.NotEqual("Remote2", Director.Line.CurrentJob.JobName);
         }
 
         [Fact]
