@@ -76,10 +76,7 @@ namespace Garvaren.Management.UI
                     for (int i = 0; i < jobSubdirectories.Length; i++)
                     {
                         string file = jobSubdirectories[i];
-                        // Keeps only the folder name after the last backslash, e.g. "C:\Jobs\JobA"
-                        // gives "JobA".
-                        int nameIndex = file.LastIndexOf('\\');
-                        string withoutpath = file.Substring(nameIndex + 1);
+                        string withoutpath = Path.GetFileName(file);
                         // Matching ignores case, so a job folder whose name differs from the
                         // loaded job only in case is still hidden. Throws if the dialog was built
                         // with a null current job name.
@@ -137,8 +134,7 @@ namespace Garvaren.Management.UI
                         for (int i = 0; i < jobSubdirectories.Length; i++)
                         {
                             string file = jobSubdirectories[i];
-                            int nameIndex = file.LastIndexOf('\\');
-                            string withoutpath = file.Substring(nameIndex + 1);
+                            string withoutpath = Path.GetFileName(file);
                             if (m_currentlyLoadJob.ToUpper() != withoutpath.ToUpper())
                             {
                                 u_jobSelectionList.Items.Add(withoutpath);

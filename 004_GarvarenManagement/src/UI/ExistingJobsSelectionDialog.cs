@@ -133,10 +133,7 @@ namespace Garvaren.Management.UI
                             {
                                 // Only display the last portion (eg. \work\jobs\Default, only display Default)
                                 String jobPath = jobPaths[i];
-                                // Keeps only the text after the last backslash; a path with no
-                                // backslash is kept whole because LastIndexOf returns -1.
-                                int indexOfLastBackSlash = jobPath.LastIndexOf('\\');
-                                String justJobDirectory = jobPath.Substring(indexOfLastBackSlash + 1);
+                                String justJobDirectory = Path.GetFileName(jobPath);
                                 // If a job isn't loaded then add it to the list
                                 if (m_currentlyLoadJob.ToUpper() != justJobDirectory.ToUpper())
                                 {
@@ -156,8 +153,7 @@ namespace Garvaren.Management.UI
                 {
                     // Only display the last portion (eg. \work\jobs\Default, only display Default)
                     String jobPath = jobPaths[i];
-                    int indexOfLastBackSlash = jobPath.LastIndexOf('\\');
-                    u_jobSelectionList.Items.Add(jobPath.Substring(indexOfLastBackSlash + 1));
+                    u_jobSelectionList.Items.Add(Path.GetFileName(jobPath));
                 }
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Garvaren.Interface;
@@ -186,6 +187,21 @@ namespace Garvaren.Management.Tests.UI
                 foreach (string file in bad)
                     File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ExportListNamesEachLocalJobByItsFolderName()
+        {
+            string job = "h004u_export";
+            Directory.CreateDirectory(GarvarenEnvironment.Current.JobsPath + job);
+            // No controller and no drive: the dialog says so and closes, its list filled.
+            using (new ModalBoxCloser())
+            using (ExistingJobsSelectionDialog dialog = new ExistingJobsSelectionDialog(false, null, "", ""))
+            {
+                dialog.Show();
+                Assert.Contains(job, Field<CheckedListBox>(dialog, "u_jobSelectionList").Items.Cast<object>());
+            }
+            Directory.Delete(GarvarenEnvironment.Current.JobsPath + job);
         }
 
         /// <summary>
