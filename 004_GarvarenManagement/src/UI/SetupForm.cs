@@ -951,7 +951,8 @@ namespace Garvaren.Management.UI
 
         private void u_importConfiguration_Click(object sender, EventArgs e)
         {
-            ImportComponentDialog dlg = new ImportComponentDialog(null, "", Resources.ImportConfigurationTitle);
+            ImportComponentDialog dlg = new ImportComponentDialog(m_selectedGarvarenCEUI != null ? m_selectedGarvarenCEUI.IPAddress : null,
+                                                                  m_selectedGarvarenCEUI != null ? m_selectedGarvarenCEUI.Name : "", Resources.ImportConfigurationTitle);
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 try
