@@ -72,8 +72,8 @@ namespace Garvaren.Management.UI
             this.notes});
             this.externalvariables.FullRowSelect = true;
             this.externalvariables.Groups.AddRange(new System.Windows.Forms.ListViewGroup[] {
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("externalvariables.Groups"))),
-            ((System.Windows.Forms.ListViewGroup)(resources.GetObject("externalvariables.Groups1")))});
+            new System.Windows.Forms.ListViewGroup("Dynamic_Vars", "Dynamic Names"),
+            new System.Windows.Forms.ListViewGroup("Static_Vars", "Static Names")});
             this.externalvariables.HideSelection = false;
             this.externalvariables.LabelEdit = true;
             resources.ApplyResources(this.externalvariables, "externalvariables");

@@ -74,8 +74,8 @@ namespace Garvaren.Management.UI
 
         /// <summary>
         /// Rebuilds the whole list from the two dictionaries. The group names and headers are set
-        /// on each reload, and the groups themselves come from the designer resources, so at least
-        /// two groups must exist there.
+        /// on each reload, and the groups themselves come from the designer, so at least two
+        /// groups must exist there.
         /// </summary>
         private void ReloadVariables()
         {

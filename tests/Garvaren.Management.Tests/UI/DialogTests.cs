@@ -204,6 +204,25 @@ namespace Garvaren.Management.Tests.UI
             Directory.Delete(GarvarenEnvironment.Current.JobsPath + job);
         }
 
+        [Fact]
+        public void FieldNamesSitInTheirGroupsAndTheFocusedOneDeletes()
+        {
+            var statics = new Dictionary<int, VariableNames.VariableName> { { 1, new VariableNames.VariableName { Name = "Plant", IsStatic = true, Index = 1 } } };
+            var dynamics = new Dictionary<int, VariableNames.VariableName> { { 1, new VariableNames.VariableName { Name = "Shift", Index = 1 } } };
+            using (ExternalDataVariableManagement dialog = new ExternalDataVariableManagement(statics, dynamics))
+            {
+                dialog.Show();
+                ListView list = Field<ListView>(dialog, "externalvariables");
+                ListViewItem shift = list.Items[0], plant = list.Items[1];
+                // Static Names is drawn below Dynamic Names.
+                Assert.True(plant.Bounds.Top > shift.Bounds.Top);
+                plant.Focused = plant.Selected = true;
+                Call(dialog, "deleteBtn_Click");
+                Assert.Equal(new[] { shift }, list.Items.Cast<ListViewItem>());
+                Assert.Empty(dialog.StaticNames);
+            }
+        }
+
         /// <summary>
         /// Puts handler before the dialog's own Load handlers, so it sees the dialog laid out even
         /// when the dialog's Load closes it again.
