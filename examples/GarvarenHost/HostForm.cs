@@ -53,11 +53,15 @@ namespace GarvarenHost
                 Item("Save variables", () => Manager.SaveVariables(m_jobFolder)),
                 Item("Select variable", () => Show(Manager.SelectVariable(m_jobFolder, false))),
                 Item("Select substring", () => Show(Manager.SelectSubString(m_jobFolder))),
-                Item("Select field name", () => Show(Manager.SelectFieldName(Cursor.Position, "", ""))),
+                Item("Select static field name", () => Show(Manager.SelectFieldName(Cursor.Position, "StaticField %d", ""))),
+                Item("Select dynamic field name", () => Show(Manager.SelectFieldName(Cursor.Position, "DynamicField %d", ""))),
                 Item("Field names", () => Show(Manager.ExternalVariableManagement(m_jobFolder))),
                 Item("Voice code", () => Show(Manager.SelectVoiceCode("", "", "", "", m_jobFolder))),
                 Item("Compile field", CompileField),
+                Item("Replace GUIDs with names", () => Show(Manager.ReplaceGuidWithName(m_field.Text))),
+                Item("Clear job variables", () => Manager.ClearJobVariables()),
                 Item("Variable control value", () => Show(m_variableControl.GetVariableStringWithGuid())));
+            ToolStripItem deleteConnection = Item("Delete connection", () => Manager.DeleteDatabaseConnection());
             Menu(menu, "Databases", Item("Define embedded database from CSV", DefineEmbeddedDatabase),
                 Item("Select embedded database", () => Show(Manager.SelectEmbeddedDatabase())),
                 Item("Manage embedded databases", () => Manager.ManageEmbeddedDatabases()),
@@ -68,7 +72,7 @@ namespace GarvarenHost
                 Item("Preview database (Excel)", () => Show(Manager.SetDatabaseConnection(DB_Type.Excel))),
                 Item("Preview records", () => Show(Manager.PreviewDBExists(true) + " " + Manager.GetPreviewDBRecordCount())),
                 Item("Find record", () => Show(Manager.ShowFindRecordForm())),
-                Item("Delete connection", () => Manager.DeleteDatabaseConnection()));
+                deleteConnection).DropDownOpening += (s, e) => deleteConnection.Enabled = Manager.PreviewDBConnectionExists;
             MainMenuStrip = menu;
             Controls.Add(menu);
         }
@@ -79,11 +83,15 @@ namespace GarvarenHost
             Manager.Initialize(this, 0);
             Manager.CreateView((int)SetupPanel.Handle);
             m_variableControl.Initialize(Manager, VariableType.Alphanumeric | VariableType.Integer | VariableType.Real, "", "");
-            Manager.PreviewDBConnectEvent += (success, text) => Show(success + " " + text);
+            // The plug-in raises it on a pool thread; it is posted to the form's thread.
+            System.Threading.SynchronizationContext formThread = System.Threading.SynchronizationContext.Current;
+            Manager.PreviewDBConnectEvent += (success, text) => formThread.Post(state => Show(success + " " + text), null);
             // The plug-in reports its progress and errors to the host's log.
             Brarimex.Messaging.EventManager.Register(this);
             Brarimex.Messaging.EventManager.Subscribe(Guid.Empty, typeof(LogMessageToGUIEvent), this,
                 e => Show(((LogMessageToGUIEvent)e).Entity + ": " + ((LogMessageToGUIEvent)e).LogMessage));
+            if (Manager.PreviewDBConnectionExists)
+                Manager.PreviewDBExistsAsync();
         }
 
         private void CompileField()
@@ -121,11 +129,12 @@ namespace GarvarenHost
                                  : device != null ? device.GetType().Name + " " + device.Name : Convert.ToString(result)) + Environment.NewLine);
         }
 
-        private static void Menu(MenuStrip menu, string text, params ToolStripItem[] items)
+        private static ToolStripMenuItem Menu(MenuStrip menu, string text, params ToolStripItem[] items)
         {
             ToolStripMenuItem top = new ToolStripMenuItem(text);
             top.DropDownItems.AddRange(items);
             menu.Items.Add(top);
+            return top;
         }
 
         private ToolStripItem Item(string text, Action action)
