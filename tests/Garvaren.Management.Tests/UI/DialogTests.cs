@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Garvaren.Interface;
@@ -185,6 +186,40 @@ namespace Garvaren.Management.Tests.UI
                 File.Delete(good);
                 foreach (string file in bad)
                     File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ExportListNamesEachLocalJobByItsFolderName()
+        {
+            string job = "h004u_export";
+            Directory.CreateDirectory(GarvarenEnvironment.Current.JobsPath + job);
+            // No controller and no drive: the dialog says so and closes, its list filled.
+            using (new ModalBoxCloser())
+            using (ExistingJobsSelectionDialog dialog = new ExistingJobsSelectionDialog(false, null, "", ""))
+            {
+                dialog.Show();
+                Assert.Contains(job, Field<CheckedListBox>(dialog, "u_jobSelectionList").Items.Cast<object>());
+            }
+            Directory.Delete(GarvarenEnvironment.Current.JobsPath + job);
+        }
+
+        [Fact]
+        public void FieldNamesSitInTheirGroupsAndTheFocusedOneDeletes()
+        {
+            var statics = new Dictionary<int, VariableNames.VariableName> { { 1, new VariableNames.VariableName { Name = "Plant", IsStatic = true, Index = 1 } } };
+            var dynamics = new Dictionary<int, VariableNames.VariableName> { { 1, new VariableNames.VariableName { Name = "Shift", Index = 1 } } };
+            using (ExternalDataVariableManagement dialog = new ExternalDataVariableManagement(statics, dynamics))
+            {
+                dialog.Show();
+                ListView list = Field<ListView>(dialog, "externalvariables");
+                ListViewItem shift = list.Items[0], plant = list.Items[1];
+                // Static Names is drawn below Dynamic Names.
+                Assert.True(plant.Bounds.Top > shift.Bounds.Top);
+                plant.Focused = plant.Selected = true;
+                Call(dialog, "deleteBtn_Click");
+                Assert.Equal(new[] { shift }, list.Items.Cast<ListViewItem>());
+                Assert.Empty(dialog.StaticNames);
             }
         }
 
