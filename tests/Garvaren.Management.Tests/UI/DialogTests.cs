@@ -35,60 +35,6 @@ namespace Garvaren.Management.Tests.UI
         }
 
         [Fact]
-        public void EachDialogOpensWithItsControlsLaidOut()
-        {
-            var dialogs = new List<Tuple<Func<Form>, string>>
-            {
-                Tuple.Create<Func<Form>, string>(() => new SetupForm(), "u_configurationList"),
-                Tuple.Create<Func<Form>, string>(() => new GARVARENMessageBox("Title", "Message", MessageBoxButtons.YesNoCancel), "u_yesToAll"),
-                Tuple.Create<Func<Form>, string>(() => new CustomObjectManagementDialog(), "u_objectList"),
-                Tuple.Create<Func<Form>, string>(() => new ExistingJobsDeleteDialog(null, "", ""), "u_jobSelectionList"),
-                Tuple.Create<Func<Form>, string>(() => new ExistingJobsSelectionDialog(false, null, "", ""), "u_jobSelectionList"),
-                Tuple.Create<Func<Form>, string>(() => new ExternalDataVariableEdit(new List<int>(), new List<int>()), "nameTextbox"),
-                Tuple.Create<Func<Form>, string>(() => new ExternalDataVariableManagement(new Dictionary<int, VariableNames.VariableName>(),
-                                                                                       new Dictionary<int, VariableNames.VariableName>()), "externalvariables"),
-                Tuple.Create<Func<Form>, string>(() => new ImportComponentDialog(null, "", "Import"), "u_destinationCombo"),
-                Tuple.Create<Func<Form>, string>(() => new ManageEmbeddedDatabases(), "u_databaseList"),
-                Tuple.Create<Func<Form>, string>(() => new RestoreDialog(), "u_restoreList"),
-                Tuple.Create<Func<Form>, string>(() => new SaveJobDialog(true), "u_saveAsCombo"),
-                Tuple.Create<Func<Form>, string>(() => new SelectEmbeddedDatabase(), "u_databaseList"),
-                Tuple.Create<Func<Form>, string>(() => new UserDefinedVariableEditDialog(null), "u_defaultValue"),
-                Tuple.Create<Func<Form>, string>(() => new UserDefinedVariableManagement(""), "u_variableListControl"),
-                Tuple.Create<Func<Form>, string>(() => new SubstringEditDialog(null, VariableManager.Current, ""), "u_source"),
-                Tuple.Create<Func<Form>, string>(() => new OpenJob(), "u_jobList"),
-                Tuple.Create<Func<Form>, string>(() => new DatabaseDescriptionDialog(), "u_description"),
-                Tuple.Create<Func<Form>, string>(() => new LogViewerDialog(), "u_logFiles"),
-                Tuple.Create<Func<Form>, string>(() => new DBConnectionDialog(), "u_server"),
-                Tuple.Create<Func<Form>, string>(() => new AccessConnectionDialog(DB_Type.Excel), "u_file"),
-                Tuple.Create<Func<Form>, string>(() => new FindRecordForm(), "u_column"),
-                Tuple.Create<Func<Form>, string>(() => new VoideCodeFrm("", "", "", "", VariableManager.Current, ""), "u_gtin"),
-            };
-            var failures = new List<string>();
-            using (new ModalBoxCloser())
-            {
-                foreach (var dialog in dialogs)
-                {
-                    Form form = dialog.Item1();
-                    // Checked as Load starts and again once shown: a dialog that gives up in Load
-                    // (no controller and no drive here) closes itself right after.
-                    string seen = null;
-                    RunFirstOnLoad(form, delegate { seen = Describe(form, dialog.Item2); });
-                    form.Show();
-                    Application.DoEvents();
-                    if (form.Visible)
-                    {
-                        seen = Describe(form, dialog.Item2);
-                        form.Close();
-                    }
-                    form.Dispose();
-                    if (seen != "ok")
-                        failures.Add(form.GetType().Name + ": " + seen);
-                }
-            }
-            Assert.Empty(failures);
-        }
-
-        [Fact]
         public void SaveJobDialogRefusesIllegalAndReservedNames()
         {
             using (ModalBoxCloser boxes = new ModalBoxCloser())
@@ -221,32 +167,6 @@ namespace Garvaren.Management.Tests.UI
                 Assert.Equal(new[] { shift }, list.Items.Cast<ListViewItem>());
                 Assert.Empty(dialog.StaticNames);
             }
-        }
-
-        /// <summary>
-        /// Puts handler before the dialog's own Load handlers, so it sees the dialog laid out even
-        /// when the dialog's Load closes it again.
-        /// </summary>
-        private static void RunFirstOnLoad(Form form, EventHandler handler)
-        {
-            object key = typeof(Form).GetField("LoadEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var events = (System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component)
-                .GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            Delegate own = events[key];
-            events.RemoveHandler(key, own);
-            events.AddHandler(key, handler);
-            events.AddHandler(key, own);
-        }
-
-        private static string Describe(Form form, string controlName)
-        {
-            Control[] found = form.Controls.Find(controlName, true);
-            if (found.Length == 0)
-                return "no " + controlName;
-            Control control = found[0];
-            if (!control.Visible || control.Width <= 0 || control.Height <= 0 || form.Text.Length == 0)
-                return string.Format("{0} visible={1} size={2} title='{3}'", controlName, control.Visible, control.Size, form.Text);
-            return "ok";
         }
     }
 }

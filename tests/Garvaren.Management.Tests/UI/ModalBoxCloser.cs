@@ -14,7 +14,7 @@ namespace Garvaren.Management.Tests.UI
     /// </summary>
     public sealed class ModalBoxCloser : IDisposable
     {
-        private static readonly FieldInfo s_messageField = typeof(MessageBox)
+        private static readonly FieldInfo m_messageField = typeof(MessageBox)
             .GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
             ?.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -56,7 +56,7 @@ namespace Garvaren.Management.Tests.UI
 
             foreach (Form form in forms)
             {
-                bool isBox = form is GARVARENMessageBox || (s_messageField != null && s_messageField.DeclaringType.IsInstanceOfType(form));
+                bool isBox = form is GARVARENMessageBox || (m_messageField != null && m_messageField.DeclaringType.IsInstanceOfType(form));
                 if (!isBox || !form.IsHandleCreated || !form.Visible)
                     continue;
                 lock (m_closing)
@@ -70,7 +70,7 @@ namespace Garvaren.Management.Tests.UI
                     box.BeginInvoke((MethodInvoker)delegate
                     {
                         string text = box is GARVARENMessageBox ? box.Controls.Find("u_messageText", true)[0].Text
-                                                                : (string)s_messageField.GetValue(box);
+                                                                : (string)m_messageField.GetValue(box);
                         lock (m_messages) { m_messages.Add(text); }
                         box.DialogResult = DialogResult.Cancel;
                         box.Close();

@@ -12,11 +12,11 @@ namespace Garvaren.Management.Tests.UI
     /// </summary>
     internal class TestHost : IGarvarenGUI
     {
-        private static bool s_initialized;
+        private static bool m_initialized;
 
         public static void EnsureInitialized()
         {
-            if (s_initialized)
+            if (m_initialized)
                 return;
             // As in the host: the UI culture is set before the environment is first built, since
             // GarvarenEnvironment takes its FormatCulture from it.
@@ -37,7 +37,7 @@ namespace Garvaren.Management.Tests.UI
             {
                 new GarvarenManager().Initialize(new TestHost(), 0);
             }
-            s_initialized = true;
+            m_initialized = true;
         }
 
         public string GetCurrentJobName() { return ""; }
