@@ -10,7 +10,8 @@ namespace LorneZo.Tests
     /// Closes every modal CustomMessageBox that opens while it lives, on whatever thread shows it,
     /// so a test never blocks on one. A background timer looks at the open forms every period (50 ms
     /// by default) and closes each box it has seen twice through its own thread (BeginInvoke),
-    /// recording its message text; a slower closer so leaves a box to a faster one first.
+    /// recording the message text of those shown on the thread that made it (the Director's own
+    /// threads show boxes at any time); a slower closer so leaves a box to a faster one first.
     /// Use: <c>var texts = ModalBoxes.Run(() => ...);</c> or
     /// <c>using (var boxes = new ModalBoxes()) { ...; boxes.Messages ... }</c>.
     /// </summary>
@@ -19,6 +20,7 @@ namespace LorneZo.Tests
         private readonly List<string> m_messages = new List<string>();
         private readonly HashSet<Form> m_closing = new HashSet<Form>();
         private readonly HashSet<Form> m_seen = new HashSet<Form>();
+        private readonly Thread m_thread = Thread.CurrentThread;
         private readonly System.Threading.Timer m_timer;
 
         public ModalBoxes(int period = 50)
@@ -84,7 +86,7 @@ namespace LorneZo.Tests
                     {
                         foreach (Control control in box.Controls)
                         {
-                            if (control is TextBox)
+                            if (control is TextBox && Thread.CurrentThread == m_thread)
                                 lock (m_messages) { m_messages.Add(control.Text); }
                         }
                         box.Close();

@@ -90,7 +90,8 @@ namespace LorneZo.Tests.Hardware
             Director.MakeJob("Labels", 300);
             Assert.True(Director.Line.LoadJob(JobFileInfo.GetAllJobs().Single(j => j.JobName == "Labels"), true));
             Assert.True(Director.Line.StartJob(new StartJobParams()));
-            Assert.True(Director.WaitFor(() => Director.Line.PrintControllers[0].CurrentStatus.PagesPrinted >= 3, 20000));
+            // The record takes the line's count, which follows the controller's on the line's own thread.
+            Assert.True(Director.WaitFor(() => Director.Line.LineMonitor.CurrentStatus.PagesPrinted >= 3, 20000));
             Director.Line.StopCurrentJob();
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
 
