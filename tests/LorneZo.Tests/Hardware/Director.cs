@@ -98,6 +98,27 @@ namespace LorneZo.Tests.Hardware
             return true;
         }
 
+        /// <summary>
+        /// Whether the Director has written the log file whole with the text in it. A log's own
+        /// Load moves a file it cannot read (one being written) aside, so a test loads a log only
+        /// once this holds; the file is read without keeping the Director from writing it.
+        /// </summary>
+        public static bool Written(string path, string text)
+        {
+            try
+            {
+                using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    string xml = reader.ReadToEnd();
+                    return xml.Contains(text) && xml.TrimEnd().EndsWith("Log>");
+                }
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
         public static bool WaitForLineState(ControllerState state, int milliseconds)
         {
             return WaitFor(() => Line.LineMonitor.CurrentStatus.State == state, milliseconds);

@@ -70,12 +70,11 @@ namespace LorneZo.Tests.Hardware
 
             Assert.True(Director.WaitFor(() => ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code), 10000));
             string description = ErrorAndWarningCodes.GetDescription(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code);
+            string path = Director.Line.LineMonitor.OperationsLogFilePath;
+            Assert.True(Director.WaitFor(() => Director.Written(path, description), 5000));
             OperationsLog saved = new OperationsLog();
-            Assert.True(Director.WaitFor(() =>
-            {
-                saved.Load(Director.Line.LineMonitor.OperationsLogFilePath);
-                return saved.OperationRecords.Any(r => r.Description == description && r.Action == ErrorAction.New);
-            }, 5000));
+            saved.Load(path);
+            Assert.Contains(saved.OperationRecords, r => r.Description == description && r.Action == ErrorAction.New);
 
             // The log of the earlier run was read at start-up, not overwritten.
             Assert.Contains(saved.OperationRecords, r => r.Description == Director.EarlierRecord);
@@ -95,12 +94,10 @@ namespace LorneZo.Tests.Hardware
             Director.Line.StopCurrentJob();
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
 
+            string path = Director.Line.LineMonitor.ProductionLogFilePath;
+            Assert.True(Director.WaitFor(() => Director.Written(path, "<jobName>Labels</jobName>"), 5000));
             ProductionLog log = new ProductionLog();
-            Assert.True(Director.WaitFor(() =>
-            {
-                log.Load(Director.Line.LineMonitor.ProductionLogFilePath);
-                return log.ProductionRecords.Any(r => r.JobName == "Labels");
-            }, 5000));
+            log.Load(path);
             ProductionRecord record = log.ProductionRecords.Last(r => r.JobName == "Labels");
             Assert.True(record.PagesPrinted >= 3, "pages: " + record.PagesPrinted);
             Assert.True(record.StopTime >= record.StartTime);
