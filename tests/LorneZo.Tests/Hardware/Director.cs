@@ -69,6 +69,11 @@ namespace LorneZo.Tests.Hardware
                 AppDomain.CurrentDomain.ProcessExit += (sender, e) => global::Director.Program.Stop();
                 WaitFor(() => TipsController.Current.DDProcessor != null, 10000);
                 Line = TipsController.Current.LineControllers[0];
+                // Once connected, a Director thread sends the board its configuration and shows the
+                // ink types box on the way; the board gets the ink database only after that box is
+                // closed. Tests show boxes on their own thread, and Mono's X11 driver has one caret
+                // for all threads: two boxes up on two threads at once can crash the process (BadGC).
+                WaitFor(() => BoardLog.ToString().Contains("Received LOAD_INK_DATABASE"), 30000);
             }
         }
 
