@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Brarimex.Messaging;
 using LorneZo.Configuration;
 using LorneZo.Hardware;
 using LorneZo.Jobs;
@@ -104,23 +105,28 @@ namespace LorneZo.Tests.Hardware
         }
 
         /// <summary>
-        /// Whether the Director has written the log file whole with the text in it. A log's own
-        /// Load moves a file it cannot read (one being written) aside, so a test loads a log only
-        /// once this holds; the file is read without keeping the Director from writing it.
+        /// Runs the action and waits until the line has saved a log record that matches: the line
+        /// fires T (OperationsRecoredAddedEvent, ProductionRecoredAddedEvent) right after it writes
+        /// the log file. A test reads a log file only then: under Mono a reader that has the file
+        /// open makes the Director's write of it fail (sharing violation, and a box on its thread).
         /// </summary>
-        public static bool Written(string path, string text)
+        public static bool Saved<T>(Action action, Func<T, bool> match, int milliseconds)
         {
-            try
+            object listener = new object();
+            using (ManualResetEvent saved = new ManualResetEvent(false))
             {
-                using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                EventManager.Register(listener);
+                EventManager.Subscribe(Guid.Empty, typeof(T), listener, e => { if (match((T)e)) saved.Set(); });
+                try
                 {
-                    string xml = reader.ReadToEnd();
-                    return xml.Contains(text) && xml.TrimEnd().EndsWith("Log>");
+                    action();
+                    return saved.WaitOne(milliseconds);
                 }
-            }
-            catch (IOException)
-            {
-                return false;
+                finally
+                {
+                    EventManager.UnSubscribeAll(listener);
+                    EventManager.Unregister(listener);
+                }
             }
         }
 

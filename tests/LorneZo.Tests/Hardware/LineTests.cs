@@ -66,21 +66,22 @@ namespace LorneZo.Tests.Hardware
             System.IO.File.WriteAllBytes(database, new byte[0]);
             Guid line = Director.Line.Configuration.Guid;
             uint code = (uint)V4Communications.ImagerErrors.DATABASE_LOAD_ERROR;
-            Director.Line.PrintControllers[0].SendLoadEmbeddedDatabase(database);
-
-            Assert.True(Director.WaitFor(() => ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code), 10000));
             string description = ErrorAndWarningCodes.GetDescription(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code);
-            string path = Director.Line.LineMonitor.OperationsLogFilePath;
-            Assert.True(Director.WaitFor(() => Director.Written(path, description), 5000));
+            // The error list is read once the record of the error is saved, so not while the
+            // Director changes it (its scan takes no lock).
+            Assert.True(Director.Saved<OperationsRecoredAddedEvent>(() => Director.Line.PrintControllers[0].SendLoadEmbeddedDatabase(database),
+                                                                    e => e.Record.Description == description && e.Record.Action == ErrorAction.New, 10000));
+            Assert.True(ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code));
             OperationsLog saved = new OperationsLog();
-            saved.Load(path);
+            saved.Load(Director.Line.LineMonitor.OperationsLogFilePath);
             Assert.Contains(saved.OperationRecords, r => r.Description == description && r.Action == ErrorAction.New);
 
             // The log of the earlier run was read at start-up, not overwritten.
             Assert.Contains(saved.OperationRecords, r => r.Description == Director.EarlierRecord);
 
-            EventManager.FireEvent(line, new IO_ClearSystemErrorsAndWarningsEvent());
-            Assert.True(Director.WaitFor(() => !ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code), 5000));
+            Assert.True(Director.Saved<OperationsRecoredAddedEvent>(() => EventManager.FireEvent(line, new IO_ClearSystemErrorsAndWarningsEvent()),
+                                                                    e => e.Record.Description == description && e.Record.Action == ErrorAction.OpCleared, 5000));
+            Assert.False(ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code));
         }
 
         [Fact]
@@ -91,13 +92,11 @@ namespace LorneZo.Tests.Hardware
             Assert.True(Director.Line.StartJob(new StartJobParams()));
             // The record takes the line's count, which follows the controller's on the line's own thread.
             Assert.True(Director.WaitFor(() => Director.Line.LineMonitor.CurrentStatus.PagesPrinted >= 3, 20000));
-            Director.Line.StopCurrentJob();
+            Assert.True(Director.Saved<ProductionRecoredAddedEvent>(() => Director.Line.StopCurrentJob(), e => e.Record.JobName == "Labels", 20000));
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
 
-            string path = Director.Line.LineMonitor.ProductionLogFilePath;
-            Assert.True(Director.WaitFor(() => Director.Written(path, "<jobName>Labels</jobName>"), 5000));
             ProductionLog log = new ProductionLog();
-            log.Load(path);
+            log.Load(Director.Line.LineMonitor.ProductionLogFilePath);
             ProductionRecord record = log.ProductionRecords.Last(r => r.JobName == "Labels");
             Assert.True(record.PagesPrinted >= 3, "pages: " + record.PagesPrinted);
             Assert.True(record.StopTime >= record.StartTime);
