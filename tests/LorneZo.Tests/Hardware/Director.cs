@@ -105,22 +105,25 @@ namespace LorneZo.Tests.Hardware
         }
 
         /// <summary>
-        /// Runs the action and waits until the line has saved a log record that matches: the line
-        /// fires T (OperationsRecoredAddedEvent, ProductionRecoredAddedEvent) right after it writes
-        /// the log file. A test reads a log file only then: under Mono a reader that has the file
-        /// open makes the Director's write of it fail (sharing violation, and a box on its thread).
+        /// Runs the action and returns the first event T that matches within the time, or null. It
+        /// listens from before the action, so an event the action causes at once is not missed.
         /// </summary>
-        public static bool Saved<T>(Action action, Func<T, bool> match, int milliseconds)
+        public static T Next<T>(Action action, Func<T, bool> match, int milliseconds) where T : class
         {
+            T found = null;
             object listener = new object();
-            using (ManualResetEvent saved = new ManualResetEvent(false))
+            using (ManualResetEvent seen = new ManualResetEvent(false))
             {
                 EventManager.Register(listener);
-                EventManager.Subscribe(Guid.Empty, typeof(T), listener, e => { if (match((T)e)) saved.Set(); });
+                EventManager.Subscribe(Guid.Empty, typeof(T), listener, e =>
+                {
+                    if (match((T)e) && Interlocked.CompareExchange(ref found, (T)e, null) == null)
+                        seen.Set();
+                });
                 try
                 {
                     action();
-                    return saved.WaitOne(milliseconds);
+                    return seen.WaitOne(milliseconds) ? found : null;
                 }
                 finally
                 {

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Brarimex.Discovery;
-using Brarimex.Messaging;
 using LorneZo.Hardware;
 using LorneZo.Jobs;
 using LorneZo.Utilities;
@@ -26,24 +24,20 @@ namespace LorneZo.Tests.Hardware
             Assert.True(Director.Line.LoadJob(job, false));
 
             TipsDiscoveryHandlerBasic producer = new TipsDiscoveryHandlerBasic(TipsDiscoveryHandlerBasic.BelongTo.Producer);
-            List<DiscoveryMessageEvent> messages = new List<DiscoveryMessageEvent>();
-            object listener = new object();
-            EventManager.Register(listener);
-            EventManager.Subscribe(Guid.Empty, typeof(DiscoveryMessageEvent), listener, e => { lock (messages) messages.Add((DiscoveryMessageEvent)e); });
             producer.Startup();
             try
             {
                 IPAddress director = TipsController.Current.Configuration.IPAddress;
-                producer.SendMessage(IPAddress.Loopback, DiscoveryMessages.GET_LOADED_JOBS_LIST, new DiscoveryMessages.GetLoadedJobsList(director));
-                Assert.True(Director.WaitFor(() => { lock (messages) return messages.Any(m => m.MessageId == DiscoveryMessages.GET_LOADED_JOBS_LIST_RESPONSE); }, 5000));
-                DiscoveryMessages.GetLoadedJobsListResponse response = (DiscoveryMessages.GetLoadedJobsListResponse)messages.First(m => m.MessageId == DiscoveryMessages.GET_LOADED_JOBS_LIST_RESPONSE).Message;
+                DiscoveryMessageEvent reply = Director.Next<DiscoveryMessageEvent>(
+                    () => producer.SendMessage(IPAddress.Loopback, DiscoveryMessages.GET_LOADED_JOBS_LIST, new DiscoveryMessages.GetLoadedJobsList(director)),
+                    m => m.MessageId == DiscoveryMessages.GET_LOADED_JOBS_LIST_RESPONSE, 5000);
+                Assert.NotNull(reply);
+                DiscoveryMessages.GetLoadedJobsListResponse response = (DiscoveryMessages.GetLoadedJobsListResponse)reply.Message;
                 Assert.Equal(director, response.IpAddress);
                 Assert.Contains(job.JobPath, response.JobsLoaded);
             }
             finally
             {
-                EventManager.UnSubscribeAll(listener);
-                EventManager.Unregister(listener);
                 producer.Shutdown();
                 Director.Line.UnloadJob();
             }

@@ -67,10 +67,12 @@ namespace LorneZo.Tests.Hardware
             Guid line = Director.Line.Configuration.Guid;
             uint code = (uint)V4Communications.ImagerErrors.DATABASE_LOAD_ERROR;
             string description = ErrorAndWarningCodes.GetDescription(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code);
-            // The error list is read once the record of the error is saved, so not while the
-            // Director changes it (its scan takes no lock).
-            Assert.True(Director.Saved<OperationsRecoredAddedEvent>(() => Director.Line.PrintControllers[0].SendLoadEmbeddedDatabase(database),
-                                                                    e => e.Record.Description == description && e.Record.Action == ErrorAction.New, 10000));
+            // The line fires its record-added events right after it writes the log file. A log file
+            // and the error list are read only then: under Mono a reader that has the file open makes
+            // the Director's write of it fail (sharing violation, and a box on its thread), and the
+            // error list's scan takes no lock.
+            Assert.NotNull(Director.Next<OperationsRecoredAddedEvent>(() => Director.Line.PrintControllers[0].SendLoadEmbeddedDatabase(database),
+                                                                      e => e.Record.Description == description && e.Record.Action == ErrorAction.New, 10000));
             Assert.True(ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code));
             OperationsLog saved = new OperationsLog();
             saved.Load(Director.Line.LineMonitor.OperationsLogFilePath);
@@ -79,8 +81,8 @@ namespace LorneZo.Tests.Hardware
             // The log of the earlier run was read at start-up, not overwritten.
             Assert.Contains(saved.OperationRecords, r => r.Description == Director.EarlierRecord);
 
-            Assert.True(Director.Saved<OperationsRecoredAddedEvent>(() => EventManager.FireEvent(line, new IO_ClearSystemErrorsAndWarningsEvent()),
-                                                                    e => e.Record.Description == description && e.Record.Action == ErrorAction.OpCleared, 5000));
+            Assert.NotNull(Director.Next<OperationsRecoredAddedEvent>(() => EventManager.FireEvent(line, new IO_ClearSystemErrorsAndWarningsEvent()),
+                                                                      e => e.Record.Description == description && e.Record.Action == ErrorAction.OpCleared, 5000));
             Assert.False(ErrorManager.Current.IsErrorReported(line, ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, code));
         }
 
@@ -92,7 +94,7 @@ namespace LorneZo.Tests.Hardware
             Assert.True(Director.Line.StartJob(new StartJobParams()));
             // The record takes the line's count, which follows the controller's on the line's own thread.
             Assert.True(Director.WaitFor(() => Director.Line.LineMonitor.CurrentStatus.PagesPrinted >= 3, 20000));
-            Assert.True(Director.Saved<ProductionRecoredAddedEvent>(() => Director.Line.StopCurrentJob(), e => e.Record.JobName == "Labels", 20000));
+            Assert.NotNull(Director.Next<ProductionRecoredAddedEvent>(() => Director.Line.StopCurrentJob(), e => e.Record.JobName == "Labels", 20000));
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000));
 
             ProductionLog log = new ProductionLog();
