@@ -149,6 +149,15 @@ namespace Brarimex.Communications
             SetSocket(socket);
         }
 
+        /// <summary>
+        /// Constructor. Use this constructor when TCP Socket Servers attach their handlers before
+        /// the accepted socket is handed on through Startup.
+        /// </summary>
+        public BrarimexSocketClient()
+        {
+            Init();
+        }
+
         #endregion
 
         #region Private Data Members
@@ -896,6 +905,7 @@ namespace Brarimex.Communications
 
         public void Startup(System.Net.Sockets.Socket socket)
         {
+            SetSocket(socket);
         }
 
         #endregion

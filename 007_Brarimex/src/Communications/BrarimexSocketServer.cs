@@ -93,8 +93,9 @@ namespace Brarimex.Communications
 					LingerOption lingerOption = new LingerOption( false, 0 );
 					socket.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.Linger, lingerOption );
 					socket.SetSocketOption( SocketOptionLevel.Tcp, System.Net.Sockets.SocketOptionName.Debug, 1 );
-					ISocketClient socketClient = new BrarimexSocketClient( socket );
+					ISocketClient socketClient = new BrarimexSocketClient();
 					socketClient.ReceivedMessage += new EventHandler< EventArgs >( ReceivedMessageFromClient );
+					socketClient.Startup( socket );
 	                
 					// Protect...
 					lock ( m_connections )
