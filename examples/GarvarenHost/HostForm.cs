@@ -121,16 +121,12 @@ namespace GarvarenHost
             return string.IsNullOrEmpty(jobFile) ? "" : System.IO.Path.GetDirectoryName(jobFile) + "\\";
         }
 
-        /// <summary>
-        /// Shows a result above the earlier ones, so the box never scrolls: under Mono a scroll on this
-        /// thread waits for an X event that the plug-in's splash, pumping on its own thread, can take.
-        /// </summary>
         private void Show(object result)
         {
             IVariable variable = result as IVariable;
             LorneZo.Configuration.Device device = result as LorneZo.Configuration.Device;
-            m_output.Text = (variable != null ? variable.Name + " = " + variable.DefaultValue
-                             : device != null ? device.GetType().Name + " " + device.Name : Convert.ToString(result)) + Environment.NewLine + m_output.Text;
+            m_output.AppendText((variable != null ? variable.Name + " = " + variable.DefaultValue
+                                 : device != null ? device.GetType().Name + " " + device.Name : Convert.ToString(result)) + Environment.NewLine);
         }
 
         private static ToolStripMenuItem Menu(MenuStrip menu, string text, params ToolStripItem[] items)

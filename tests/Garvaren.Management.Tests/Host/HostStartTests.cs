@@ -72,22 +72,10 @@ namespace Garvaren.Management.Tests.Host
                 directorDiscovery.Startup();
                 using (new ModalBoxCloser())
                 {
-                    // The splash pumps its own thread, and Mono's X11 driver shares its hover timer and
-                    // each window's exposed area between threads: the host is drawn before the refresh,
-                    // below the splash (centred on the screen), and the pointer rests outside both.
-                    host.StartPosition = FormStartPosition.Manual;
-                    host.Location = new System.Drawing.Point(0, Screen.PrimaryScreen.Bounds.Height * 2 / 3);
-                    Cursor.Position = new System.Drawing.Point(Screen.PrimaryScreen.Bounds.Width - 1, 0);
                     host.Start();
                     host.Show();
-                    Stopwatch waited = Stopwatch.StartNew();
-                    while (waited.ElapsedMilliseconds < 500)
-                    {
-                        Application.DoEvents();
-                        System.Threading.Thread.Sleep(20);
-                    }
                     EventManager.FireEvent(Guid.Empty, new RefreshLineConfigListEvent());
-                    waited.Restart();
+                    Stopwatch waited = Stopwatch.StartNew();
                     while (host.Manager.GetSelectedLineConfig() == null && waited.ElapsedMilliseconds < 15000)
                     {
                         Application.DoEvents();
