@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds every part and runs each test assembly in its own Mono process with xunit's net48 console runner.
-# Run from the repository root under a display: MONO_IOMAP=all xvfb-run -a bash tests/run.sh
+# Run from the repository root under a display: MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" bash tests/run.sh
 set -eo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Garvaren.sln -c Release -nologo -v q -clp:ErrorsOnly
