@@ -78,7 +78,8 @@ namespace V4Communications.Tests
         public void ConnectedImagerStartsAPrintJobOnTheBoard()
         {
             Imager imager = Connect(41);
-            Assert.True(WaitFor(() => Events<Imager.ImagerStatusEvent>().Count > 0));
+            // Connected is posted by the connecting thread, and may be handled after the board's first status.
+            Assert.True(WaitFor(() => Events<Imager.ImagerStatusEvent>().Count > 0 && Events<Imager.ConnectedEvent>().Count > 0));
             Assert.Single(Events<Imager.ConnectedEvent>());
             Assert.Equal(JetEngineHardwareType.V4Hardware, Imager.GetHardwareType(imager.VersionNumber));
 
