@@ -228,7 +228,7 @@ namespace Garvaren.Controls
                         validValue = DataValidation.ValidateDouble(u_variableText.Text);
                         break;
                     case VariableType.Hex:
-                        validValue = DataValidation.ValidateInteger(u_variableText.Text);
+                        validValue = IsHexValue(u_variableText.Text);
                         break;
                 }
 
@@ -248,6 +248,15 @@ namespace Garvaren.Controls
             }
 
             return validValue;
+        }
+
+        /// <summary>
+        /// Check that the text is a hexadecimal value
+        /// </summary>
+        private static bool IsHexValue(string text)
+        {
+            string value = text.Trim();
+            return value.Length > 0 && value.All(Uri.IsHexDigit);
         }
 
         /// <summary>
