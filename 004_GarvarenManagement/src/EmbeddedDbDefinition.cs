@@ -25,12 +25,13 @@ namespace Garvaren.Management
         public bool AutoArchived
         {
             get { return m_autoArchived; }
-            // Every assignment rewrites the path, whatever the value, and replaces every
+            // Turning it on rewrites the path once and replaces every
             // "Databases" in it; e.g. "C:\Databases\a.def" becomes "C:\Databases\Archive\a.def".
             set 
             { 
+                if (value && !m_autoArchived)
+                    m_filename = m_filename.Replace("Databases","Databases\\Archive");
                 m_autoArchived = value;
-                m_filename = m_filename.Replace("Databases","Databases\\Archive");
             }
         }
 
