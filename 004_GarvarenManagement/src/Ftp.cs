@@ -62,8 +62,12 @@ namespace Garvaren.Management
                 sourceDir += "/";
             }
             // The result is null when the LIST fails for any reason other than "file unavailable".
-            // The foreach below then throws on it.
+            // The folder is then skipped.
             List<FtpFileStruct> ftpFileStructs = GetDirectoryListing(sourceDir);
+            if (ftpFileStructs == null)
+            {
+                return;
+            }
             if (!destDir.EndsWith("\\"))
             {
                 destDir += "\\";
@@ -149,6 +153,7 @@ namespace Garvaren.Management
             }
 
             string destinationFilePath = string.Format("{0}{1}", destDir, filename);
+            FileStream fileStream = null;
             try
             {
                 // The file name comes from the server listing, so it is checked against destDir
@@ -160,10 +165,10 @@ namespace Garvaren.Management
                 FtpWebResponse ftpWebResponse = (FtpWebResponse)CreateWebRequrest(serverAddress + filename, "RETR", keepAlive).GetResponse();
                 Stream responseStream = ftpWebResponse.GetResponseStream();
                 // FileMode.Create truncates any existing local file of the same name.
-                FileStream fileStream = new FileStream(destinationFilePath, FileMode.Create);
+                fileStream = new FileStream(destinationFilePath, FileMode.Create);
                 int bytesRead = 0;
-                // Copies in 2048-byte chunks until Read returns 0. All failures, including a
-                // half-written file, are swallowed by the catch below.
+                // Copies in 2048-byte chunks until Read returns 0. On failure the catch below
+                // removes any half-written file and passes the exception on.
                 byte[] buffer = new byte[2048];
 
                 while ((bytesRead = responseStream.Read(buffer, 0, buffer.Length)) > 0)
@@ -177,6 +182,12 @@ namespace Garvaren.Management
             }
             catch (Exception)
             {
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                    File.Delete(destinationFilePath);
+                }
+                throw;
             }
         }
 
@@ -307,7 +318,13 @@ namespace Garvaren.Management
                         switch (ftpFileListStyle)
                         {
                             case FtpFileListStyle.UnixStyle:
-                                directoryFileStruct = ParseFileStructFromUnixStyleRecord(record);
+                                try
+                                {
+                                    directoryFileStruct = ParseFileStructFromUnixStyleRecord(record);
+                                }
+                                catch (Exception)
+                                {
+                                }
                                 break;
                             case FtpFileListStyle.WindowsStyle:
                                 directoryFileStruct = ParseFileStructFromWindowsStyleRecord(record);
@@ -482,6 +499,10 @@ namespace Garvaren.Management
                 deleteDir += "/";
             }
             List<FtpFileStruct> ftpFileStructs = GetDirectoryListing(deleteDir);
+            if (ftpFileStructs == null)
+            {
+                return;
+            }
 
             int listingIndex = 0;
             string serverAddress = m_server + deleteDir;
