@@ -160,6 +160,11 @@ namespace Garvaren.Management
 
             IList list = Builder.GetColumnValues(TableName, columnName, _columns[columnName]);
 
+            if (list == null)
+            {
+                return null;
+            }
+
             Type type = Builder.ConvertFromDatabaseType(_columns[columnName]);
             _cache[columnName] = new GenericCollection(type);
             _cache[columnName].SetCollection(list);
