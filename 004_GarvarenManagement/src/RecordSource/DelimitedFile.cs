@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.IO;
 
@@ -121,7 +122,15 @@ namespace Garvaren.Management.RecordSource
                     }
             }
 
-            globalPosition = 0;
+            // The first bytes are compared with the detected encoding's mark, which the reader
+            // skips but the offsets must count.
+            byte[] head = new byte[4];
+            int headLength = sr.BaseStream.Read(head, 0, head.Length);
+            sr.BaseStream.Position = 0;
+            sr.Peek();
+            byte[] preamble = sr.CurrentEncoding.GetPreamble();
+            globalPosition = (headLength >= preamble.Length && head.Take(preamble.Length).SequenceEqual(preamble)) ? preamble.Length : 0;
+            currentRecordStartOffset = (int)globalPosition;
             // Offsets advance by the byte size of one character in the detected encoding, e.g. 1
             // for single-byte encodings. Offsets are only exact when every character has that
             // size.

@@ -54,6 +54,21 @@ namespace Garvaren.Management.Tests.Core
         }
 
         [Fact]
+        public void RecordsAfterAByteOrderMarkRead()
+        {
+            string codes = WriteCodes("h004c_marked", 3);
+            File.WriteAllText(codes, File.ReadAllText(codes), Encoding.UTF8);
+            RecordSourceSchema schema = new RecordSourceSchema();
+            schema.FieldDelimiter = FieldDelimiter.Comma;
+            schema.RecordDelimiter = RecordDelimiter.CrLf;
+            schema.RecordSourceType = RecordSourceTypes.RecordSourceTypeDelimited;
+            DelimitedFile records = new DelimitedFile(codes, schema);
+            Assert.True(records.ParseRecordsToGenerateOffsets());
+            Assert.Equal("00000000000000000014\r\n", records.GetRecord(2));
+            File.Delete(codes);
+        }
+
+        [Fact]
         public void ExportReservesRecordsAndTheRestStayAvailable()
         {
             string codes = WriteCodes("h004c_lot", 5);
