@@ -43,8 +43,20 @@ namespace Garvaren.Management.UI.Controls
         /// </summary>
 		private void PopulateUI()
         {
-            // Clear the UI of all old controls.
-            Controls.Clear();
+            // Clear the UI of all old controls and release them with their images.
+            while (Controls.Count > 0)
+            {
+                Control oldControl = Controls[0];
+                Controls.RemoveAt(0);
+                PictureBox oldPicture = oldControl as PictureBox;
+                if (oldPicture != null && oldPicture.Image != null)
+                {
+                    Image oldImage = oldPicture.Image;
+                    oldPicture.Image = null;
+                    oldImage.Dispose();
+                }
+                oldControl.Dispose();
+            }
 
             if (m_line != null)
             {
