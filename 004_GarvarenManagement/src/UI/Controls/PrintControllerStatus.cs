@@ -103,6 +103,7 @@ namespace Garvaren.Management.UI.Controls
                 StringFormat nameFormat = new StringFormat();
                 nameFormat.Alignment = StringAlignment.Center;
                 bufferGraphics.DrawString(name, font, blackBrush, m_nameRect, nameFormat);
+                nameFormat.Dispose();
 
                 // The engine is drawn before the pens so that the pen boxes appear on top of the
                 // engine background.
@@ -115,6 +116,7 @@ namespace Garvaren.Management.UI.Controls
 
             pe.Graphics.DrawImage(bufferBitmap, 0, 0, this.ClientRectangle, GraphicsUnit.Pixel);
             bufferGraphics.Dispose();
+            bufferBitmap.Dispose();
         }
 
         private void DrawBulkInkStatus(Graphics gOff)
@@ -171,6 +173,7 @@ namespace Garvaren.Management.UI.Controls
             SolidBrush brush = new SolidBrush(GetJetEngineStatusColor());
             // The fill comes after the outline and covers the inner half of the 2 px border.
             gOff.FillRectangle(brush, engineRect);
+            brush.Dispose();
             blackPen.Dispose();
         }
 
@@ -399,6 +402,7 @@ namespace Garvaren.Management.UI.Controls
                 // than the stack.
                 nameFormat.FormatFlags = StringFormatFlags.NoClip;
                 gOff.DrawString(penConfig.PenLetter.ToString(), font, blackBrush, penStackRect,nameFormat);
+                nameFormat.Dispose();
 
             }
 
