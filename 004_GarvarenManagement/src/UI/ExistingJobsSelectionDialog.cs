@@ -220,7 +220,7 @@ namespace Garvaren.Management.UI
                         System.Windows.Forms.MessageBox.Show(Garvaren.Management.Properties.Resources.ResourceManager.GetString("IncorrectJobSchema"), string.Empty, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                     }
                     u_jobSelectionList.SetItemChecked(u_jobSelectionList.SelectedIndex, false);
-                    e.Handled = true;
+                    e.SuppressKeyPress = true;
                 }
             }
         }
