@@ -86,7 +86,11 @@ namespace Garvaren.Management.UI
             m_newName.Notes = this.notesTextBox.Text;
             m_newName.IsStatic = this.staticRadio.Checked;
             // The combo box is a DropDownList filled only with numbers, so this parse gets one of
-            // its numeric entries.
+            // its numeric entries. With all 32 slots taken it is empty, and the dialog stays open.
+            if (indexComboBox.SelectedIndex < 0)
+            {
+                return;
+            }
             m_newName.Index = Convert.ToInt32(this.indexComboBox.Text);
             DialogResult = DialogResult.OK;
             Close();
@@ -150,9 +154,10 @@ namespace Garvaren.Management.UI
                     }
                 }
             }
-            // This line assumes at least one free slot. With all 32 taken, the list is empty and
-            // setting SelectedIndex to 0 throws.
-            indexComboBox.SelectedIndex = 0;
+            // Select the first free slot, if any. With all 32 taken, the list is empty and
+            // nothing is selected here.
+            if (indexComboBox.Items.Count > 0)
+                indexComboBox.SelectedIndex = 0;
             if (m_editMode)
             {
                 //if static is selected matches the selected item index type

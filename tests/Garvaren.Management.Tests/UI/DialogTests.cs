@@ -85,6 +85,22 @@ namespace Garvaren.Management.Tests.UI
         }
 
         [Fact]
+        public void HexVariableControlTakesAHexValue()
+        {
+            using (ModalBoxCloser boxes = new ModalBoxCloser())
+            using (Garvaren.Controls.VariableControl control = new Garvaren.Controls.VariableControl())
+            {
+                control.Initialize(GarvarenManager.Current, Garvaren.Interface.Enums.VariableType.Hex, "1F", "");
+                Assert.True(control.ValidateAndSave());
+                Assert.Empty(boxes.Messages);
+                Assert.Equal("1F", control.GetDefaultValue());
+
+                control.Text = "1G";
+                Assert.False(control.ValidateAndSave());
+            }
+        }
+
+        [Fact]
         public void RestoreDialogListsBackupsByTheNameBackupCEWritesAndSkipsBadNames()
         {
             string backupPath = GarvarenEnvironment.Current.BackupPath;
@@ -166,6 +182,44 @@ namespace Garvaren.Management.Tests.UI
                 Call(dialog, "deleteBtn_Click");
                 Assert.Equal(new[] { shift }, list.Items.Cast<ListViewItem>());
                 Assert.Empty(dialog.StaticNames);
+            }
+        }
+
+        [Fact]
+        public void FieldNameEditInAFullTypeKeepsItsOwnSlot()
+        {
+            // All 32 static slots are taken; the edited name holds slot 5.
+            List<int> statics = Enumerable.Range(1, 32).ToList();
+            var edited = new VariableNames.VariableName { Name = "Plant", IsStatic = true, Index = 5 };
+            var loadErrors = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler onError = (sender, e) => loadErrors.Add(e.Exception);
+            Application.ThreadException += onError;
+            try
+            {
+                using (ExternalDataVariableEdit dialog = new ExternalDataVariableEdit(edited, statics, new List<int>()))
+                {
+                    dialog.Show();
+                    Assert.Empty(loadErrors);
+                    ComboBox index = Field<ComboBox>(dialog, "indexComboBox");
+                    Assert.Equal(new object[] { "5" }, index.Items.Cast<object>());
+                    Assert.Equal("5", index.Text);
+                    Call(dialog, "OKbtn_Click");
+                    Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                    Assert.Equal(5, dialog.VariableName.Index);
+                    Assert.True(dialog.VariableName.IsStatic);
+                }
+                // A new name has no free static slot: OK keeps the dialog open.
+                using (ExternalDataVariableEdit dialog = new ExternalDataVariableEdit(statics, new List<int>()))
+                {
+                    dialog.Show();
+                    Assert.Empty(loadErrors);
+                    Call(dialog, "OKbtn_Click");
+                    Assert.Equal(DialogResult.None, dialog.DialogResult);
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
             }
         }
     }
