@@ -738,8 +738,9 @@ namespace Garvaren.Management.UI
                     // passes. The dialog filter alone does not stop other files being picked.
                     if (Path.GetExtension(openDialog.FileName).ToUpper() == ".ZIP")
                     {
-                        GarvarenFileTransfer.Current.UpdateCESoftware(m_selectedGarvarenCEUI.IPAddress.ToString(),
-                                                                 openDialog.FileName, m_selectedDevice.Platform);
+                        if (m_selectedDevice != null)
+                            GarvarenFileTransfer.Current.UpdateCESoftware(m_selectedGarvarenCEUI.IPAddress.ToString(),
+                                                                     openDialog.FileName, m_selectedDevice.Platform);
                     }
                     else
                     {
@@ -1029,7 +1030,7 @@ namespace Garvaren.Management.UI
                                 EventManager.FireEvent(Guid.Empty, new Garvaren.Interface.LogMessageToGUIEvent(GUILogType.LOG_LEVEL_INFO, "Setup", messageBoxText));
                             }
                         }
-                        if (location.IsUSB)
+                        if (location.IsUSB && m_selectedGarvarenCEUI != null)
                         {
 							SplashScreen.SplashScreen.SetStatus(Resources.IDS_IMPORT_LOGS);
 							SplashScreen.SplashScreen.ShowSplashScreen();
