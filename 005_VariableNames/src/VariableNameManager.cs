@@ -23,8 +23,9 @@ namespace VariableNames {
                 // The incoming dictionary's keys are ignored and entries are re-keyed by each
                 // VariableName.Index. Two values with the same Index make Add throw, and the
                 // entries copied before the throw stay in the dictionary.
+                List<KeyValuePair<int, VariableName>> source = new List<KeyValuePair<int, VariableName>>(value);
                 this.m_staticNames.Clear();
-                foreach (KeyValuePair<int, VariableName> item in value) {
+                foreach (KeyValuePair<int, VariableName> item in source) {
                     VariableName variableName = item.Value;
                     this.m_staticNames.Add(variableName.Index, variableName);
                 }
@@ -41,8 +42,9 @@ namespace VariableNames {
             set {
                 // Like the StaticNames setter, this re-keys by Index, and a duplicate Index throws
                 // after a partial copy.
+                List<KeyValuePair<int, VariableName>> source = new List<KeyValuePair<int, VariableName>>(value);
                 this.m_dynamicNames.Clear();
-                foreach (KeyValuePair<int, VariableName> item in value) {
+                foreach (KeyValuePair<int, VariableName> item in source) {
                     VariableName variableName = item.Value;
                     this.m_dynamicNames.Add(variableName.Index, variableName);
                 }
