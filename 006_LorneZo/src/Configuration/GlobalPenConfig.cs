@@ -101,9 +101,9 @@ namespace LorneZo.Configuration
         public void Load(Serializer serializer)
         {
             m_powerUpDelay = serializer.Read("penPowerUpDelay", false);            
-            // The load default is 0, not the constructor's 50, so a store without this key yields
-            // 0.
-            m_pixelsToPurgePerNozzle = serializer.Read("penPixelsToPurgePerNozzle", 0);
+            // The load default matches the constructor's 50, so a store without this key yields
+            // 50.
+            m_pixelsToPurgePerNozzle = serializer.Read("penPixelsToPurgePerNozzle", 50);
             m_sparseSpitIncrement = serializer.Read("penSparseSpitIncrement", 16);
             m_inkTracking.Load(serializer);
             m_driveVoltage = (float)serializer.Read("penDriveVoltage", (double)OemSettings.Current.DefaultDriveVoltage);
