@@ -44,7 +44,7 @@ namespace LorneZo.Configuration
         #region Public Methods
         public void Save(Serializer serializer)
         {
-            serializer.Write("id", this.Id);
+            serializer.Write("id", this.Id.ToString("X"));
             serializer.Write("description", this.Description);
 
             serializer.Write("driveVoltage", this.DriveVoltage);
@@ -148,7 +148,7 @@ namespace LorneZo.Configuration
         #region Internal Methods
         internal void SaveAsUserDefined(Serializer serializer)
         {
-            serializer.Write("id", this.Id);
+            serializer.Write("id", this.Id.ToString("X"));
             serializer.Write("description", this.Description);
 
             // The marker text "userDefined" is stored in place of these four values.

@@ -238,6 +238,28 @@ namespace LorneZo.Tests.Configuration
         }
 
         [Fact]
+        public void InkTypes_DefaultSetForTheImager_KeepsTheInkIds()
+        {
+            string folder = NewFolder();
+            string plain = Path.Combine(folder, "plain.xml");
+            // Ids as the ink types file holds them, in hexadecimal: 1, 2 and 1024.
+            File.WriteAllText(plain, "<inkParameters><REVISION>1.0</REVISION><inkTypes>" +
+                "<inkType><id>1</id><description>Managed</description></inkType>" +
+                "<inkType><id>2</id><description>Non-managed</description></inkType>" +
+                "<inkType><id>400</id><description>Custom</description></inkType></inkTypes></inkParameters>");
+            InkTypes inks = new InkTypes(folder);
+            inks.Load(plain);
+
+            File.WriteAllText(plain, inks.GenerateDefaultInkTypes4());
+            InkTypes sent = new InkTypes(folder);
+            sent.Load(plain);
+
+            Assert.Equal("Managed", sent.GetInkType(PresetInk.DefaultManaged).Description);
+            Assert.Equal("Non-managed", sent.GetInkType(PresetInk.DefaultNonManaged).Description);
+            Assert.Equal("Custom", sent.GetInkType(1024).Description);
+        }
+
+        [Fact]
         public void InkTypes_StayEmpty_WhenEncryptedFileMissingOrUnreadable()
         {
             string folder = NewFolder();
