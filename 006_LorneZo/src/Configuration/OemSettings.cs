@@ -737,9 +737,9 @@ namespace LorneZo.Configuration
                 // The file must use the tag spelling.
                 m_supportSensorSensorEncoderMode = Convert.ToBoolean(GetNodeValue(xmlDoc, ConfigXml.SupportSensorEncoderMode.ToString()));
                 m_supportPowerUpDelay = Convert.ToBoolean(GetNodeValue(xmlDoc, ConfigXml.SupportPowerUpDelay.ToString()));
-                // This value is parsed with the current culture, unlike the voltage. On a machine
-                // that uses a comma as the decimal separator, "13.2" will not read as 13.2.
-                m_maxEncoderSpeedAllowed = Convert.ToDouble(GetNodeValue(xmlDoc, ConfigXml.MaxEncoderSpeedAllowed.ToString()));
+                // This value is parsed with the invariant culture, like the voltage, so "13.2"
+                // reads as 13.2 on every machine.
+                m_maxEncoderSpeedAllowed = Convert.ToDouble(GetNodeValue(xmlDoc, ConfigXml.MaxEncoderSpeedAllowed.ToString()), System.Globalization.CultureInfo.InvariantCulture);
                 m_storageRootFolder = GetNodeValue(xmlDoc, ConfigXml.StorageRootFolder.ToString());
                 m_ceProductInstallFolder = GetNodeValue(xmlDoc, ConfigXml.CEProductInstallFolder.ToString());
                 m_supportAutoGenerateSensorMode = Convert.ToBoolean(GetNodeValue(xmlDoc, ConfigXml.SupportAutoGenerateSensorMode.ToString()));
@@ -763,11 +763,13 @@ namespace LorneZo.Configuration
                     var stream = new MemoryStream();
                     var buf=Convert.FromBase64String(GetNodeValue(xmlDoc, ConfigXml.SplashImage.ToString()));
                     stream.Write(buf, 0, buf.Length);
+                    stream.Position = 0;
                     SplashImage = new Bitmap(stream);
 
                     stream = new MemoryStream();
                     buf = Convert.FromBase64String(GetNodeValue(xmlDoc, ConfigXml.BackgroundImage.ToString()));
                     stream.Write(buf, 0, buf.Length);
+                    stream.Position = 0;
                     BackgroundImage = new Bitmap(stream);
 
                     stream = new MemoryStream();
