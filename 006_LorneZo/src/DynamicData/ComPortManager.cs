@@ -69,9 +69,9 @@ namespace LorneZo.DynamicData
 
                 if (config != null)
                 {
-                    // Subtracting 1 gives a 0-based index, but the dictionary is keyed by the
-                    // 1-based LineNumber, so the two indexers use different numbering.
-                    result = this[config.LineNumber - 1];
+                    // The dictionary is keyed by the 1-based LineNumber, the same numbering
+                    // as the int indexer.
+                    result = this[config.LineNumber];
                 }
 
                 return result;
