@@ -109,10 +109,13 @@ namespace LorneZo.DynamicData
         public void Add(DDQueueItem item)
         {
             Trace.Assert(IsActivated);
-            // Page numbers come only from here and increase by one per page: 1, 2, 3, and so on.
-            item.Init(TotalPrinters, NextPageNumber++);
-            base.Add(item);
-            FireChangedEvent(null);
+            lock (this)
+            {
+                // Page numbers come only from here and increase by one per page: 1, 2, 3, and so on.
+                item.Init(TotalPrinters, NextPageNumber++);
+                base.Add(item);
+                FireChangedEvent(null);
+            }
         }
 
         public bool HasAvailablePage(Hardware.PrintController printControler)
@@ -181,7 +184,12 @@ namespace LorneZo.DynamicData
                 // One buffer is used per page sent. For example, a count of 1 becomes 0 until the
                 // printer frees it.
                 DecrementNumBuffersAvailable(printControllerIndex);
-                this[index].MarkSent(printController);
+                lock (this)
+                {
+                    DDQueueItem sentItem = Find(item => item.PageNumber == pageNumber);
+                    if (sentItem != null)
+                        sentItem.MarkSent(printController);
+                }
                 FireChangedEvent(printController);
             }
         }
