@@ -32,9 +32,8 @@ namespace LorneZo.DynamicData
         private Dictionary<int, bool> _purgeResult = new Dictionary<int, bool>();
         private List<DDBuffer> _queues = new List<DDBuffer>();
         /// <summary>
-        /// One slot per line index, so line indexes 0 to 3 only, because the array is created with
-        /// four entries. Null means no readiness has been sent yet, so the first status update
-        /// always reports.
+        /// One slot per line index, created with one entry per line controller. Null means no
+        /// readiness has been sent yet, so the first status update always reports.
         /// </summary>
         private Nullable<bool>[] _readyStatus;
         private bool _disposed = false;
@@ -71,7 +70,7 @@ namespace LorneZo.DynamicData
             EventManager.Subscribe(Guid.Empty, typeof(ErrorEvent), this, OnErrorEvent);
             EventManager.Subscribe(Guid.Empty, typeof(PrintController.PagePrintedEvent), this, OnPrintControllerReadyToPrint);
 
-            _readyStatus = new bool?[4];
+            _readyStatus = new bool?[lineControllers.Count];
         }
 
         public void Dispose()
@@ -172,7 +171,10 @@ namespace LorneZo.DynamicData
             if ((eventData is ddEvent) && ((eventData as ddEvent).Message is IToDirector))
             {
                 ddEvent ev = (ddEvent)eventData;
-                m_ddQueue.Enqueue(ev);
+                lock (m_ddQueue)
+                {
+                    m_ddQueue.Enqueue(ev);
+                }
             }
         }
 
@@ -193,21 +195,28 @@ namespace LorneZo.DynamicData
                     // One message is handled per pass, and every pass sleeps 20 ms. That caps the
                     // rate at about 50 host commands per second across all lines, however many are
                     // waiting.
-                    if (m_ddQueue.Count > 0)
+                    ddEvent ev = null;
+                    lock (m_ddQueue)
                     {
-                        ddEvent ev = m_ddQueue.Dequeue();
+                        if (m_ddQueue.Count > 0)
+                        {
+                            ev = m_ddQueue.Dequeue();
+                        }
+                    }
+                    if (ev != null)
+                    {
                         IDDProxy proxy = ev.Proxy;
 
                         int lineIndex = proxy.LineIndex;
 
-                        // Status updates for a line are subscribed only once that line has sent
-                        // its first host command. Until then, OnUpdateStatus never runs for it.
-                        SubscribeToLineEvents(lineIndex);
-
-                        // Commands for disabled lines are dropped without any reply.
-                        if (TipsController.Current.LineControllers[lineIndex].Configuration.Enabled)
+                        try
                         {
-                            try
+                            // Status updates for a line are subscribed only once that line has sent
+                            // its first host command. Until then, OnUpdateStatus never runs for it.
+                            SubscribeToLineEvents(lineIndex);
+
+                            // Commands for disabled lines are dropped without any reply.
+                            if (TipsController.Current.LineControllers[lineIndex].Configuration.Enabled)
                             {
                                 switch ((ddCommand)ev.Message.MessageID)
                                 {
@@ -240,10 +249,18 @@ namespace LorneZo.DynamicData
                                         break;
                                 }
                             }
-                            catch (ddException)
-                            {
-                                ev.SendMessageBack(lineIndex, false, ErrorType.Error, (int)ErrorAndWarningCodes.DD_Error, string.Empty);
-                            }
+                        }
+                        catch (ddException)
+                        {
+                            ev.SendMessageBack(lineIndex, false, ErrorType.Error, (int)ErrorAndWarningCodes.DD_Error, string.Empty);
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            throw;
+                        }
+                        catch (Exception)
+                        {
+                            FireErrorEvent((int)ErrorAndWarningCodes.DD_Error);
                         }
                     }
 
@@ -380,12 +397,15 @@ namespace LorneZo.DynamicData
                 Logger.AddLog(LogType.Debug, lineController.Configuration.ShortName, "DD_NewPage: LineIndex({0}), QSize({1}), PageNum({2}), AutoRefill({3})", lineIndex, _queues[lineIndex].Count, _queues[lineIndex].NextPageNumber - 1u, String.Join(":", printers.ToArray()));
             }
 
-            foreach (PrintController pc in lineController.PrintControllers)
+            lock (_syncRoot)
             {
-                // Each printer is filled until it has no page left or no free buffer.
-                while (_queues[lineIndex].HasAvailablePage(pc) && _queues[lineIndex].GetNumBuffersAvailable(pc) > 0)
+                foreach (PrintController pc in lineController.PrintControllers)
                 {
-                    SendPrintRecord(lineIndex, pc);
+                    // Each printer is filled until it has no page left or no free buffer.
+                    while (_queues[lineIndex].HasAvailablePage(pc) && _queues[lineIndex].GetNumBuffersAvailable(pc) > 0)
+                    {
+                        SendPrintRecord(lineIndex, pc);
+                    }
                 }
             }
         }
