@@ -116,7 +116,7 @@ namespace LorneZo.DynamicData
                     return bytesRead;
                 }
             }
-            else if (data[0] >= 32)
+            else if (data[0] >= 32 || data[0] == 10 || data[0] == 13)
             {
                 int i = 0;
                 List<byte> rawData = new List<byte>();

@@ -113,6 +113,27 @@ namespace LorneZo.Tests.Protocols
         }
 
         [Fact]
+        public void Page_StartingWithLineBreak_IsDataAckedLikeAnyPage()
+        {
+            byte[] reply = _host.Exchange(Encoding.ASCII.GetBytes("\r\nACME 0002\r\n\f"), 10);
+
+            Assert.Equal(Join(Frame(ddCommand.DataAcknowledge), Frame(ddCommand.ImagerError, "1019")), reply);
+        }
+
+        [Fact]
+        public void Command_SplitAcrossTwoReads_IsAckedAndAnswered()
+        {
+            byte[] frame = Frame(ddCommand.GetSystemStatus);
+            _host.Stream.Write(frame, 0, 2);
+            // The ETX comes in a later read.
+            Thread.Sleep(500);
+            byte[] reply = _host.Exchange(Tail(frame, 2), 7);
+
+            byte[] ack = { STX, (byte)ddCommand.Acknowledge, (byte)ddCommand.GetSystemStatus, ETX };
+            Assert.Equal(Join(ack, Frame(ddCommand.SystemNotReady)), reply);
+        }
+
+        [Fact]
         public void UnknownCommandId_IsAnsweredWithImagerError2()
         {
             byte[] reply = _host.Exchange(new byte[] { STX, 0x99, ETX }, 4);
