@@ -30,6 +30,7 @@ namespace LorneZo.DynamicData {
             foreach (byte ch in data)
                 sb.AppendFormat(" {0:x}", ch);
             Source = sb.ToString();
+            Data = data;
         }
     }
 
