@@ -247,14 +247,13 @@ namespace LorneZo.DynamicData
       {
         if (socket != null)
         {
+          socket.EndConnect(result);
+          // Fires only when the connect succeeded; a refused or closed attempt throws above.
           if (socket.Connected)
           {
-            socket.EndConnect(result);
+            m_connectEvent.Set();
           }
         }
-        // Fires even when the connect failed, so a refused connection is treated as connected;
-        // only a timeout or an exception before this point avoids it.
-        m_connectEvent.Set();
       }
       catch (Exception)
       {
@@ -483,6 +482,12 @@ namespace LorneZo.DynamicData
     private void Port_ReceivedData(List<byte> data)
     {
       int totalBytesParsed = 0;
+      if (_largeCommand.Count > 0)
+      {
+        _largeCommand.AddRange(data);
+        data = _largeCommand;
+        _largeCommand = new List<byte>();
+      }
       try
       {
         IddCommand command = null;
@@ -490,6 +495,12 @@ namespace LorneZo.DynamicData
         while (totalBytesParsed < data.Count)
         {
           int numBytesToParse = data.Count - totalBytesParsed;
+          // A frame not yet closed by its ETX is still arriving: it waits for the next read.
+          if (data[totalBytesParsed] == ddBaseCmd.STX && data.IndexOf(ddBaseCmd.ETX, totalBytesParsed) == -1)
+          {
+            _largeCommand = data.GetRange(totalBytesParsed, numBytesToParse);
+            break;
+          }
           // Example: a 30-byte read holding frames of 12 and 18 bytes is parsed from offset 0 and
           // then from offset 12.
           int bytesParsed = ddCommandFactory.ReadBytes(data.GetRange(totalBytesParsed, numBytesToParse).ToArray(), out command);
