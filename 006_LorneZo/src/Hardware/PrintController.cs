@@ -1000,7 +1000,7 @@ namespace LorneZo.Hardware
 			// Input Action Configuration
 			foreach (InputEventConfig inputEventConfig in iOEventsConfig.InputEventConfigs.Values)
 			{
-				if (inputEventConfig.InputIndex > imagerConfigTips.inputEvtCfgs.Count) 
+				if (inputEventConfig.InputIndex >= imagerConfigTips.inputEvtCfgs.Count) 
 					continue; //don't send updates for any inputs not available on the BSR 
 
 				if (OemSettings.Current.GarvarenSolo && inputEventConfig.InputIndex == 3) 
@@ -1044,7 +1044,7 @@ namespace LorneZo.Hardware
 			// Output Configuration
 			foreach (OutputEventConfig outputEventConfig in iOEventsConfig.OutputEventConfigs.Values)
 			{
-				if (outputEventConfig.OutputIndex > imagerConfigTips.outputEvtCfgs.Count) 
+				if (outputEventConfig.OutputIndex >= imagerConfigTips.outputEvtCfgs.Count) 
 					continue; //don't send updates for any outputs not available on the BSR 
 
 				// Pulse timing is filled in only for enabled pulsed outputs. Disabled outputs have
