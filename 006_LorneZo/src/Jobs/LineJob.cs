@@ -512,9 +512,9 @@ namespace LorneZo.Jobs
         public void ReuseForBatchOperation(LineJob batchJob)
         {
             EditableJobVariables.Clear();
-            // Items that are not Variable objects, such as SubStringVariable, are added as null.
+            // Items of every kind, such as SubStringVariable, are added as they are.
             foreach (int key in batchJob.EditableJobVariables.Keys)
-                EditableJobVariables.Add(key, batchJob.EditableJobVariables[key] as Variable);
+                EditableJobVariables.Add(key, batchJob.EditableJobVariables[key]);
         }
 
         /// <summary>
