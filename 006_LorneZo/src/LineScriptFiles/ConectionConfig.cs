@@ -262,7 +262,7 @@ namespace LorneZo.LineScriptFiles
 
             // Search the start of the data for an image signature ("BM" for bitmaps, "ÿØÿ" for jpegs,
             // or the png, gif and tiff signatures) and return everything from that position on.
-            string text = System.Text.Encoding.UTF7.GetString(dbbytes);
+            string text = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(dbbytes);
             // Only the first 300 characters are searched. A signature that starts later is not
             // found, and the method throws.
             string ss = text.Substring(0, Math.Min(300, text.Length));
