@@ -65,7 +65,7 @@ namespace LorneZo.SimpleGarvaren
 			int slotSize = buffer.Length - metaDataSize;
 
 			int segmentOffset = 0;
-			while (segmentOffset < data.Length)
+			while (segmentOffset < data.Length || list.Count == 0)
 			{
 				SendLoadRunJobCmd newCmd = template.Clone() as SendLoadRunJobCmd;
 				newCmd.Guid = Guid.NewGuid();
