@@ -248,10 +248,10 @@ namespace LorneZo.SimpleGarvaren
 		public override void OnRead(XmlElement cmdElement)
 		{
 			this.LineNumber = Convert.ToInt32(cmdElement["LineNumber"].InnerXml);
-			this.JobName = cmdElement["JobName"].InnerXml;
+			this.JobName = cmdElement["JobName"].InnerText;
 			this.AutoStartPrint = Convert.ToBoolean(cmdElement["AutoStartPrint"].InnerXml);
 			this.JobComplete = Convert.ToBoolean(cmdElement["JobComplete"].InnerXml);
-			this.FileName = cmdElement["FileName"].InnerXml;
+			this.FileName = cmdElement["FileName"].InnerText;
 			this.FileComplete = Convert.ToBoolean(cmdElement["FileComplete"].InnerXml);
 			this.FileCheckSum = Convert.ToUInt32(cmdElement["FileCheckSum"].InnerXml);
 			this.FileFullSize = Convert.ToInt32(cmdElement["FileFullSize"].InnerXml);

@@ -955,7 +955,7 @@ namespace LorneZo.SimpleGarvaren
             {
                 ErrorType = (ErrorType)Enum.Parse(typeof(ErrorType), cmdElement["ErrorType"].InnerXml);
             }
-            Text = cmdElement["Text"].InnerXml;
+            Text = cmdElement["Text"].InnerText;
             Code = Convert.ToInt32(cmdElement["Code"].InnerXml);
         }
    }

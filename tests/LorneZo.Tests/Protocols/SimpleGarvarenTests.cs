@@ -164,13 +164,15 @@ namespace LorneZo.Tests.Protocols
         /// Sends a job folder as CreateCommands cuts it (small segments, each acknowledged) and
         /// returns the one Result the Director sends for it.
         /// </summary>
-        private static XElement SendJob(SimpleGarvarenHost host, string name, Action<List<SendLoadRunJobCmd>> spoil)
+        private static XElement SendJob(SimpleGarvarenHost host, string name, Action<List<SendLoadRunJobCmd>> spoil, string emptyFile = null)
         {
             string folder = Path.Combine(Path.GetTempPath(), "h006p-" + Guid.NewGuid().ToString("N"), name);
             Directory.CreateDirectory(folder);
             byte[] ijs = new byte[400];
             ijs[3] = 3;
             File.WriteAllBytes(Path.Combine(folder, name + "_1.ijs"), ijs);
+            if (emptyFile != null)
+                File.WriteAllBytes(Path.Combine(folder, emptyFile), new byte[0]);
             new LorneZo.Jobs.JobProperties { VerticalResolution = 300 }.Save(Path.Combine(folder, "JobProperties.xml"));
             List<SendLoadRunJobCmd> segments = LoadRunJobHelper.CreateCommands(1, true, folder, "<Lot>A17</Lot>", 300);
             spoil(segments);
@@ -199,6 +201,20 @@ namespace LorneZo.Tests.Protocols
 
             _host.Send("<StopJob><LineNumber>1</LineNumber></StopJob>");
             Assert.Equal("StopJob", (string)_host.ReadUntil("Result").Last().Element("Text"));
+            Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
+        }
+
+        [Fact]
+        public void SendLoadRunJob_JobWithAnAmpersandAndAnEmptyFile_IsStoredWholeAndLoaded()
+        {
+            ProtocolServers.StartWithIdleLine();
+            XElement result = SendJob(_host, "R&D", segments => { }, "Notes.txt");
+
+            Assert.Equal("True", (string)result.Element("Success"));
+            Assert.Equal("R&D", Director.Line.CurrentJob.JobName);
+            Assert.True(File.Exists(TipsController.Current.JobsPath + "OnBoard RIP\\R&D\\Notes.txt"));
+            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
+            Director.Line.StopCurrentJob();
             Assert.True(Director.WaitForLineState(ControllerState.Idle, 20000), "not idle: " + Director.Line.LineMonitor.CurrentStatus.State);
         }
 
