@@ -273,11 +273,11 @@ namespace LorneZo.SimpleGarvaren
                 LingerOption lo = new LingerOption(false, 0);
                 sckt.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, lo);
                 sckt.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);//disable Nagel's algorithm
-                sckt.BeginConnect(endPoint, new AsyncCallback(ConnectCallback), sckt);
+                IAsyncResult connectResult = sckt.BeginConnect(endPoint, new AsyncCallback(ConnectCallback), sckt);
 
-                // The callback signals on both success and failure, so a signal within 2 seconds
-                // does not by itself prove the socket connected.
-                if (m_connectEvent.WaitOne(2000, false))
+                // This attempt's handle is signalled on both success and failure, so the socket's
+                // connected state is checked as well.
+                if (connectResult.AsyncWaitHandle.WaitOne(2000, false) && sckt.Connected)
                 {
                     connectSocket = true;
                     SetSocket(sckt);
@@ -878,11 +878,11 @@ namespace LorneZo.SimpleGarvaren
             // Connect
             sckt.BeginConnect(endPoint, new AsyncCallback(ConnectCallback), sckt);
 
-            // The callback also signals on failure, so a failed connect within 2 seconds still
-            // passes the socket to SetSocket.
-            if (m_connectEvent.WaitOne(2000, false))
+            // The callback also signals on failure, so the socket is only passed to SetSocket
+            // when it reports connected.
+            if (m_connectEvent.WaitOne(2000, false) && sckt.Connected)
             {
-                // We are connected (or failed to)
+                // We are connected
                 SetSocket(sckt);
             }
             else
