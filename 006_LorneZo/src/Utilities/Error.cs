@@ -374,7 +374,7 @@ namespace LorneZo.Utilities
                 bProcessFirmwareError = true;
 
             // If we haven't seen this error, or warning before - create a new error record
-            if (!IsErrorReported(source, code, firmwareErrorCode) && !IsErrorCleared(source, code, firmwareErrorCode))
+            if (GetErrorRecord(source, code) == null && !IsErrorCleared(source, code, firmwareErrorCode))
             {
                 ErrorRecord errorRecord = new ErrorRecord(code, firmwareErrorCode, type, source, lineId);
 
