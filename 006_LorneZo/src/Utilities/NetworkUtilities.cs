@@ -86,13 +86,13 @@ namespace LorneZo.Utilities
         private static extern int GetAdaptersInfo(IntPtr pAdapterInfo, ref int OutBufferLen);
 
         /// <summary>
-        /// Gets the network adapter's information
+        /// Reads every adapter in the list, and each adapter's current address, before the buffer is freed
         /// </summary>
-        /// <param name="info">network adapter's information</param>
+        /// <param name="adapters">receives the information of each adapter</param>
+        /// <param name="currentAddresses">receives the current IP address of each adapter that has one</param>
         /// <returns>True if the adapter information was read; false otherwise</returns>
-        private static bool GetMyAdaptersInfo(out IP_ADAPTER_INFO info)
+        private static bool GetMyAdaptersInfo(List<IP_ADAPTER_INFO> adapters, List<string> currentAddresses)
         {
-            IP_ADAPTER_INFO IpAdapterInfo;
             int OutBufferLen = 0;
             IntPtr pIpAdapterInfo = IntPtr.Zero;
 
@@ -103,23 +103,31 @@ namespace LorneZo.Utilities
                 GetAdaptersInfo(pIpAdapterInfo, ref OutBufferLen);
 
                 pIpAdapterInfo = Marshal.AllocHGlobal(OutBufferLen);
-                // A nonzero result means failure and gives an empty struct.
+                // A nonzero result means failure.
                 if (GetAdaptersInfo(pIpAdapterInfo, ref OutBufferLen) != 0)
                 {
-                    info = new IP_ADAPTER_INFO();
                     return false;
                 }
 
-                // The struct is copied out before finally frees the buffer. Its IntPtr fields
-                // still point into that freed buffer.
-                IpAdapterInfo = (IP_ADAPTER_INFO)Marshal.PtrToStructure(pIpAdapterInfo, typeof(IP_ADAPTER_INFO));
+                IntPtr pNext = pIpAdapterInfo;
+                while (pNext != IntPtr.Zero)
+                {
+                    IP_ADAPTER_INFO adapter = (IP_ADAPTER_INFO)Marshal.PtrToStructure(pNext, typeof(IP_ADAPTER_INFO));
+                    adapters.Add(adapter);
+
+                    if (adapter.CurrentIpAddress != IntPtr.Zero)
+                    {
+                        IP_ADDR_STRING ipAddr = (IP_ADDR_STRING)Marshal.PtrToStructure(adapter.CurrentIpAddress, typeof(IP_ADDR_STRING));
+                        currentAddresses.Add(ipAddr.IpAddress.Address);
+                    }
+
+                    pNext = adapter.Next;
+                }
             }
             finally
             {
                 Marshal.FreeHGlobal(pIpAdapterInfo);
             }
-
-            info = IpAdapterInfo;
 
             return true;
         }
@@ -130,16 +138,17 @@ namespace LorneZo.Utilities
         /// <returns>True if network adapter is connected to a network; false otherwise</returns>
         public static bool IsAnyAdapterConnected()
         {
-            IP_ADAPTER_INFO StructIpAdapterInfo;
+            List<string> currentAddresses = new List<string>();
             bool bConnected = false;
 
-            if (GetMyAdaptersInfo(out StructIpAdapterInfo) && StructIpAdapterInfo.CurrentIpAddress != IntPtr.Zero)
+            if (GetMyAdaptersInfo(new List<IP_ADAPTER_INFO>(), currentAddresses))
             {
-                IP_ADDR_STRING ipAddr = (IP_ADDR_STRING)Marshal.PtrToStructure(StructIpAdapterInfo.CurrentIpAddress, typeof(IP_ADDR_STRING));
-
-                if (ipAddr.IpAddress.Address.Length > 0)
+                foreach (string address in currentAddresses)
                 {
-                    bConnected = true;
+                    if (!string.IsNullOrEmpty(address))
+                    {
+                        bConnected = true;
+                    }
                 }
             }
 
@@ -152,25 +161,21 @@ namespace LorneZo.Utilities
         /// <returns></returns>
         public static List<string> EnumerateIPAddresses()
         {
-            IP_ADAPTER_INFO StructIpAdapterInfo;
+            List<IP_ADAPTER_INFO> adapters = new List<IP_ADAPTER_INFO>();
             List<string> ipAddrsList = new List<string>();
 
-            if (GetMyAdaptersInfo(out StructIpAdapterInfo))
+            if (GetMyAdaptersInfo(adapters, new List<string>()))
             {
                 // Follows the adapter list from the first adapter and stops at the first adapter
                 // that has an empty address, so any adapters after it are not listed.
-                while (!string.IsNullOrEmpty(StructIpAdapterInfo.IpAddressList.IpAddress.Address))
+                foreach (IP_ADAPTER_INFO StructIpAdapterInfo in adapters)
                 {
-                    ipAddrsList.Add(StructIpAdapterInfo.IpAddressList.IpAddress.Address);
-
-                    if (StructIpAdapterInfo.Next == IntPtr.Zero)
+                    if (string.IsNullOrEmpty(StructIpAdapterInfo.IpAddressList.IpAddress.Address))
                     {
                         break;
                     }
 
-                    // This reads through Next pointers into the native buffer that was already
-                    // freed in GetMyAdaptersInfo.
-                    StructIpAdapterInfo = (IP_ADAPTER_INFO)Marshal.PtrToStructure(StructIpAdapterInfo.Next, typeof(IP_ADAPTER_INFO));
+                    ipAddrsList.Add(StructIpAdapterInfo.IpAddressList.IpAddress.Address);
                 }
             }
 
