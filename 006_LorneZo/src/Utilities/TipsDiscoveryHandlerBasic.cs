@@ -98,7 +98,8 @@ namespace LorneZo.Utilities
             }
             catch (System.Exception ex)
             {
-                FenleZo.UI.CE.CustomMessageBox.Show(ex.Message);
+                // Malformed datagrams are dropped so reception continues.
+                System.Diagnostics.Debug.WriteLine(ex.Message);
             }
             finally
             {
