@@ -195,6 +195,7 @@ namespace Brarimex.Communications
         /// 255.
         /// </summary>
         private byte m_sequenceNumber;                       // next outgoing sequence number
+        private readonly object m_sendLock = new object();   // Serialises sequence numbering and socket sends.
 
         private bool m_readingHeader;                        // Flag for reading the header or the data section of the message.
         private byte[] m_readBuffer;                         // Buffer for reading a message.
@@ -825,19 +826,22 @@ namespace Brarimex.Communications
         /// <returns>Returns true if the specified message has been sent successfully.</returns>
         private bool Send(Message msg)
         {
-            // get our sequence number
-            msg.CommandBuffer[6] = (byte)++m_sequenceNumber;
-
             bool success = true;
 
-            try
+            lock (m_sendLock)
             {
-                m_socket.Send(msg.CommandBuffer);
-            }
-            catch (Exception e)
-            {
-                Logger.AddLog(LogType.Error, "BrarimexSocketClient", "Socket Send Exception ({0})!", e.Message);
-                success = false;
+                // get our sequence number
+                msg.CommandBuffer[6] = (byte)++m_sequenceNumber;
+
+                try
+                {
+                    m_socket.Send(msg.CommandBuffer);
+                }
+                catch (Exception e)
+                {
+                    Logger.AddLog(LogType.Error, "BrarimexSocketClient", "Socket Send Exception ({0})!", e.Message);
+                    success = false;
+                }
             }
 
             if (!success)
