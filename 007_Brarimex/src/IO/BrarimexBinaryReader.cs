@@ -278,8 +278,7 @@ namespace Brarimex.IO
         {
             if (value != null)
             {
-                for (int i = 0; i < value.Length; i++)
-                    m_writer.Write((char)value[i]);
+                m_writer.Write(Encoding.UTF8.GetBytes(value));
             }
         }
         public void Write(byte[] value, bool prefixLength)
