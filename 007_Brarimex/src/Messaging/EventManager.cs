@@ -284,6 +284,10 @@ namespace Brarimex.Messaging
                 // eventData must not be null, since GetType is called on it. Matching uses the
                 // exact runtime type, so subscriptions to a base class or interface do not match.
                 subScriptions = m_subscriptions.GetSubscriptions(eventSource, eventData.GetType());
+                lock (subScriptions)
+                {
+                    subScriptions = subScriptions.ToList();
+                }
                 try
                 {
                     foreach (Subscription subScription in subScriptions)
@@ -307,6 +311,10 @@ namespace Brarimex.Messaging
             //
 
             subScriptions = m_subscriptions.GetSubscriptions(Guid.Empty, eventData.GetType());
+            lock (subScriptions)
+            {
+                subScriptions = subScriptions.ToList();
+            }
             try
             {
                 for (int x = 0; x < subScriptions.Count; x++)
@@ -325,8 +333,13 @@ namespace Brarimex.Messaging
         private void _Subscribe(Guid eventSource, Type eventType, Guid subscriber, ProcessEventHandler eventHandler)
         {
             Registration registration;
+            bool found;
+            lock (m_objects)
+            {
+                found = m_objects.TryGetValue(subscriber, out registration);
+            }
             // An unregistered guid is ignored, and neither a handler nor a subscription is added.
-            if (m_objects.TryGetValue(subscriber, out registration))
+            if (found)
             {
                 // MessageMapper keeps the first handler per type. A later Subscribe for the same
                 // type, even from another source, keeps the original handler.
@@ -341,17 +354,20 @@ namespace Brarimex.Messaging
             Guid subscriberGuid = GetGuid(subscriber);
 
 
-            if (!m_objects.TryGetValue(subscriberGuid, out registration))
+            lock (m_objects)
             {
-                //
-                // Echeck if the object is a Window, then if true, 
-                //    process the event in the windows' thread
-                //
-                bool uiThread = (subscriber is System.Windows.Forms.Control) ? true : false;
-                // The on-demand registration gets a new guid. For a worker queue, the thread is
-                // named after the event type of this first subscription.
-                subscriberGuid = _Register(subscriber, Guid.NewGuid(), uiThread, eventType.Name);
-                registration = m_objects[subscriberGuid];
+                if (!m_objects.TryGetValue(subscriberGuid, out registration))
+                {
+                    //
+                    // Echeck if the object is a Window, then if true, 
+                    //    process the event in the windows' thread
+                    //
+                    bool uiThread = (subscriber is System.Windows.Forms.Control) ? true : false;
+                    // The on-demand registration gets a new guid. For a worker queue, the thread is
+                    // named after the event type of this first subscription.
+                    subscriberGuid = _Register(subscriber, Guid.NewGuid(), uiThread, eventType.Name);
+                    registration = m_objects[subscriberGuid];
+                }
             }
             if (registration != null)
             {
@@ -369,7 +385,12 @@ namespace Brarimex.Messaging
         private void _UnSubscribe(Guid eventSource, Type eventType, Guid subscriberGuid)
         {
             Registration registration;
-            if (m_objects.TryGetValue(subscriberGuid, out registration))
+            bool found;
+            lock (m_objects)
+            {
+                found = m_objects.TryGetValue(subscriberGuid, out registration);
+            }
+            if (found)
             {
                 // The handler is keyed by type alone, so this removes it for every source. Other
                 // subscriptions of this object to the same type stay listed, but their events find
@@ -616,14 +637,17 @@ namespace Brarimex.Messaging
                 List<Subscription> subScriptions;
 
                 Key key = new Key(eventSource, eventType);
-                if (m_map.ContainsKey(key))
+                lock (m_map)
                 {
-                    Data data = m_map[key];
-                    subScriptions = data.SubScribers;
-                }
-                else
-                {
-                    subScriptions = new List<Subscription>(8);
+                    if (m_map.ContainsKey(key))
+                    {
+                        Data data = m_map[key];
+                        subScriptions = data.SubScribers;
+                    }
+                    else
+                    {
+                        subScriptions = new List<Subscription>(8);
+                    }
                 }
 
                 return subScriptions;
