@@ -62,5 +62,32 @@ namespace Brarimex.Tests
                 Assert.Equal(UiThread.ManagedThreadId, Deliver(control, Guid.Empty));
             }
         }
+
+        [Fact]
+        public void AHandlerThatThrowsDoesNotStopLaterEvents()
+        {
+            object subscriber = new object();
+            int calls = 0;
+            using (ManualResetEvent second = new ManualResetEvent(false))
+            {
+                EventManager.Subscribe(Guid.Empty, typeof(Ping), subscriber, e =>
+                {
+                    if (Interlocked.Increment(ref calls) == 1)
+                        throw new InvalidOperationException("first event fails");
+                    second.Set();
+                });
+                try
+                {
+                    EventManager.FireEvent(Guid.NewGuid(), new Ping { Text = "one" });
+                    EventManager.FireEvent(Guid.NewGuid(), new Ping { Text = "two" });
+                    Assert.True(second.WaitOne(5000), "event after a failing handler not delivered");
+                }
+                finally
+                {
+                    EventManager.UnSubscribeAll(subscriber);
+                    EventManager.Unregister(subscriber);
+                }
+            }
+        }
     }
 }

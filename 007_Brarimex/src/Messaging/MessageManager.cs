@@ -87,12 +87,15 @@ namespace Brarimex.Messaging
 
                 if (m_queues.TryGetValue(queueName, out messageQueue))
                 {
-                    // Removed before disposal under the lock Post also takes, so no post can reach
-                    // a queue being torn down. A worker queue's disposal can hold this lock up to
-                    // its 2 s join.
+                    // Removed under the lock Post also takes, so no post can reach a queue being
+                    // torn down. Disposal runs after the lock is released, so a handler the worker
+                    // is still running can post while the worker is joined.
                     m_queues.Remove(queueName);
-                    messageQueue.Dispose();
                 }
+            }
+            if (messageQueue != null)
+            {
+                messageQueue.Dispose();
             }
         }
 

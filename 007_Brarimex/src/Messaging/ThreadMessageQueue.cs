@@ -63,8 +63,19 @@ namespace Brarimex.Messaging
                     if (m_thread != null)
                     {
                         // The worker sees the kill event only between batches. A handler still
-                        // running after 2000 ms leads to Abort.
-                        if (!m_thread.Join(2000))
+                        // running after 2000 ms leads to Abort. The lock is released while waiting
+                        // so the worker can take it to drain the queue.
+                        bool joined;
+                        Monitor.Exit(m_queue);
+                        try
+                        {
+                            joined = m_thread.Join(2000);
+                        }
+                        finally
+                        {
+                            Monitor.Enter(m_queue);
+                        }
+                        if (!joined)
                         {
                             try
                             {
@@ -136,7 +147,14 @@ namespace Brarimex.Messaging
                                     }
                                     if (obj != null)
                                     {
-                                        m_messageMapper.ProcessMessage(obj);
+                                        try
+                                        {
+                                            m_messageMapper.ProcessMessage(obj);
+                                        }
+                                        catch (Exception handlerExp)
+                                        {
+                                            Logger.AddLog(Brarimex.Utilities.LogType.EXCEPTION, "ThreadMessageQueue", "Thread {0} exception {1}.", m_queueName, handlerExp.ToString());
+                                        }
                                     }
                                 }
                             }
@@ -147,7 +165,7 @@ namespace Brarimex.Messaging
             }
             catch (Exception exp)
             {
-                // An exception escaping a handler ends the loop. The thread logs it and exits, and
+                // An exception escaping the loop ends it. The thread logs it and exits, and
                 // messages posted afterwards are queued without being handled.
                 Logger.AddLog(Brarimex.Utilities.LogType.EXCEPTION, "ThreadMessageQueue", "Thread {0} exception {1}.", m_queueName, exp.ToString());
             }
