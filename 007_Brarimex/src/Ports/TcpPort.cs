@@ -178,8 +178,8 @@ namespace Brarimex.Ports
 					if(read == 0)
 					{
 						listening = false;
-						// Only a zero-byte read, the peer closing, raises OnLostConnection; an
-						// exception ends the loop without it.
+						// A zero-byte read, the peer closing, raises OnLostConnection; so does a
+						// failed receive unless Close ended it.
 						OnLostConnection();
 					}
 					else
@@ -196,10 +196,17 @@ namespace Brarimex.Ports
 				{
 					listening = false;
 					Logger.AddLog(se, m_ipAddress, "TcpPort.ReaderThread Exception");
+					if(m_readerThread == Thread.CurrentThread)
+						OnLostConnection();
 				}
-				catch(Exception) 
+				catch(Exception e) 
 				{
 					listening = false;
+					if(!(e is ThreadAbortException) && m_readerThread == Thread.CurrentThread)
+					{
+						Logger.AddLog(e, m_ipAddress, "TcpPort.ReaderThread Exception");
+						OnLostConnection();
+					}
 				}
 			}//while
 		}
