@@ -142,7 +142,18 @@ namespace Brarimex.Ports
 			{
 				while (true)
 				{
-					byte[] buffer = m_socket.Receive(ref remote);
+					byte[] buffer;
+					try
+					{
+						buffer = m_socket.Receive(ref remote);
+					}
+					catch (SocketException ex)
+					{
+						// A reset reported for an earlier send does not close the socket.
+						if (ex.SocketErrorCode == SocketError.ConnectionReset)
+							continue;
+						throw;
+					}
 					// An empty datagram ends the reader for good; nothing more is received on this
 					// instance.
 					if (buffer.Length == 0)
@@ -179,8 +190,12 @@ namespace Brarimex.Ports
 							q = m_q.Dequeue();
 						}
 						// Handlers run on this thread, not the UI thread; an exception from a
-						// handler ends the thread and no further events are raised.
-						OnReceivedData(q.Buffer, q.EndPoint);
+						// handler is ignored and later events are still raised.
+						try
+						{
+							OnReceivedData(q.Buffer, q.EndPoint);
+						}
+						catch (Exception /* unused, handler failure */) { }
 					}
 					else
 					{
