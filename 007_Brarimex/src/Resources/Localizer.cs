@@ -115,9 +115,13 @@ namespace Brarimex.Resources
                         Dictionary<string, string> resourcePairs = new Dictionary<string, string>();
                         while (enumerator.MoveNext())
                         {
-                            // Every value is cast to string; a satellite holding non-string
-                            // resources such as images throws InvalidCastException here.
-                            resourcePairs.Add((string)enumerator.Key, (string)enumerator.Value);
+                            // Only string values are kept; non-string resources such as images
+                            // are skipped.
+                            string value = enumerator.Value as string;
+                            if (value != null)
+                            {
+                                resourcePairs.Add((string)enumerator.Key, value);
+                            }
                         }
                         reader.Close();
                         // Keyed by manifest name, e.g. "Brarimex.MainForm.fr-FR.resources", which
