@@ -71,7 +71,10 @@ namespace Brarimex.Resources
 
             if(stream != null)
             {
-                bitmap = new Bitmap(stream);
+                using (Bitmap source = new Bitmap(stream))
+                {
+                    bitmap = new Bitmap(source);
+                }
                 stream.Close();
             }
             else
