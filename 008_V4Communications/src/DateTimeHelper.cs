@@ -11,7 +11,7 @@ namespace V4Communications
         {
             // this function must be safe
             // so that it can be used with any DateTime
-            return dt.ToString("yyyy-MM-ddTHH:mm:ss.fffffff Z", CultureInfo.InvariantCulture);
+            return dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffff Z", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
