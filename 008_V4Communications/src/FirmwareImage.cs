@@ -99,11 +99,12 @@ namespace V4Communications
             {
                 // another threads is calling InnerLoadImageData()
                 // wait for it to finish
-                if (_loadingDoneEvent.WaitOne(10000))
+                if (Monitor.TryEnter(_syncRoot, 10000))
                 {
-                    // The wait ends when the event is set or after ten seconds. The event is set
-                    // only on success, so a failed load makes waiters time out and return false.
+                    // The wait ends when the loading thread releases the lock or after ten
+                    // seconds, so a failed load makes waiters return false.
                     ready = ImageReady;
+                    Monitor.Exit(_syncRoot);
                 }
             }
 
@@ -114,8 +115,8 @@ namespace V4Communications
         private bool InnerLoadImageData()
         {
             ImageReady = false;
-            // Reset happens before the lock is taken, so a thread that waits now blocks until this
-            // load succeeds.
+            // Reset clears the result of an earlier load. Waiters in LoadImageData wait for the
+            // lock held during this load.
             _loadingDoneEvent.Reset();
 
             // Re-entering the lock already held by LoadImageData is allowed, because Monitor is
