@@ -1479,7 +1479,7 @@ namespace V4Communications
             public uint uiSchemaRevision;
             public string ucFilename;
             private FontHeader fontHeader;
-            private List<FontChar> fontCharacters;
+            private List<FontChar> fontCharacters = new List<FontChar>();
 
             public void Read(BrarimexBinaryReader reader)
             {
@@ -1499,8 +1499,8 @@ namespace V4Communications
                 {
                     fontHeader.Write(writer);
                 }
-                // fontCharacters is private and is never assigned in this class, so this loop runs
-                // on a null list.
+                // fontCharacters is private and starts empty, so this loop writes no characters
+                // unless the list has been filled.
                 foreach (FontChar fontChar in fontCharacters)
                 {
                     fontChar.Write(writer);

@@ -101,6 +101,19 @@ namespace V4Communications.Tests
         }
 
         [Fact]
+        public void FontRecordGoesOutUnderStoreInternalRipFont()
+        {
+            Imager imager = Connect(46);
+            StringWriter log = new StringWriter();
+            m_board.Log = TextWriter.Synchronized(log);
+
+            imager.SendStoreInternalRipFont(new V4Messages.FontRecord { uiSchemaRevision = 1, ucFilename = "ARIAL" });
+
+            // Revision (4 bytes), then the name with its length prefix padded out to 15 bytes.
+            Assert.True(WaitFor(() => log.ToString().Contains("Received Unknown message 0x79, 19 bytes")));
+        }
+
+        [Fact]
         public void OnlyTheDatabaseLoadAckReachesTheCallerWithItsResponseCode()
         {
             Imager imager = Connect(44);
