@@ -30,8 +30,8 @@ namespace Garvaren.Management.Tests.Core
         [Fact]
         public void SavedDefinitionVerifiesAndItsRecordsRead()
         {
-            string codes = WriteCodes("h004c_codes", 5);
-            string definitionName = "h004c_codes" + m_environment.DatabaseDefinitionFileExt;
+            string codes = WriteCodes("test_codes", 5);
+            string definitionName = "test_codes" + m_environment.DatabaseDefinitionFileExt;
             using (ModalBoxCloser boxes = new ModalBoxCloser())
             {
                 Assert.True(m_manager.SaveEmbeddedDefinitionFile(m_environment.DatabasesPath + definitionName, codes, "", "codes", 5));
@@ -56,7 +56,7 @@ namespace Garvaren.Management.Tests.Core
         [Fact]
         public void RecordsAfterAByteOrderMarkRead()
         {
-            string codes = WriteCodes("h004c_marked", 3);
+            string codes = WriteCodes("test_marked", 3);
             File.WriteAllText(codes, File.ReadAllText(codes), Encoding.UTF8);
             RecordSourceSchema schema = new RecordSourceSchema();
             schema.FieldDelimiter = FieldDelimiter.Comma;
@@ -71,13 +71,13 @@ namespace Garvaren.Management.Tests.Core
         [Fact]
         public void ExportReservesRecordsAndTheRestStayAvailable()
         {
-            string codes = WriteCodes("h004c_lot", 5);
-            string database = "h004c_lot" + m_environment.DatabaseDefinitionFileExt;
+            string codes = WriteCodes("test_lot", 5);
+            string database = "test_lot" + m_environment.DatabaseDefinitionFileExt;
             m_manager.SaveEmbeddedDefinitionFile(m_environment.DatabasesPath + database, codes, "", "lot", 5);
             EmbeddedDbDefinition definition = new EmbeddedDbDefinition();
             definition.Load(m_environment.DatabasesPath + database);
 
-            string job = "h004c_lotjob";
+            string job = "test_lotjob";
             string jobFolder = m_environment.JobsPath + job;
             Directory.CreateDirectory(jobFolder);
             File.WriteAllText(jobFolder + "\\" + job + ".ijs", "<job/>");
@@ -85,7 +85,7 @@ namespace Garvaren.Management.Tests.Core
             properties.UseEmbeddedDatabase = true;
             properties.DatabaseName = database;
             properties.Save(jobFolder + m_environment.JobPropertiesFileName);
-            string usbDrive = ManagementHost.NewFolder("h004c_usb");
+            string usbDrive = ManagementHost.NewFolder("test_usb");
             // What Initialize sets up for an export.
             GarvarenFileTransfer.CreateInstance();
             VariableManager.CreateInstance();
@@ -109,7 +109,7 @@ namespace Garvaren.Management.Tests.Core
             }
 
             // The exported job carries the two reserved records: NUL, then SOH code CR LF FF each.
-            byte[] extract = File.ReadAllBytes(usbDrive + m_environment.USBJobsPath + exportedJob + "\\h004c_lot.ijdb");
+            byte[] extract = File.ReadAllBytes(usbDrive + m_environment.USBJobsPath + exportedJob + "\\test_lot.ijdb");
             Assert.Equal(1 + 2 * 24, extract.Length);
             Assert.Equal("00000000000000000007", Encoding.ASCII.GetString(extract, 2, 20));
             Assert.Equal("00000000000000000014", Encoding.ASCII.GetString(extract, 26, 20));

@@ -14,7 +14,7 @@ namespace Garvaren.Management.Tests.Core
     /// </summary>
     public sealed class ControllerFileService : IDisposable
     {
-        public readonly string Root = ManagementHost.NewFolder("h004c_controller");
+        public readonly string Root = ManagementHost.NewFolder("test_controller");
         private readonly FtpSocketServer.FileService m_service;
 
         public ControllerFileService()
@@ -60,7 +60,7 @@ namespace Garvaren.Management.Tests.Core
         [Fact]
         public void ExportedJobFolderComesBackOnImport()
         {
-            string job = "h004c_transfer";
+            string job = "test_transfer";
             string folder = WriteJob(job);
             using (ModalBoxCloser boxes = new ModalBoxCloser())
             {
@@ -78,9 +78,9 @@ namespace Garvaren.Management.Tests.Core
         [Fact]
         public void BackupZipRestoresTheController()
         {
-            string job = "h004c_backup";
+            string job = "test_backup";
             string folder = WriteJob(job);
-            string configurations = ManagementHost.NewFolder("h004c_configurations");
+            string configurations = ManagementHost.NewFolder("test_configurations");
             File.WriteAllText(configurations + "Line1.xml", "<line/>");
             Guid controllerId = Guid.NewGuid();
             using (ModalBoxCloser boxes = new ModalBoxCloser())
@@ -88,8 +88,8 @@ namespace Garvaren.Management.Tests.Core
                 Assert.True(GarvarenFileTransfer.Current.ExportJob(Controller, job));
                 Assert.True(GarvarenFileTransfer.Current.UploadDirectory(Controller, configurations, m_environment.CeUIConfigurationsPath, true));
 
-                GarvarenFileTransfer.Current.BackupCE(Controller, "h004c", controllerId);
-                string zip = Directory.GetFiles(m_environment.BackupPath, "h004c_*_" + controllerId + ".zip").Single();
+                GarvarenFileTransfer.Current.BackupCE(Controller, "test", controllerId);
+                string zip = Directory.GetFiles(m_environment.BackupPath, "test_*_" + controllerId + ".zip").Single();
 
                 // The controller loses everything, then gets it back from the zip.
                 Directory.Delete(m_controller.Root, true);

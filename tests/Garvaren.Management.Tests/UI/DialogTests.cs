@@ -154,7 +154,7 @@ namespace Garvaren.Management.Tests.UI
         [Fact]
         public void ExportListNamesEachLocalJobByItsFolderName()
         {
-            string job = "h004u_export";
+            string job = "test_export";
             Directory.CreateDirectory(GarvarenEnvironment.Current.JobsPath + job);
             // No controller and no drive: the dialog says so and closes, its list filled.
             using (new ModalBoxCloser())

@@ -166,7 +166,7 @@ namespace LorneZo.Tests.Protocols
         /// </summary>
         private static XElement SendJob(SimpleGarvarenHost host, string name, Action<List<SendLoadRunJobCmd>> spoil, string emptyFile = null)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "h006p-" + Guid.NewGuid().ToString("N"), name);
+            string folder = Path.Combine(Path.GetTempPath(), "job-" + Guid.NewGuid().ToString("N"), name);
             Directory.CreateDirectory(folder);
             byte[] ijs = new byte[400];
             ijs[3] = 3;
