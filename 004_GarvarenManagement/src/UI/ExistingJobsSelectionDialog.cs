@@ -107,13 +107,13 @@ namespace Garvaren.Management.UI
                         ArrayList jobPaths = GarvarenFileTransfer.Current.GetDirectories(ipAddress, GarvarenEnvironment.Current.CeJobsPath);
                         // The device call returns an ArrayList, which is copied into a string
                         // array so it can be sorted with Array.Sort.
-                        String[] jobPathsForPhase = new String[jobPaths.Count];
+                        String[] sortedJobPaths = new String[jobPaths.Count];
                         for (int i = 0; i < jobPaths.Count; i++)
                         {
-                            jobPathsForPhase[i] = (String)jobPaths[i];
+                            sortedJobPaths[i] = (String)jobPaths[i];
                         }
-                        Array.Sort(jobPathsForPhase);
-                        foreach (String jobPath in jobPathsForPhase)
+                        Array.Sort(sortedJobPaths);
+                        foreach (String jobPath in sortedJobPaths)
                         {
                             // If a job isn't loaded then add it to the list
                             if (m_currentlyLoadJob.ToUpper() != jobPath.ToUpper())
@@ -146,7 +146,7 @@ namespace Garvaren.Management.UI
             }
             else
             {
-                // Bug 1056 - If we're exporting list what jobs we can export (only local ones)
+                // If we're exporting list what jobs we can export (only local ones)
                 String[] jobPaths = Directory.GetDirectories(GarvarenEnvironment.Current.JobsPath);
                 Array.Sort(jobPaths);
                 for (int i = 0; i < jobPaths.Length; i++)
@@ -164,7 +164,7 @@ namespace Garvaren.Management.UI
             {
                 Cursor.Current = Cursors.WaitCursor;
                 u_jobInfo.Initialize();
-                // Bug 925 - Check to see if the drives are plugged in
+                // Check to see if the drives are plugged in
                 bool deviceFound = false;
                 // When neither the device nor a removable drive is found, the dialog closes with
                 // Abort. The lines after Close still run, so the lists are filled anyway.
@@ -338,7 +338,7 @@ namespace Garvaren.Management.UI
         #endregion Event Handler
 
         #region Private Methods and Events
-        // Bug 925 - Check to see if the drives are plugged in
+        // Check to see if the drives are plugged in
         bool CanImportExportJobs(ref bool deviceFound)
         {
             bool canImportExport = false;
