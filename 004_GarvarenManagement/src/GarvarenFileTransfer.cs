@@ -1038,7 +1038,7 @@ namespace Garvaren.Management
             if (createConnection)
             {
                 // Every CE connection uses this fixed port.
-                ftp = new FtpSocket(ipAddress, 8980);
+                ftp = new FtpSocket(ipAddress, FPT_SOCKET_PORT);
                 ftp.Connect();
                 if (ftp.IsConnected())
                 {

@@ -285,7 +285,7 @@ namespace Garvaren.Management.UI
             IBinaryReadWrite readWrite = null;
             // The request waits up to 5000 ms for the matching reply. With no reply the list comes
             // back empty, and no controller job is then held back as loaded.
-            bool responseReceived = DiscoveryManager.Current.SendMessageAndGetResponse(ceIPAddress, 1005, loadedJobsListMsg, 5000, 1006, out readWrite);
+            bool responseReceived = DiscoveryManager.Current.SendMessageAndGetResponse(ceIPAddress, GET_LOADED_JOBS_LIST, loadedJobsListMsg, 5000, GET_LOADED_JOBS_LIST_RESPONSE, out readWrite);
 
             if (responseReceived)
             {
