@@ -186,8 +186,7 @@ namespace Garvaren.Management.UI
                   )
                 {
                     MessageBox.Show(string.Format(Properties.Resources.IDS_RESERVED_NAME, "_LOCKED"));
-                    string newText = u_saveAsCombo.Text.ToUpper().Replace("_LOCKED", "_LOCKE");
-                    u_saveAsCombo.Text = newText;
+                    u_saveAsCombo.Text = u_saveAsCombo.Text.ToUpper().Replace("_LOCKED", "_LOCKE");
                 }
             }
             else

@@ -29,9 +29,9 @@ namespace Brarimex.Threading
             int result;
 
             if (millisecondsTimeout < 0)
-                lastResult = (int)WaitHandle.WaitAny(waitHandles, -1);
+                lastResult = WaitHandle.WaitAny(waitHandles, -1);
             else
-                lastResult = (int)WaitHandle.WaitAny(waitHandles, millisecondsTimeout);
+                lastResult = WaitHandle.WaitAny(waitHandles, millisecondsTimeout);
 
             // WaitHandle.WaitAny reports a timeout as 258 (WaitHandle.WaitTimeout); this maps it
             // to -1.
