@@ -538,13 +538,13 @@ namespace LorneZo.DynamicData
                 // Only error 1000, warning 2000, HeadTemperatureRange and DvsRotationLimit reach
                 // the host. Firmware codes go out as given, and the two range warnings carry their
                 // own code.
-                if ((ev.ErrorType == ErrorType.Error) && (ev.ErrorCode == 1000 /*Firmware Error*/))
+                if ((ev.ErrorType == ErrorType.Error) && (ev.ErrorCode == ErrorAndWarningCodes.FIRMWARE_ERROR_CODE /*Firmware Error*/))
                 {
                     outMsg = new ImagerError(ev.FirmwareErrorCode);
                 }
                 else if (ev.ErrorType == ErrorType.Warning)
                 {
-                    if (ev.ErrorCode == 2000)    // Firmware warning
+                    if (ev.ErrorCode == ErrorAndWarningCodes.FIRMWARE_WARNING_CODE)    // Firmware warning
                     {
                         outMsg = new ImagerWarning(ev.FirmwareErrorCode);
                     }

@@ -568,7 +568,7 @@ namespace LorneZo.Hardware
 				if (newImagerStatus.ErrorCode != 24)
 				{
 					bool autoClear = (newImagerStatus.ErrorCode == 0) ? true : false;
-					EventManager.FireEvent(Guid.Empty, new ErrorEvent(1000, newImagerStatus.ErrorCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, autoClear));
+					EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, newImagerStatus.ErrorCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, autoClear));
 				}
 			}
 			// Warnings follow the same pattern as errors: repeated while non-zero, and cleared
@@ -576,7 +576,7 @@ namespace LorneZo.Hardware
 			if ((newImagerStatus.WarningCode > 0) || (newImagerStatus.WarningCode != oldImagerStatus.WarningCode))
 			{
 				bool autoClear = (newImagerStatus.WarningCode == 0) ? true : false;
-				EventManager.FireEvent(Guid.Empty, new ErrorEvent(2000, newImagerStatus.WarningCode, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, autoClear));
+				EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_WARNING_CODE, newImagerStatus.WarningCode, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, autoClear));
 			}
 
 			//Bulk Empty Error
@@ -653,19 +653,19 @@ namespace LorneZo.Hardware
 					if (disableBulkInkError == true)
 					{
 						Logger.AddLog(LogType.Error, this.Configuration.LineConfig.ShortName, String.Format("Bulk Ink Empty Error. One of the pens used {0} ml of ink", m_printMonitor.MostInkUsed()));
-                        EventManager.FireEvent(Guid.Empty, new ErrorEvent(2013, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(1004, ErrorType.InkError, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+                        EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
                     }
                     else if(enableBulkInkError != null && enableBulkInkError==false)
                     {
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(2013, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(1004, ErrorType.InkError, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                     }
 				}
                 else if (enableBulkInkError != null && enableBulkInkError==true)
                 {
 					Logger.AddLog(LogType.Warning, this.Configuration.LineConfig.ShortName, "Bulk Ink Empty Warning.");
-                    EventManager.FireEvent(Guid.Empty, new ErrorEvent(2013, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+                    EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
                 }
             }
 
@@ -721,31 +721,31 @@ namespace LorneZo.Hardware
 						// With pen test errors disabled, only the clearing form of error 1002 is
 						// still sent.
 						if(!TipsController.Current.Configuration.DisablePenTestErrors | autoClear )
-							EventManager.FireEvent(Guid.Empty, new ErrorEvent(1002, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, autoClear));
+							EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_ERROR, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, autoClear));
                         if(newPenStatus.TestStatusOK)
-                            EventManager.FireEvent(Guid.Empty, new ErrorEvent(2002, ErrorType.Warning, errorSource, m_configuration.LineConfig.Guid, true));
+                            EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_WARNING, ErrorType.Warning, errorSource, m_configuration.LineConfig.Guid, true));
 					}
                     else if(!TipsController.Current.Configuration.DisablePenTestWarnings || newPenStatus.TestStatusOK)
-                        EventManager.FireEvent(Guid.Empty, new ErrorEvent(2002, ErrorType.Warning, errorSource, m_configuration.LineConfig.Guid, newPenStatus.TestStatusOK));
+                        EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_WARNING, ErrorType.Warning, errorSource, m_configuration.LineConfig.Guid, newPenStatus.TestStatusOK));
 				}
 
 				// Driver-not-responding is raised on every poll while set and cleared once on the
 				// falling edge.
 				if ((oldPenStatus.DriverNotResponding != newPenStatus.DriverNotResponding) || (newPenStatus.DriverNotResponding == true))
 				{
-					EventManager.FireEvent(Guid.Empty, new ErrorEvent(1003, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.DriverNotResponding)));
+					EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_DRIVER_ERROR, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.DriverNotResponding)));
 				}
 
 				if (inkTracking.Enable)
 				{
 					if ((oldPenStatus.InkLevelLow != newPenStatus.InkLevelLow) || (newPenStatus.InkLevelLow == true))
 					{
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(2001, ErrorType.InkWarning, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.InkLevelLow)));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_STALL_INK_LOW_WARNING, ErrorType.InkWarning, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.InkLevelLow)));
 					}
 
 					if ((oldPenStatus.InkLevelEmpty != newPenStatus.InkLevelEmpty) || (newPenStatus.InkLevelEmpty == true))
 					{
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(1001, ErrorType.InkError, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.InkLevelEmpty)));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR, ErrorType.InkError, errorSource, m_configuration.LineConfig.Guid, !(newPenStatus.InkLevelEmpty)));
 					}
 				}
 
@@ -768,7 +768,7 @@ namespace LorneZo.Hardware
 						}
 					}
 					
-					EventManager.FireEvent(Guid.Empty, new ErrorEvent(1020, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, autoClear));
+					EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.CARTRIDGE_ID_MISREAD, ErrorType.Error, errorSource, m_configuration.LineConfig.Guid, autoClear));
 				}
 			}
 		}
@@ -820,7 +820,7 @@ namespace LorneZo.Hardware
 
 				// Warning 2004 is raised without auto-clear and is cleared by the connect thread
 				// on a successful connect.
-				EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(2004, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+				EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(ErrorAndWarningCodes.JET_ENGINE_DISCONNECT, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
 
 				m_connectEvent.Set();
 			}
@@ -1371,7 +1371,7 @@ namespace LorneZo.Hardware
                                 m_imager.SendLoggingRequest(ImagerLogLevels.All, ImagerLogLevels.None);
                             }
 
-                            EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(2004, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
+                            EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(ErrorAndWarningCodes.JET_ENGINE_DISCONNECT, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                         }
                         else
                         {
@@ -1582,8 +1582,8 @@ namespace LorneZo.Hardware
 			if (!BulkPenExists())
 			{
 				this.PrintMonitor.ResetBulkEmptyVolumes();
-				EventManager.FireEvent(Guid.Empty, new ErrorEvent(2013, ErrorType.InkWarning, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
-				EventManager.FireEvent(Guid.Empty, new ErrorEvent(1004, ErrorType.InkError, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
+				EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
+				EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
 			}
 
 			// Get the local information in synch with the pen Ids.
@@ -1860,7 +1860,7 @@ namespace LorneZo.Hardware
 
 			if (currEvent.ErrorCode != 24)
 			{
-				EventManager.FireEvent(Guid.Empty, new ErrorEvent(1000, currEvent.ErrorCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+				EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, currEvent.ErrorCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
 			}
 		}
 
@@ -1873,7 +1873,7 @@ namespace LorneZo.Hardware
 				return;
 			}
 
-			EventManager.FireEvent(Guid.Empty, new ErrorEvent(2000, currEvent.ImagerWarning.warningCode, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+			EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_WARNING_CODE, currEvent.ImagerWarning.warningCode, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
 		}
 
 		private void OnImagerReadyToPrint(Object eventData)
@@ -2112,7 +2112,7 @@ namespace LorneZo.Hardware
 					}
 					else // ... if there was an error...
 					{
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(1000, currEvent.responseCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, currEvent.responseCode, ErrorType.Error, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
 					}
 				}
 			}

@@ -26,14 +26,14 @@ namespace LorneZo.Hardware
     /// </summary>
     public class TipsController
     {
-        private const LogType InfoLogType = (LogType)1;
-        private const LogType DetailLogType = (LogType)2;
-        private const LogType ErrorLogType = (LogType)6;
+        private const LogType InfoLogType = LogType.Info;
+        private const LogType DetailLogType = LogType.Normal;
+        private const LogType ErrorLogType = LogType.Error;
 
-        private const JetEngineHardwareType HardwareTypeDefault = (JetEngineHardwareType)0;
-        private const JetEngineHardwareType HardwareTypeVersion2 = (JetEngineHardwareType)1;
-        private const JetEngineHardwareType HardwareTypeVersion5 = (JetEngineHardwareType)2;
-        private const JetEngineHardwareType HardwareTypeVersion9 = (JetEngineHardwareType)3;
+        private const JetEngineHardwareType HardwareTypeDefault = JetEngineHardwareType.Unknown;
+        private const JetEngineHardwareType HardwareTypeVersion2 = JetEngineHardwareType.V4Hardware;
+        private const JetEngineHardwareType HardwareTypeVersion5 = JetEngineHardwareType.V5Hardware;
+        private const JetEngineHardwareType HardwareTypeVersion9 = JetEngineHardwareType.V7Hardware;
 
         /// <summary>
         /// Single process-wide instance; null until CreateInstance runs, so Current returns null
@@ -799,7 +799,7 @@ namespace LorneZo.Hardware
             {
                 List<string> loadedJobs = GetLoadedJobList();
                 GetLoadedJobsListResponse response = new GetLoadedJobsListResponse(m_configuration.IPAddress, loadedJobs);
-                DiscoveryManager.Current.SendMessage(discoveryEvent.Sender.Address, 1006, (IBinaryReadWrite)response);
+                DiscoveryManager.Current.SendMessage(discoveryEvent.Sender.Address, GET_LOADED_JOBS_LIST_RESPONSE, response);
             }
         }
 
@@ -826,7 +826,7 @@ namespace LorneZo.Hardware
                 int lineNumber = (garvarenEvent.Message as ISingleLineCommand).LineNumber;
                 if (lineNumber > m_lineControllers.Count || lineNumber < 1)
                 {
-                    garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(false, Utilities.ErrorType.Warning, 2012, lineNumber.ToString()));
+                    garvarenEvent.Proxy.SendMessage(garvarenEvent.Message.Source, new ResultCmd(false, Utilities.ErrorType.Warning, Utilities.ErrorAndWarningCodes.INVALID_LINE_WARNING, lineNumber.ToString()));
                 }
                 else if (garvarenEvent.Message is StopJobCmd)
                 {
@@ -966,7 +966,7 @@ namespace LorneZo.Hardware
             }
             else
             {
-                proxy.SendMessage(dirConfigCmd.Source, new ResultCmd(false, Utilities.ErrorType.Error, 1021, Resources.ErrorInvalidParameter));
+                proxy.SendMessage(dirConfigCmd.Source, new ResultCmd(false, Utilities.ErrorType.Error, Utilities.ErrorAndWarningCodes.INVALID_PARAMETER_ERROR, Resources.ErrorInvalidParameter));
                 valid = false;
             }
 

@@ -848,7 +848,7 @@ namespace LorneZo.SimpleGarvaren
             {
                 errorType = ErrorType.Warning;
                 // Reported as warning code 2012, with the raw CSV text as the message.
-                errorOrWarningCode = 2012;
+                errorOrWarningCode = ErrorAndWarningCodes.INVALID_LINE_WARNING;
                 errorOrWarningText = LineNumbersCSVList;
                 Logger.AddLog(LogType.Warning, "LoadRunXMLJobCmd", "Invalid Line Numbers: {0}", LineNumbersCSVList);
             }           

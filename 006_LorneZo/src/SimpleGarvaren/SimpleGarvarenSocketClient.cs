@@ -641,7 +641,7 @@ namespace LorneZo.SimpleGarvaren
                                 // error result tells it the job was rejected.
                                 Send(ackCmd);
                     
-                                ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, 1024, "Job cannot be larger than 2 MB");
+                                ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.XML_JOB_EXCEEDS_2MB, "Job cannot be larger than 2 MB");
                                 Send(resCmd);
                             }
                             else
@@ -661,7 +661,7 @@ namespace LorneZo.SimpleGarvaren
                             Send(ackCmd);
 
                             string err = string.Format(" LineNumber: {0}, LinePosition: {1}", e.LineNumber, e.LinePosition);
-                            ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, 1016, err);
+                            ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_XML_ERROR, err);
                             Send(resCmd);
 
                             // Any remaining buffered bytes belong to the bad message, so the
@@ -673,7 +673,7 @@ namespace LorneZo.SimpleGarvaren
                             AckCmd ackCmd = new AckCmd(Guid.Empty, Guid.Empty, message.GetAckName());
                             Send(ackCmd);
 
-                            ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, 1017, e.Message);
+                            ResultCmd resCmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.UNKNOWN_COMMAND, e.Message);
                             Send(resCmd);
 
                             parser.Reset();
@@ -684,7 +684,7 @@ namespace LorneZo.SimpleGarvaren
             catch (Exception ex)
             {
                 // something bad happened when we were receiving new data
-                ResultCmd resultCmd = new ResultCmd(false, ErrorType.Error, 1013, ex.Message);
+                ResultCmd resultCmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.UNEXPECTED_ERROR, ex.Message);
                 Send(resultCmd);
 
                 parser.Reset();
