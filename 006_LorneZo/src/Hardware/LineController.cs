@@ -200,14 +200,14 @@ namespace LorneZo.Hardware
 			{
 				jobFolder += "\\";
 			}
-			string text = jobFolder + "jobnotes.txt";
-			if (!File.Exists(text))
+			string jobNotesPath = jobFolder + "jobnotes.txt";
+			if (!File.Exists(jobNotesPath))
 			{
 				return;
 			}
 			try
 			{
-				StreamReader streamReader = File.OpenText(text);
+				StreamReader streamReader = File.OpenText(jobNotesPath);
 				CustomMessageBox.Show(streamReader.ReadToEnd(), Resources.JobNotes);
 				streamReader.Close();
 			}
@@ -230,8 +230,8 @@ namespace LorneZo.Hardware
 			{
 				return;
 			}
-			string text = $"{m_currentJob.JobFileInfo.JobPath}\\{m_currentJob.JobFileInfo.JobName}.dtc.bin";
-			if (!File.Exists(text))
+			string alphaCodesFilePath = $"{m_currentJob.JobFileInfo.JobPath}\\{m_currentJob.JobFileInfo.JobName}.dtc.bin";
+			if (!File.Exists(alphaCodesFilePath))
 			{
 				return;
 			}
@@ -240,7 +240,7 @@ namespace LorneZo.Hardware
 			BinaryReader binaryReader = null;
 			try
 			{
-				fileStream = new FileStream(text, FileMode.Open, FileAccess.Read);
+				fileStream = new FileStream(alphaCodesFilePath, FileMode.Open, FileAccess.Read);
 				if (fileStream != null)
 				{
 					binaryReader = new BinaryReader(fileStream);
@@ -373,7 +373,7 @@ namespace LorneZo.Hardware
 				return;
 			}
 			Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Sending user variables");
-			List<byte> list = new List<byte>();
+			List<byte> recordBytes = new List<byte>();
 			string s;
 			foreach (Garvaren.Variables.Variable value in m_currentJob.EditableJobVariables.Values)
 			{
@@ -384,15 +384,15 @@ namespace LorneZo.Hardware
 					// Bitmap variables add their image bytes directly, and clearing s prevents
 					// their ToString text from also being encoded.
 					s = "";
-					byte[] array = BitmapBytesToPrintImage(value.ValueOnJobStart as byte[]);
-					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Type Bitmap, length = {0}", array.Length);
-					list.AddRange(array);
+					byte[] imageBytes = BitmapBytesToPrintImage(value.ValueOnJobStart as byte[]);
+					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Type Bitmap, length = {0}", imageBytes.Length);
+					recordBytes.AddRange(imageBytes);
 				}
 				else if (value.Type == Garvaren.Interface.Enums.VariableType.JobVariable)
 				{
-					string text = (string)value.DefaultValue;
-					string text2 = (string)value.ValueOnJobStart;
-					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "defaultValue = {0}, valueOnJobStart = {1}", text, text2);
+					string defaultValue = (string)value.DefaultValue;
+					string valueOnJobStart = (string)value.ValueOnJobStart;
+					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "defaultValue = {0}, valueOnJobStart = {1}", defaultValue, valueOnJobStart);
 				}
 				else if (value.Type == Garvaren.Interface.Enums.VariableType.InlineSubStringJobRuntime)
 				{
@@ -408,30 +408,30 @@ namespace LorneZo.Hardware
 					if (m_currentJob.JobProperties.PrintingCodePage > 0)
 					{
 						byte[] bytes = Encoding.GetEncoding((int)m_currentJob.JobProperties.PrintingCodePage).GetBytes(s);
-						list.AddRange(bytes);
+						recordBytes.AddRange(bytes);
 					}
 					else
 					{
 						for (int i = 0; i < s.Length; i++)
 						{
-							list.Add((byte)s[i]);
+							recordBytes.Add((byte)s[i]);
 						}
 					}
 				}
-				list.Add(13);
-				list.Add(10);
+				recordBytes.Add(13);
+				recordBytes.Add(10);
 			}
 			// A form feed (12) ends the whole set of values.
-			list.Add(12);
-			Logger.AddLog(LogType.Debug, m_configuration.ShortName, "recordBytes = {0}", list.Count);
-			Logger.AddLogBytes(LogType.Debug, m_configuration.ShortName, list.ToArray());
+			recordBytes.Add(12);
+			Logger.AddLog(LogType.Debug, m_configuration.ShortName, "recordBytes = {0}", recordBytes.Count);
+			Logger.AddLogBytes(LogType.Debug, m_configuration.ShortName, recordBytes.ToArray());
 			foreach (PrintController sortedPC in m_sortedPCList)
 			{
 				if (clearBuffersFirst)
 				{
 					sortedPC.SendClearPrintingSystem();
 				}
-				sortedPC.SendUserVariableValues(list.ToArray());
+				sortedPC.SendUserVariableValues(recordBytes.ToArray());
 			}
 		}
 
@@ -490,13 +490,13 @@ namespace LorneZo.Hardware
 			if (m_currentJob.JobLoaded)
 			{
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(m_currentJob.JobProperties.DatabaseName);
-				string text = Path.Combine(m_currentJob.JobFileInfo.JobPath, fileNameWithoutExtension);
-				if (File.Exists(text))
+				string databasePath = Path.Combine(m_currentJob.JobFileInfo.JobPath, fileNameWithoutExtension);
+				if (File.Exists(databasePath))
 				{
 					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Sending embedded database");
 					foreach (PrintController sortedPC in m_sortedPCList)
 					{
-						sortedPC.SendLoadEmbeddedDatabase(text);
+						sortedPC.SendLoadEmbeddedDatabase(databasePath);
 					}
 					result = true;
 				}
@@ -508,7 +508,7 @@ namespace LorneZo.Hardware
 		{
 			bool result = true;
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(m_currentJob.JobProperties.DatabaseName);
-			string text = Path.Combine(m_currentJob.JobFileInfo.JobPath, fileNameWithoutExtension);
+			string databasePath = Path.Combine(m_currentJob.JobFileInfo.JobPath, fileNameWithoutExtension);
 			foreach (PrintController printController in m_printControllers)
 			{
 				// Only controller Number 1 holds the database that is read back. With no lock file
@@ -520,22 +520,22 @@ namespace LorneZo.Hardware
 						break;
 					}
 					Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Retrieving embedded database");
-					bool flag = false;
+					bool retrieved = false;
 					// One first try is made, followed by up to three retries with the timeout
 					// doubled each time: 10 s, then 20, 40 and 80 s. Only the last retry passes
 					// throwException true.
-					int num = 3;
-					int num2 = 10000;
-					flag = printController.RetrieveEmbeddedDatabase(text, num2, throwException: false);
-					while (!flag && num-- > 0)
+					int retriesLeft = 3;
+					int timeout = 10000;
+					retrieved = printController.RetrieveEmbeddedDatabase(databasePath, timeout, throwException: false);
+					while (!retrieved && retriesLeft-- > 0)
 					{
 						Logger.AddLog(LogType.Debug, m_configuration.ShortName, "Retrieving embedded database timed out - retrying.");
-						num2 *= 2;
-						flag = printController.RetrieveEmbeddedDatabase(text, num2, num <= 0);
+						timeout *= 2;
+						retrieved = printController.RetrieveEmbeddedDatabase(databasePath, timeout, retriesLeft <= 0);
 					}
 					// The lock file is deleted only once the database has been read back, so a
 					// failed retrieve keeps blocking the next start.
-					if (flag)
+					if (retrieved)
 					{
 						DeleteLockFile();
 						break;
@@ -573,8 +573,8 @@ namespace LorneZo.Hardware
 				}
 				Logger.AddLog(LogType.Debug, m_configuration.ShortName, "OnPrintingStopped");
 				m_currentJob.StopTime = DateTime.Now;
-				bool flag = true;
-				uint num = 0u;
+				bool databaseRetrieved = true;
+				uint printedCount = 0u;
 				// With an embedded database the count comes from the record counter of the first
 				// controller, and only while a lock file shows a job was running. Otherwise the
 				// page count is used.
@@ -584,40 +584,40 @@ namespace LorneZo.Hardware
 					{
 						if (m_printControllers.Count > 0)
 						{
-							num = m_printControllers[0].RetrieveRecordCount();
+							printedCount = m_printControllers[0].RetrieveRecordCount();
 						}
-						if (num > 0)
+						if (printedCount > 0)
 						{
 							// The last printed record is saved here so that CanRunJob can refuse
 							// to start once every exported record has been printed.
-							m_currentJob.JobProperties.LastRecrodPrinted = num;
-							m_currentJob.JobProperties.JobCounter += num;
+							m_currentJob.JobProperties.LastRecrodPrinted = printedCount;
+							m_currentJob.JobProperties.JobCounter += printedCount;
 							m_currentJob.SaveJobProperties();
 						}
-						flag = RetrieveEmbeddedDatabase();
+						databaseRetrieved = RetrieveEmbeddedDatabase();
 					}
 					// The head database is cleared only after a successful read-back, or when
 					// there was no lock file, so unretrieved data is not wiped.
-					if (flag)
+					if (databaseRetrieved)
 					{
 						ClearEmbeddedDatabase();
 					}
 				}
 				else
 				{
-					num = LineMonitor.CurrentStatus.PagesPrinted;
-					m_currentJob.JobProperties.JobCounter += num;
+					printedCount = LineMonitor.CurrentStatus.PagesPrinted;
+					m_currentJob.JobProperties.JobCounter += printedCount;
 					m_currentJob.SaveJobProperties();
 				}
-				List<Garvaren.Interface.IVariable> variables = new List<Garvaren.Interface.IVariable>((IEnumerable<Garvaren.Interface.IVariable>)m_currentJob.EditableJobVariables.Values);
+				List<Garvaren.Interface.IVariable> variables = new List<Garvaren.Interface.IVariable>(m_currentJob.EditableJobVariables.Values);
 				// The line counter advances only if a job variable references @LineCounter.
 				if (variables.Exists((Garvaren.Interface.IVariable variable) => variable.Name.IndexOf("@LineCounter") != -1))
 				{
-					LineMonitor.LineCounter.Value += num;
+					LineMonitor.LineCounter.Value += printedCount;
 					LineMonitor.SaveLineCounter();
 				}
 				// A production record is added even when the count is 0.
-				m_lineMonitor.AddProductionRecord(num);
+				m_lineMonitor.AddProductionRecord(printedCount);
 				m_currentJob.UnloadJobIfUnknown();
 				EventManager.FireEvent(m_configuration.Guid, new StackLightControlEvent(m_configuration.Guid, StackLightOutput.GREEN, StackLightState.OFF));
 				lock (m_printControllers)
@@ -691,11 +691,11 @@ namespace LorneZo.Hardware
 								case JobFileInfo.JobType.Remote:
 								case JobFileInfo.JobType.Producer:
 								{
-									List<OnBoardRIPJob> list2 = (List<OnBoardRIPJob>)m_currentJob.JobData;
+									List<OnBoardRIPJob> onBoardRIPJobs = (List<OnBoardRIPJob>)m_currentJob.JobData;
 									// The job must hold exactly one entry per controller. Entry
 									// Number-1 goes to each controller, so Numbers must run 1..N,
 									// or the indexing throws.
-									if (list2.Count != m_sortedPCList.Count)
+									if (onBoardRIPJobs.Count != m_sortedPCList.Count)
 									{
 										CustomMessageBox.Show(Resources.JobDefinitionMistmatchError, Resources.WarningUnableToRunJob);
 										result = false;
@@ -706,7 +706,7 @@ namespace LorneZo.Hardware
 									foreach (PrintController sortedPC2 in m_sortedPCList)
 									{
 										sortedPC2.PrintResolution = m_currentJob.JobProperties.VerticalResolution;
-										sortedPC2.StartJob(list2[sortedPC2.Configuration.Number - 1]);
+										sortedPC2.StartJob(onBoardRIPJobs[sortedPC2.Configuration.Number - 1]);
 									}
 									result = true;
 									break;
@@ -860,7 +860,7 @@ namespace LorneZo.Hardware
 				}
 			}
 			// Error 1001 on this line blocks the start even when every pen id was read.
-			if (result && ErrorManager.Current.IsErrorReported(this.Configuration.Guid, 1001, 0u))
+			if (result && ErrorManager.Current.IsErrorReported(this.Configuration.Guid, ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR, 0u))
 			{
 				CustomMessageBox.Show(Resources.CannotStartJob);
 				result = false;
@@ -880,12 +880,12 @@ namespace LorneZo.Hardware
 						// on its own and skips the other cartridge checks for that pen.
 						if (penConfig.LockInkCartridgeTypeId != 0 && penConfig.LockInkCartridgeTypeId != cartridgeTypeId)
 						{
-							string arg;
+							string configuredCartridge;
 							InkType inkType = InkTypes.Current.GetInkType(penConfig.LockInkCartridgeTypeId);
-							arg = ((inkType == null) ? $"CartridgeTypeId={penConfig.LockInkCartridgeTypeId}" : inkType.Description);
-							string text = "";
-							text = sortedPC2.Configuration.PenIds.GetCartridgeName(penConfig.PenLetter);
-							lockCartridgesMismatch.Add($"{OemSettings.Current.GetJetEngineShortName(sortedPC2.Configuration.Number)}.{penConfig.PenLabel}, Configured: {arg}, Installed: {text}");
+							configuredCartridge = ((inkType == null) ? $"CartridgeTypeId={penConfig.LockInkCartridgeTypeId}" : inkType.Description);
+							string installedCartridge = "";
+							installedCartridge = sortedPC2.Configuration.PenIds.GetCartridgeName(penConfig.PenLetter);
+							lockCartridgesMismatch.Add($"{OemSettings.Current.GetJetEngineShortName(sortedPC2.Configuration.Number)}.{penConfig.PenLabel}, Configured: {configuredCartridge}, Installed: {installedCartridge}");
 						}
 						else if (!sortedPC2.IsPenStallEmpty(penConfig))
 						{
@@ -896,11 +896,11 @@ namespace LorneZo.Hardware
 								nonJetFuelCartridges.Add($"{OemSettings.Current.GetJetEngineShortName(sortedPC2.Configuration.Number)}.{penConfig.PenLabel}");
 								continue;
 							}
-							bool flag = sortedPC2.Configuration.PenIds.IsBulkInkCartridge(penConfig.PenLetter);
-							bool flag2 = penConfig.InkSupplyType == InkSupplyType.Bulk;
-							if (flag != flag2)
+							bool bulkInstalled = sortedPC2.Configuration.PenIds.IsBulkInkCartridge(penConfig.PenLetter);
+							bool bulkConfigured = penConfig.InkSupplyType == InkSupplyType.Bulk;
+							if (bulkInstalled != bulkConfigured)
 							{
-								cartridgesMismatch.Add(string.Format("{0}.{1}, Configured: {2}, Installed: {3}", OemSettings.Current.GetJetEngineShortName(sortedPC2.Configuration.Number), penConfig.PenLabel, penConfig.InkSupplyType.ToString(), flag ? InkSupplyType.Bulk.ToString() : InkSupplyType.Cartridge.ToString()));
+								cartridgesMismatch.Add(string.Format("{0}.{1}, Configured: {2}, Installed: {3}", OemSettings.Current.GetJetEngineShortName(sortedPC2.Configuration.Number), penConfig.PenLabel, penConfig.InkSupplyType.ToString(), bulkInstalled ? InkSupplyType.Bulk.ToString() : InkSupplyType.Cartridge.ToString()));
 							}
 						}
 					}
@@ -1017,11 +1017,11 @@ namespace LorneZo.Hardware
 				{
 					printController.PrintMonitor.ResetBulkEmptyVolumes();
 					// clear all bulk empty errors from error manager
-					EventManager.FireEvent(Guid.Empty, new ErrorEvent(1004, Utilities.ErrorType.InkError, configuration.ShortNameWithLine, m_configuration.Guid, true));
+					EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, Utilities.ErrorType.InkError, configuration.ShortNameWithLine, m_configuration.Guid, true));
 					// clear the low volume warning on config change, as a way to clear low volume warning if apply compensation setting is changed.
 					// this isn't the ideal fix, but we'd rather have a possibly fixable issue than have false warnings.
 					if (!configuration.EnableBulkInkEmptyAlarm)
-						EventManager.FireEvent(Guid.Empty, new ErrorEvent(2013, Utilities.ErrorType.InkWarning, configuration.ShortNameWithLine, m_configuration.Guid, true));
+						EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, Utilities.ErrorType.InkWarning, configuration.ShortNameWithLine, m_configuration.Guid, true));
 				}
 			}
 		}
