@@ -16,7 +16,7 @@ using Brarimex.Messaging;
 using Brarimex.Utilities;
 using FenleZo.UI.CE;
 
-using Process = LorneZo.Properties.Resources;
+using Resources = LorneZo.Properties.Resources;
 
 namespace LorneZo.Jobs
 {
@@ -152,7 +152,7 @@ namespace LorneZo.Jobs
                     case JobFileInfo.JobType.TIPS:
                         if (File.Exists(jobInfo.JobPath))
                             break;
-                        FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Process.UnableToFindJobFile, jobInfo.JobPath), Process.LoadJobError);
+                        FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Resources.UnableToFindJobFile, jobInfo.JobPath), Resources.LoadJobError);
                         isValid = false;
                         break;
                     case JobFileInfo.JobType.OnBoardRIP:
@@ -168,9 +168,9 @@ namespace LorneZo.Jobs
                                 {
                                     FenleZo.UI.CE.CustomMessageBox.Show(
                                         string.Format(
-                                        Process.UnableToFindJobFileForJetEngine,
+                                        Resources.UnableToFindJobFileForJetEngine,
                                         jobFilePath, LorneZo.Configuration.OemSettings.Current.JetEngineLabel, pc.Configuration. Number),
-                                        Process.LoadJobError);
+                                        Resources.LoadJobError);
                                     isValid = false;
                                     break;
                                 }
@@ -178,7 +178,7 @@ namespace LorneZo.Jobs
                         }
                         else
                         {
-                            FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Process.UnableToFindJobFile, jobInfo.JobPath), Process.LoadJobError);
+                            FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Resources.UnableToFindJobFile, jobInfo.JobPath), Resources.LoadJobError);
                             isValid = false;
                         }
                         break;
@@ -280,7 +280,7 @@ namespace LorneZo.Jobs
             }
             catch (Exception ex)
             {
-                FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Process.LoadJobException, ex.Message), Process.LoadJobError);
+                FenleZo.UI.CE.CustomMessageBox.Show(string.Format(Resources.LoadJobException, ex.Message), Resources.LoadJobError);
                 this.m_jobLoaded = false;
             }
 
@@ -350,7 +350,7 @@ namespace LorneZo.Jobs
                     {
                         if ((var.StaticFieldNumber == 0) || (m_editableJobVariables.ContainsKey(var.StaticFieldNumber)))
                         {
-                            FenleZo.UI.CE.CustomMessageBox.Show(Process.LoadJobVariablesError, Process.LoadJobError, 
+                            FenleZo.UI.CE.CustomMessageBox.Show(Resources.LoadJobVariablesError, Resources.LoadJobError, 
                                 MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                             success = false;
                             break;
@@ -365,7 +365,7 @@ namespace LorneZo.Jobs
                             IVariable srcVar = variableCollection.Find(func.SrcVariable);
                             if (srcVar == null)
                             {
-                                FenleZo.UI.CE.CustomMessageBox.Show(Process.LoadJobVariablesError2, Process.LoadJobError, 
+                                FenleZo.UI.CE.CustomMessageBox.Show(Resources.LoadJobVariablesError2, Resources.LoadJobError, 
                                     MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                                 success = false;
                                 break;
@@ -426,7 +426,7 @@ namespace LorneZo.Jobs
 
             if (!m_jobLoaded)
             {
-                FenleZo.UI.CE.CustomMessageBox.Show(Process.NoJobLoaded);
+                FenleZo.UI.CE.CustomMessageBox.Show(Resources.NoJobLoaded);
                 return result;
             }
 
@@ -436,7 +436,7 @@ namespace LorneZo.Jobs
                 // is refused until the lock file is removed.
                 if (File.Exists(m_jobFileInfo.JobLockFilePath))
                 {
-                    FenleZo.UI.CE.CustomMessageBox.Show(Process.JobTerminatedImproperly, Process.JobStartErrorTitle);
+                    FenleZo.UI.CE.CustomMessageBox.Show(Resources.JobTerminatedImproperly, Resources.JobStartErrorTitle);
                 }
                 else
                 {
