@@ -16,7 +16,6 @@ namespace V4Communications
         private UInt32 m_checksum;
         private UInt32 m_version;
         private readonly object _syncRoot = new object();
-        private ManualResetEvent _loadingDoneEvent = new ManualResetEvent(false);
 
         public string FirmwareFile
         {
@@ -115,9 +114,7 @@ namespace V4Communications
         private bool InnerLoadImageData()
         {
             ImageReady = false;
-            // Reset clears the result of an earlier load. Waiters in LoadImageData wait for the
-            // lock held during this load.
-            _loadingDoneEvent.Reset();
+            // Waiters in LoadImageData wait for the lock held during this load.
 
             // Re-entering the lock already held by LoadImageData is allowed, because Monitor is
             // reentrant.
@@ -309,7 +306,6 @@ namespace V4Communications
             }
 
             ImageReady = true;
-            _loadingDoneEvent.Set();
 
             return true;
         }
