@@ -86,6 +86,14 @@ namespace LorneZo.DynamicData
 				// built, with Port possibly null or closed.
 				SerialPortFixer.Execute(config.PortName);
 				Port = new SerialPort(config.PortName, config.BaudRate, config.Parity, config.DataBits, config.StopBits);
+                // Attached before the port opens, so a port that is busy now and opened later by
+                // Connect is still read; bytes arrive on the SerialPort event thread.
+                Port.DataReceived += new SerialDataReceivedEventHandler(Port_DataReceived);   
+                // Mono's SerialPort never raises DataReceived, so there a reader thread polls it.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    new Thread(PollReceivedData) { Name = "ComPortClient.ReaderThread", IsBackground = true }.Start();
+                }
 				Port.Open();
 				if (Port.IsOpen)
 				{
@@ -93,15 +101,6 @@ namespace LorneZo.DynamicData
                         Port.PortName, config.BaudRate, config.Parity, config.DataBits, config.StopBits);
 					EventManager.FireEvent(Guid.Empty, new ComPortClientConnectionEvent(this, true));
 				}
-
-                // Attached only once the port is open, so bytes arrive on the SerialPort event
-                // thread and not on the writer thread.
-                Port.DataReceived += new SerialDataReceivedEventHandler(Port_DataReceived);   
-                // Mono's SerialPort never raises DataReceived, so there a reader thread polls it.
-                if (Type.GetType("Mono.Runtime") != null)
-                {
-                    new Thread(PollReceivedData) { Name = "ComPortClient.ReaderThread", IsBackground = true }.Start();
-                }
 			}
 			catch (Exception ex)
 			{
@@ -191,16 +190,22 @@ namespace LorneZo.DynamicData
 
         public bool Connect()
         {
+            // Disconnect released the queue and the writer thread for good, so a disconnected
+            // client stays closed; the manager makes a new one.
+            if (m_messageQueue == null)
+            {
+                return false;
+            }
             try
             {
-                // Reopens the existing port object; throws and returns false if the constructor
-                // never created Port.
+                // Reopens the existing port object; returns false if the constructor never
+                // created Port.
                 Port.Open();
                 return IsConnected();
             }
             catch (Exception ex) 
             {
-                Logger.AddLog(ex, "SerialDD", "Cannot open COM port {0}", Port.PortName);
+                Logger.AddLog(ex, "SerialDD", "Cannot open COM port {0}", Port != null ? Port.PortName : "Unknown");
                 return false;
             }
         }
@@ -231,7 +236,7 @@ namespace LorneZo.DynamicData
 					{
 						done = true;
 					}
-					else if (waitReason == 1 && Port.IsOpen)
+					else if (waitReason == 1)
 					{
 						IddCommand messageToSend = null;
 
@@ -248,6 +253,11 @@ namespace LorneZo.DynamicData
 						{
 							try
 							{
+								// An acknowledge that came after an earlier timeout does not count
+								// for this message. A closed or missing port makes Send fail and
+								// report the disconnect, and the message is dropped.
+								m_receivedAckEvent.Reset();
+								m_receivedDAckEvent.Reset();
 								// try to send the command
 								if (Send(messageToSend))
 								{

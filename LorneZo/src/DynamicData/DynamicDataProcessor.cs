@@ -443,7 +443,9 @@ namespace LorneZo.DynamicData
         private void ProcessDD_GetSystemStatus(int lineIndex, ddEvent info)
         {
             LineController lineController = TipsController.Current.LineControllers[lineIndex];
-            if (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint)
+            // A printing line takes data too, so it is ready, as in OnUpdateStatus.
+            if (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint
+                || lineController.LineMonitor.CurrentStatus.State == ControllerState.Printing)
             {
                 IddCommand ddCommand = new LorneZo.DynamicData.SystemReady();
                 LogCommandInfo(ddCommand, info.Proxy);
@@ -455,9 +457,9 @@ namespace LorneZo.DynamicData
                 LogCommandInfo(ddCommand, info.Proxy);
                 info.Proxy.SendMessage(ddCommand);
             }
-            // Records what was just sent so that OnUpdateStatus only reports changes. Here only
-            // ReadyToPrint counts as ready, while OnUpdateStatus also counts Printing.
-            _readyStatus[lineIndex] = (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint);
+            // Records what was just sent so that OnUpdateStatus only reports changes.
+            _readyStatus[lineIndex] = (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint)
+                || (lineController.LineMonitor.CurrentStatus.State == ControllerState.Printing);
         }
 
         //************************************************************

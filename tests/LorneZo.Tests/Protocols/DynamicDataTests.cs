@@ -152,7 +152,13 @@ namespace LorneZo.Tests.Protocols
             Assert.Equal(Frame(ddCommand.SystemReady), NextFrame(ddCommand.SystemNotReady));
             Assert.Equal("DDCartons", Director.Line.CurrentJob.JobName);
 
-            // The imager prints pages until it stops: their notices may come in between.
+            // The imager prints pages until it stops: their notices may come in between. A
+            // printing line takes data, so asked for its status it answers ready.
+            Assert.True(Director.WaitForLineState(ControllerState.Printing, 20000), "not printing: " + Director.Line.LineMonitor.CurrentStatus.State);
+            ack[2] = (byte)ddCommand.GetSystemStatus;
+            _host.Stream.Write(Frame(ddCommand.GetSystemStatus), 0, 3);
+            Assert.Equal(ack, NextFrame(ddCommand.PagePrinted));
+            Assert.Equal(Frame(ddCommand.SystemReady), NextFrame(ddCommand.PagePrinted));
             ack[2] = (byte)ddCommand.StopJob;
             _host.Stream.Write(Frame(ddCommand.StopJob), 0, 3);
             Assert.Equal(ack, NextFrame(ddCommand.PagePrinted));
@@ -173,6 +179,22 @@ namespace LorneZo.Tests.Protocols
             // 2011 = ErrorAndWarningCodes.UNABLE_RUN_JOB.
             Assert.Equal(Frame(ddCommand.ImagerWarning, "2011"), NextFrame(ddCommand.PagePrinted));
             Assert.Equal(starts, Regex.Matches(Director.BoardLog.ToString(), "Received START_PRINT").Count);
+        }
+
+        [Fact]
+        public void SerialMessage_ToAPortThatDidNotOpen_IsReportedAsADisconnect()
+        {
+            // No such device: the client is built with its port closed.
+            ComPortClient client = new ComPortClient(0, new ComPortConfig { PortName = "/dev/ttyNoSuchPort", BaudRate = 9600, Parity = System.IO.Ports.Parity.None, DataBits = 8, StopBits = System.IO.Ports.StopBits.One });
+            try
+            {
+                Assert.False(client.Connect());
+                Assert.NotNull(Director.Next<ComPortClientConnectionEvent>(() => client.SendMessage(new SystemReady()), e => e.Client == client && !e.Connecting, 10000));
+            }
+            finally
+            {
+                client.Disconnect();
+            }
         }
 
         private byte[] NextFrame(ddCommand skipped)
