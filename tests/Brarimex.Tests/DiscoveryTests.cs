@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using Brarimex.Discovery;
 using Brarimex.IO;
 using Brarimex.Messaging;
@@ -11,6 +12,7 @@ namespace Brarimex.Tests
     {
         private class Reply : IBinaryReadWrite
         {
+            public IPAddress From;
             public void Read(BrarimexBinaryReader reader) { }
             public void Write(BrarimexBinaryWriter writer) { }
         }
@@ -23,6 +25,8 @@ namespace Brarimex.Tests
             public IPAddress LastAddress;
             public int LastMessageId;
             public IBinaryReadWrite LastMessage;
+            // This device answers half a second late.
+            public IPAddress SlowAddress;
 
             public void Startup() { Started = true; }
             public void Discover() { }
@@ -35,7 +39,11 @@ namespace Brarimex.Tests
                 LastAddress = ipAddress;
                 LastMessageId = messageId;
                 LastMessage = message;
-                EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(messageId + 1, new Reply(), new IPEndPoint(ipAddress, 9)));
+                DiscoveryMessageEvent reply = new DiscoveryMessageEvent(messageId + 1, new Reply { From = ipAddress }, new IPEndPoint(ipAddress, 9));
+                if (ipAddress.Equals(SlowAddress))
+                    new Thread(() => { Thread.Sleep(500); EventManager.FireEvent(Guid.Empty, reply); }).Start();
+                else
+                    EventManager.FireEvent(Guid.Empty, reply);
             }
         }
 
@@ -59,6 +67,18 @@ namespace Brarimex.Tests
             Assert.Equal(1003, handler.LastMessageId);
             Assert.Same(request, handler.LastMessage);
             Assert.IsType<Reply>(response);
+
+            // Two callers at once: each gets the reply of the device it asked.
+            handler.SlowAddress = IPAddress.Parse("127.0.0.2");
+            IPAddress fastAddress = IPAddress.Parse("127.0.0.3");
+            IBinaryReadWrite slowReply = null, fastReply;
+            Thread first = new Thread(() => DiscoveryManager.Current.SendMessageAndGetResponse(handler.SlowAddress, 1003, request, 5000, 1004, out slowReply));
+            first.Start();
+            Thread.Sleep(100);
+            Assert.True(DiscoveryManager.Current.SendMessageAndGetResponse(fastAddress, 1003, request, 5000, 1004, out fastReply));
+            first.Join();
+            Assert.Equal(handler.SlowAddress, ((Reply)slowReply).From);
+            Assert.Equal(fastAddress, ((Reply)fastReply).From);
         }
     }
 }

@@ -212,21 +212,23 @@ namespace Brarimex.Discovery
 				{
 					handler.SendMessage( ipAddress, messageId, message );
 				}
-			}
 
-			if ( m_receivedResponseEvent.WaitOne( timeout, false ) )
-			{
-				// We got a response!
-				responseMessage = m_responseMessage;
-				retVal = true;
-			}
-			else
-			{
-				responseMessage = null;
-			}
+				// The wait stays inside the lock, so a second caller cannot replace the awaited
+				// response before this one has it.
+				if ( m_receivedResponseEvent.WaitOne( timeout, false ) )
+				{
+					// We got a response!
+					responseMessage = m_responseMessage;
+					retVal = true;
+				}
+				else
+				{
+					responseMessage = null;
+				}
 
-			m_responseMessage = null;
-			m_waitingForResponse = false;
+				m_responseMessage = null;
+				m_waitingForResponse = false;
+			}
 
 			return retVal;
 		}
