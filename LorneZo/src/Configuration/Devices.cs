@@ -33,10 +33,10 @@ namespace LorneZo.Configuration
 
         public void Add(Device device)
         {
-            m_list.Add(device);
-            // Hashtable.Add throws on a duplicate Guid, but only after the list append above,
-            // leaving the device in the list without a fresh map entry.
+            // Hashtable.Add throws on a duplicate Guid before the list append, so the list and
+            // the map keep the same devices.
             m_map.Add(device.Guid, device);
+            m_list.Add(device);
         }
 
         public void Remove(Guid guid)

@@ -82,6 +82,11 @@ namespace LorneZo.Tests.Configuration
             Assert.Equal(1, group.FirstPen);
             Assert.Equal(4, group.NumberOfPens);
 
+            // A device whose Guid is there already is refused, and the list keeps step with the map.
+            int count = loaded.Devices.Count;
+            Assert.ThrowsAny<ArgumentException>(() => loaded.Devices.Add(line2));
+            Assert.Equal(count, loaded.Devices.Count);
+
             // Saved again, the loaded configuration writes the very same file.
             string again = Path.Combine(folder, "Line1-again.xml");
             loaded.Save(again);
