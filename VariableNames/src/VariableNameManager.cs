@@ -112,8 +112,8 @@ namespace VariableNames {
             this.m_dynamicNames.Clear();
 
             // Any exception in this block, including a duplicate Index inside one section, is
-            // caught. The file is then deleted and false is returned. Names added before the
-            // failure stay in the dictionaries.
+            // caught and false is returned; the file is kept. Names added before the failure
+            // stay in the dictionaries.
             try {
                 serializer = new Serializer(filePath, "VariableNames", false);
 
@@ -125,7 +125,7 @@ namespace VariableNames {
                     if (variableName.Index > 0 && variableName.Index <= 32) {
                         variableName.IsStatic = true;
                         // Add throws on a second entry with the same Index. That sends control to
-                        // the catch, which deletes the file.
+                        // the catch.
                         this.m_staticNames.Add(variableName.Index, variableName);
                     }
                 }
@@ -140,9 +140,6 @@ namespace VariableNames {
                     }
                 }
             } catch {
-                // File.Delete does not throw when the file is absent, but it can throw for an
-                // invalid path or missing permission. That exception escapes the method.
-                System.IO.File.Delete(filePath);
                 loadSuccessful = false;
             }
 

@@ -150,10 +150,10 @@ namespace Garvaren.Variables.Tests
             // Only fields 1 to 32 are kept.
             Assert.False(names.GetVariableName(40, true, out name));
 
-            // A file that does not load is deleted.
+            // A file that does not load is kept as it is.
             File.WriteAllText(path, "<VariableNames><StaticVariables>");
             Assert.False(names.LoadVariableNames(path));
-            Assert.False(File.Exists(path));
+            Assert.Equal("<VariableNames><StaticVariables>", File.ReadAllText(path));
         }
     }
 }
