@@ -229,11 +229,12 @@ namespace Garvaren.Management
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
                 FileInfo fileInfo = new FileInfo(filePath);
                 // The whole file is read into memory. Convert.ToInt32 throws for files of 2 GB or
-                // more, and that exception is swallowed by the outer catch.
+                // more, and that exception is passed on to the caller, as every failure here is.
                 byte[] buffer = new byte[fileInfo.Length];
                 FileStream fileStream = fileInfo.OpenRead();
                 fileStream.Read(buffer, 0, Convert.ToInt32(fileInfo.Length));
@@ -248,13 +249,13 @@ namespace Garvaren.Management
                 catch (WebException ex)
                 {
                     string statusDescription = ((FtpWebResponse)ex.Response).StatusDescription;
+                    throw;
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
-                // requestStream is null when the request could not be created or the server
-                // refused STOR. In that case nothing is sent and the method returns quietly.
                 if (requestStream != null)
                 {
                     try
@@ -265,6 +266,7 @@ namespace Garvaren.Management
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
                     FtpWebResponse ftpWebResponse = null;
@@ -274,15 +276,15 @@ namespace Garvaren.Management
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
-                    // ftpWebResponse is null when GetResponse failed, and the
-                    // NullReferenceException lands in the outer catch.
                     ftpWebResponse.Close();
                 }
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -51,6 +51,22 @@ namespace Garvaren.Management.Tests.Core
             return folder;
         }
 
+        [Fact]
+        public void FtpUploadThatCannotReachItsServerFails()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                // Nothing listens on port 1 of this machine.
+                Ftp ftp = new Ftp("ftp://127.0.0.1:1/", "user", "password");
+                Assert.ThrowsAny<Exception>(() => ftp.UploadFile("ftp://127.0.0.1:1/Jobs", file, false));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         private void AssertJob(string folder, string name)
         {
             Assert.Equal("<job/>", File.ReadAllText(folder + "\\" + name + ".ijs"));

@@ -167,6 +167,26 @@ namespace Garvaren.Management.Tests.UI
         }
 
         [Fact]
+        public void FieldPickerKeepsItsDialogOpenOnOkUntilAFieldIsChosen()
+        {
+            using (SelectFieldNameFrm dialog = new SelectFieldNameFrm("StaticField %d", "S%d"))
+            {
+                dialog.Show();
+                ComboBox fields = Field<ComboBox>(dialog, "lbStaticFields");
+                Button ok = Field<Button>(dialog, "btnOk");
+                fields.SelectedIndex = -1;
+                fields.Text = "no such field";
+                ok.PerformClick();
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+
+                fields.SelectedIndex = 2;
+                ok.PerformClick();
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                Assert.StartsWith("S3", dialog.SelectedField);
+            }
+        }
+
+        [Fact]
         public void FieldNamesSitInTheirGroupsAndTheFocusedOneDeletes()
         {
             var statics = new Dictionary<int, VariableNames.VariableName> { { 1, new VariableNames.VariableName { Name = "Plant", IsStatic = true, Index = 1 } } };
