@@ -816,10 +816,9 @@ namespace V4Communications
                                                 Logger.AddLog(LogType.Debug, m_name, "ACK received for 0x{0:x}", msg.CommandId);
                                             }
 
-                                            // No received message ever sets
-                                            // m_receivedResponseEvent, so this wait always runs
-                                            // the full ResponseTimeout. ProcessResponse then
-                                            // receives null.
+                                            // ProcessMessage sets m_receivedResponseEvent when
+                                            // the awaited response arrives; on a timeout
+                                            // ProcessResponse receives null.
                                             if (m_responseInfo.Waiting == true)
                                             {
                                                 // Wait for response to be received (or timeout)
@@ -904,6 +903,21 @@ namespace V4Communications
             // This runs on the port's receive thread, not on the queue worker. Events are
             // therefore fired from that thread, and shared fields such as m_ackTimeout and
             // m_status are written here without m_syncRoot.
+            // The response a sent message waits for is stored and wakes the worker; it is still
+            // handled below like any other message.
+            // Before Connect and after Disconnect there is no ResponseInfo.
+            ResponseInfo responseInfo = m_responseInfo;
+            if (responseInfo != null)
+            {
+                lock (responseInfo)
+                {
+                    if (responseInfo.Waiting && responseInfo.SentMessage.ResponseCommandId == commandId)
+                    {
+                        responseInfo.ReceivedMessage = data;
+                        m_receivedResponseEvent.Set();
+                    }
+                }
+            }
             switch (commandId)
             {
                 #region Non
@@ -1750,7 +1764,7 @@ namespace V4Communications
         /// </summary>
         private void ProcessResponse(Message msg, ResponseInfo response)
         {
-            // This only logs. The response object, which is null in every case, is ignored.
+            // This only logs. The response object, null after a timeout, is ignored.
             Logger.AddLog(LogType.Debug, m_name, "ProcessResponse:  message=0x{0:x8}", msg.CommandId);
         }
 

@@ -50,6 +50,7 @@ namespace Stubs
         private uint m_outputs;
         private readonly uint[] m_stackLights = new uint[4];
         private readonly List<StoredJob> m_jobs = new List<StoredJob>();
+        private readonly Dictionary<uint, uint> m_fpgaRegisters = new Dictionary<uint, uint>();
 
         /// <summary>Time from a job start to READY_TO_PRINT (the controller needs it not instant).</summary>
         public int ReadyDelay { get; set; }
@@ -283,6 +284,22 @@ namespace Stubs
                         job.size = (uint)body.Length;
                         m_jobs.RemoveAll(j => j.fileName == job.fileName);
                         m_jobs.Add(job);
+                        break;
+                    }
+                case V4Messages.WRITE_FPGA_REGISTER:
+                    {
+                        BrarimexBinaryReader r = new BrarimexBinaryReader(new MemoryStream(body), true);
+                        uint address = r.ReadUInt32();
+                        m_fpgaRegisters[address] = r.ReadUInt32();
+                        break;
+                    }
+                case V4Messages.READ_FPGA_REGISTER:
+                    {
+                        // A register never written reads as zero.
+                        uint address = new BrarimexBinaryReader(new MemoryStream(body), true).ReadUInt32();
+                        uint value;
+                        m_fpgaRegisters.TryGetValue(address, out value);
+                        SendEvent(V4Messages.READ_FPGA_DATA_FOR_HOST, Body(w => { w.Write(address); w.Write(value); }));
                         break;
                     }
                 case V4Messages.DELETE_PRINT_JOB:

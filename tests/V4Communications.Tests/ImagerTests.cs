@@ -30,7 +30,7 @@ namespace V4Communications.Tests
             m_imager = new Imager("Imager" + number, number);
             m_imager.KeepAlivePeriod = 200;
             foreach (Type type in new[] { typeof(Imager.ConnectedEvent), typeof(Imager.PowerUpEvent), typeof(Imager.ImagerStatusEvent),
-                typeof(Imager.ReadyToPrintEvent), typeof(Imager.ReceivedAckEvent), typeof(Imager.DisconnectedEvent) })
+                typeof(Imager.ReadyToPrintEvent), typeof(Imager.ReceivedAckEvent), typeof(Imager.DisconnectedEvent), typeof(Imager.ReadFpgaDataForHostEvent) })
             {
                 EventManager.Subscribe(m_imager.Id, type, m_sink, e => { lock (m_events) m_events.Add(e); });
             }
@@ -111,6 +111,25 @@ namespace V4Communications.Tests
 
             // Revision (4 bytes), then the name with its length prefix padded out to 15 bytes.
             Assert.True(WaitFor(() => log.ToString().Contains("Received Unknown message 0x79, 19 bytes")));
+        }
+
+        [Fact]
+        public void FpgaReadIsAnsweredAndTheNextMessageGoesOutWithoutWaitingOutTheReadTimeout()
+        {
+            Imager imager = Connect(47);
+            StringWriter log = new StringWriter();
+            m_board.Log = TextWriter.Synchronized(log);
+
+            imager.SendFpgaWriteCommand(0x40, 0x1234);
+            imager.SendFpgaReadCommand(0x40, 8000);
+            imager.SendSetRtc(1000000000);
+
+            Assert.True(WaitFor(() => Events<Imager.ReadFpgaDataForHostEvent>().Count == 1));
+            Assert.Equal(0x1234u, Events<Imager.ReadFpgaDataForHostEvent>()[0].fpgaData);
+            // The answer ends the wait: SET_RTC follows within seconds, not after the 8 s timeout.
+            DateTime answered = DateTime.UtcNow;
+            Assert.True(WaitFor(() => log.ToString().Contains("Received SET_RTC")));
+            Assert.True(DateTime.UtcNow - answered < TimeSpan.FromSeconds(3), "SET_RTC came after the read's timeout");
         }
 
         [Fact]
