@@ -444,8 +444,9 @@ namespace LorneZo.DynamicData
         {
             LineController lineController = TipsController.Current.LineControllers[lineIndex];
             // A printing line takes data too, so it is ready, as in OnUpdateStatus.
-            if (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint
-                || lineController.LineMonitor.CurrentStatus.State == ControllerState.Printing)
+            ControllerState state = lineController.LineMonitor.CurrentStatus.State;
+            bool readyToPrint = (state == ControllerState.ReadyToPrint) || (state == ControllerState.Printing);
+            if (readyToPrint)
             {
                 IddCommand ddCommand = new LorneZo.DynamicData.SystemReady();
                 LogCommandInfo(ddCommand, info.Proxy);
@@ -458,8 +459,7 @@ namespace LorneZo.DynamicData
                 info.Proxy.SendMessage(ddCommand);
             }
             // Records what was just sent so that OnUpdateStatus only reports changes.
-            _readyStatus[lineIndex] = (lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint)
-                || (lineController.LineMonitor.CurrentStatus.State == ControllerState.Printing);
+            _readyStatus[lineIndex] = readyToPrint;
         }
 
         //************************************************************
